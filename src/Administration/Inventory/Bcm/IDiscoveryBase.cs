@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using TrackIt.Core.BLL.Administration.WorkFlowEngine.Constants;
+using TrackIt.Core.DAL.BOM.Inventory;
+
+namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
+{
+    /// <summary>
+    /// APIConfiguration and APILanguage supply the settings used by SendWebRequest. paramAsJson
+    /// defaults to an empty string.
+    /// </summary>
+    public interface IDiscoveryBase
+    {
+        WebAPIConfiguration APIConfiguration { get; }
+        
+        Language APILanguage { get; }
+
+        WebResponse<T> SendWebRequest<T>(string url, WebRequestType type, string paramAsJson = "",
+                                                    JsonSerializerSettings jsonSettings = null, bool requiredCustomHeader = false, Dictionary<string, string> customHeaderValue = null);
+    }
+}
