@@ -29,7 +29,7 @@ namespace TrackIt.Core.BLL.Configuration
     /// <summary>
     /// Configuration provides all functionality necessary to build and access system and user configuration objects.
     /// </summary>
-    public class Configuration : Component
+    public partial class Configuration : Component
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="Configuration"/> class.
