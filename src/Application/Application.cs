@@ -1,5 +1,4 @@
 using NAMDATALib;
-using NAMLOGICLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,17 +6,10 @@ using System.ComponentModel;
 namespace TrackIt.Core.BLL.Application
 {
     using NAMMETADATALib;
-    using TrackIt.Core.BLL.Configuration;
-    using TrackIt.Core.BLL.ReportsAndImport;
-    using TrackIt.Core.BLL.Schema;
     using TrackIt.Core.DAL.BOM;
-    using TrackIt.Core.DAL.BOM.Announcements;
-    using TrackIt.Core.DAL.BOM.Announcements.Upload;
     using TrackIt.Core.DAL.BOM.Application;
-    using TrackIt.Core.DAL.BOM.Configuration;
     using TrackIt.Core.DAL.DataAccess;
     using TrackIt.Core.Utilities.Common;
-    using TrackIt.Framework.ErrorHandling;
 
     /// <summary>
     /// Lookups for departments, locations, users and session rows, plus saves for users and barcode

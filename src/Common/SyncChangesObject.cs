@@ -1,8 +1,5 @@
 using System;
-using TrackIt.Core.DAL.BOM.Common.Entity;
 using TrackIt.Core.Utilities.Common;
-using TrackIt.Core.Utilities.Common.Extensions;
-using TrackIt.Core.Utilities.Common.Extensions.Application;
 
 namespace TrackIt.Core.BLL.Common
 {
