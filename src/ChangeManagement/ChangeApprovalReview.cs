@@ -1,6 +1,6 @@
+using BOM = TrackIt.Core.DAL.BOM;
 using NAMDATALib;
 using TrackIt.Core.DAL.BOM.ChangeManagement;
-using TrackIt.Core.DAL.BOM.Common.Notification;
 using TrackIt.Core.DAL.DataAccess;
 
 namespace TrackIt.Core.BLL.ChangeManagement

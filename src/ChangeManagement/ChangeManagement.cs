@@ -1,28 +1,16 @@
 namespace TrackIt.Core.BLL.ChangeManagement
 {
-    using DevExpress.XtraReports.UI;
     using NAMDATALib;
-    using NAMLOGICLib;
     using NAMMETADATALib;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using TrackIt.Core.BLL.ReportsAndImport;
-    using TrackIt.Core.BLL.Schema;
-    using TrackIt.Core.BLL.Workflow;
     using TrackIt.Core.DAL.BOM;
     using TrackIt.Core.DAL.BOM.Administration;
     using TrackIt.Core.DAL.BOM.ChangeManagement;
-    using TrackIt.Core.DAL.BOM.CMDB;
-    using TrackIt.Core.DAL.BOM.Configuration;
     using TrackIt.Core.DAL.BOM.HelpDesk;
-    using TrackIt.Core.DAL.BOM.Manufacturing;
-    using TrackIt.Core.DAL.BOM.Workflow;
     using TrackIt.Core.DAL.DataAccess;
-    using TrackIt.Core.DAL.DataAccess.DataObjectMappings;
-    using TrackIt.Core.DAL.Reporting.PreConfiguredReports;
-    using TrackIt.Core.DAL.Schema;
     using TrackIt.Core.Utilities.Common;
     using TrackIt.Framework.ErrorHandling;
 
@@ -89,7 +77,7 @@ namespace TrackIt.Core.BLL.ChangeManagement
         /// <returns>The change.</returns>
         public Change GetChangeDetails(int id, DataAccess.RetrieveContext context = null)
         {
-            return this.DataAccess.RetrieveObject<Change>(id);
+            return this.DataAccess.RetrieveObject<Change>(id, context);
         }
 
         /// <summary>
@@ -104,7 +92,7 @@ namespace TrackIt.Core.BLL.ChangeManagement
             // Stays 0 when no ticket is linked, so callers must read 0 as "no linked ticket".
             int incidentId = 0;
             //Service call to get linked ticket for given changeId.
-            var helpDeskService = new HelpDesk.HelpDesk(this.ApplicationContext);
+            using var helpDeskService = new HelpDesk.HelpDesk(this.ApplicationContext);
             linkedTicketForChange = helpDeskService.GetIncidentFromChange(id, false, null);
             if (linkedTicketForChange != null)
             {
@@ -122,7 +110,7 @@ namespace TrackIt.Core.BLL.ChangeManagement
         public Incident GetLinkedTicketByChangeId(int id)
         {
             //Service call to get linked ticket for given changeId.
-            var helpDeskService = new HelpDesk.HelpDesk(this.ApplicationContext);
+            using var helpDeskService = new HelpDesk.HelpDesk(this.ApplicationContext);
             return helpDeskService.GetIncidentFromChange(id, false, null);
         }
 
@@ -132,19 +120,21 @@ namespace TrackIt.Core.BLL.ChangeManagement
         /// <param name="changeId">change id</param>
         /// <param name="reqId">record id</param>
         /// <param name="context">The context.</param>
-        public IList<ChangeApprovalReview> GetAllApprovalReviewsByChangeId(int changeId, int? reqId = null, DataAccess.RetrieveContext context = null)
+        public IList<DAL.BOM.ChangeManagement.ChangeApprovalReview> GetAllApprovalReviewsByChangeId(int changeId, int? reqId = null, DataAccess.RetrieveContext context = null)
         {
             // Two passes: first collect the ids of every approval on the change, then fetch the
             // reviews whose approval field is in that set.
             IMField approvalChangeIdField = this.GetModuleField<ChangeApproval>((int)ChangeModuleField.work_approval_req);
             IList<int> approvals = this.GetApprovalsList(string.Format(DataAccess.FilterFormat, approvalChangeIdField.name, changeId), context);
+            if (approvals.Count == 0)
+                return new List<DAL.BOM.ChangeManagement.ChangeApprovalReview>();
 
-            IMField reviewApprovalIdField = this.GetModuleField<ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_approval);
-            IMField reviewIdField = this.GetModuleField<ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_id);
-            string reviewEntryDateField = this.GetModuleField<ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_entry_date).name;
+            IMField reviewApprovalIdField = this.GetModuleField<DAL.BOM.ChangeManagement.ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_approval);
+            IMField reviewIdField = this.GetModuleField<DAL.BOM.ChangeManagement.ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_id);
+            string reviewEntryDateField = this.GetModuleField<DAL.BOM.ChangeManagement.ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_entry_date).name;
 
-            // Example: approvals 4 and 9 give the IN list "4,9". A change with no approvals gives
-            // an empty list.
+            // Example: approvals 4 and 9 give the IN list "4,9". A change with no approvals has
+            // returned its empty list above.
             string filter = string.Format(InFilterFormat, reviewApprovalIdField.name, string.Join(",", approvals));
 
             if (reqId != null)
@@ -166,11 +156,11 @@ namespace TrackIt.Core.BLL.ChangeManagement
         /// <param name="context">The context.</param>
         /// <returns>ChangeApprovalComments one comment for the specified id</returns>
         /// <exception cref="ChangeManagementException">An error occurred while getting change comments list.</exception>
-        public ChangeApprovalReview GetApprovalReviewById(int commentId, DataAccess.RetrieveContext context = null)
+        public DAL.BOM.ChangeManagement.ChangeApprovalReview GetApprovalReviewById(int commentId, DataAccess.RetrieveContext context = null)
         {
             // Matches the review's sequence field, not the id field used by the reqId filter
             // above.
-            IMField reviewIdField = this.GetModuleField<ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_sequence);
+            IMField reviewIdField = this.GetModuleField<DAL.BOM.ChangeManagement.ChangeApprovalReview>((int)ApprovalReviewModuleField.wkapr_comments_sequence);
 
             string filter = string.Format(DataAccess.FilterFormat, reviewIdField.name, commentId);
             return this.GetApprovalReview(filter, context);
@@ -180,12 +170,12 @@ namespace TrackIt.Core.BLL.ChangeManagement
         /// Only ChangeManagementException is wrapped with FetchApprovalError. Any other exception
         /// passes through unchanged.
         /// </summary>
-        private IList<ChangeApprovalReview> GetAllApprovalReviews(string filter, DataAccess.RetrieveContext context = null)
+        private IList<DAL.BOM.ChangeManagement.ChangeApprovalReview> GetAllApprovalReviews(string filter, DataAccess.RetrieveContext context = null)
         {
-            IList<ChangeApprovalReview> changeApprovalReviews = null;
+            IList<DAL.BOM.ChangeManagement.ChangeApprovalReview> changeApprovalReviews = null;
             try
             {
-                changeApprovalReviews = this.DataAccess.RetrieveObjects<ChangeApprovalReview>(filter, context);
+                changeApprovalReviews = this.DataAccess.RetrieveObjects<DAL.BOM.ChangeManagement.ChangeApprovalReview>(filter, context);
             }
             catch (ChangeManagementException exception)
             {
@@ -195,12 +185,12 @@ namespace TrackIt.Core.BLL.ChangeManagement
             return changeApprovalReviews;
         }
 
-        private ChangeApprovalReview GetApprovalReview(string filter, DataAccess.RetrieveContext context = null)
+        private DAL.BOM.ChangeManagement.ChangeApprovalReview GetApprovalReview(string filter, DataAccess.RetrieveContext context = null)
         {
-            ChangeApprovalReview changeApprovalReview = null;
+            DAL.BOM.ChangeManagement.ChangeApprovalReview changeApprovalReview = null;
             try
             {
-                changeApprovalReview = this.DataAccess.RetrieveObject<ChangeApprovalReview>(filter, context);
+                changeApprovalReview = this.DataAccess.RetrieveObject<DAL.BOM.ChangeManagement.ChangeApprovalReview>(filter, context);
             }
             catch (ChangeManagementException exception)
             {

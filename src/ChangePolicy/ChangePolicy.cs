@@ -1,3 +1,4 @@
+using BOM = TrackIt.Core.DAL.BOM;
 using System.Collections.Generic;
 using NAMDATALib;
 using TrackIt.Core.DAL.BOM.ChangePolicy;
@@ -64,12 +65,12 @@ namespace TrackIt.Core.BLL.ChangePolicy
 			return changePolicy;
 		}
 		
-		public IList<BOM.ChangePolicy.ChangePolicy> GetChangePolicies(DataAccess.DataAccess.RetrieveContext context = null)
+		public IList<BOM.ChangePolicy.ChangePolicy> GetChangePolicies(DataAccess.RetrieveContext context = null)
 		{
 			return DataAccess.RetrieveObjects<BOM.ChangePolicy.ChangePolicy>(null, context: context);
 		}
 
-		public BOM.ChangePolicy.ChangePolicy GetChangePolicy(string name, DataAccess.DataAccess.RetrieveContext context = null)
+		public BOM.ChangePolicy.ChangePolicy GetChangePolicy(string name, DataAccess.RetrieveContext context = null)
 		{
 			var property = GetModuleField<BOM.ChangePolicy.ChangePolicy>(6);
 			// The field name comes from module metadata. The name value passes through
