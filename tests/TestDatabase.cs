@@ -6,8 +6,8 @@ using TrackIt.Stubs.SqlServer;
 namespace TrackIt.Core.BLL.Tests
 {
     /// <summary>
-    /// A fresh database built from db/schema.sql through the SQL Server stand-in, deleted when
-    /// disposed.
+    /// A fresh database built from db/schema.sql through the SQL Server stand-in, under a data
+    /// source name of its own, deleted when disposed.
     /// </summary>
     public sealed class TestDatabase : IDisposable
     {
@@ -18,7 +18,7 @@ namespace TrackIt.Core.BLL.Tests
             this.Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "trackit-" + Guid.NewGuid().ToString("N") + ".db");
             var schema = File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db", "schema.sql"));
             SqlServerDatabase.Create(this.Path, schema + Environment.NewLine + (extraSql ?? ""));
-            this.Connection = new MerlinConnection { DSN = "TRACKIT", DataSource = this.Path, Catalog = "TRACKIT", SysUsername = "sa", SysPassword = "sa", Provider = Provider };
+            this.Connection = new MerlinConnection { DSN = System.IO.Path.GetFileNameWithoutExtension(this.Path), DataSource = this.Path, Catalog = "TRACKIT", SysUsername = "sa", SysPassword = "sa", Provider = Provider };
         }
 
         public string Path { get; }

@@ -1,25 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using NAMLOGICLib;
 using NAMMETADATALib;
 using TrackIt.Core.DAL.BOM.Application;
 using NAMDATALib;
-using TrackIt.Core.DAL.BOM.Announcements.Upload;
 using TrackIt.Core.DAL.BOM;
-using TrackIt.Core.BLL.ReportsAndImport;
-using TrackIt.Core.BLL.Schema;
-using TrackIt.Core.DAL.Reporting.PreConfiguredReports;
-using DevExpress.XtraReports.UI;
 using TrackIt.Core.Utilities.Common;
 
 namespace TrackIt.Core.BLL.Announcements
 {
-    using DAL.BOM.Administration;
     using TrackIt.Core.DAL.DataAccess;
-    using TrackIt.Core.DAL.DataAccess.DataObjectMappings;
     using TrackIt.Core.DAL.BOM.Announcements;
-    using TrackIt.Core.DAL.Schema;
 
     /// <summary>
     /// Announcements class for operation on Announcements list

@@ -7,7 +7,6 @@ using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TrackIt.Core.DAL.BOM;
-using TrackIt.Core.DAL.BOM.Popups;
 using TrackIt.Core.DAL.DataAccess;
 
 namespace TrackIt.Core.BLL.Lookups

@@ -25,7 +25,7 @@ namespace TrackIt.Core.BLL.SystemNotification
 
         public void SendNotification(MailMessage message)
         {
-            SMTP s = new SMTP();
+            SMTP s = new SMTP(ApplicationContext.MetaData);
             s.Send(message);
         }
 
@@ -35,7 +35,7 @@ namespace TrackIt.Core.BLL.SystemNotification
         public void SendNotification(string fromAddress, string toAddress, string subject, string body, List<string> testMailConfig, string ccAddress = null)
         {
             MailMessage message = BuildMessage(fromAddress, toAddress, subject, body, ccAddress);
-            SMTP s = new SMTP();
+            SMTP s = new SMTP(ApplicationContext.MetaData);
             s.PrepareTestMailConfig(testMailConfig);
             s.Send(message);
         }

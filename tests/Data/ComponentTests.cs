@@ -43,13 +43,13 @@ namespace TrackIt.Core.BLL.Tests.Data
         public void ChangesReloadAndLookups()
         {
             using (var db = new TestDatabase("INSERT INTO NAMSYSPROPERTIES (SEQUENCE, NAME, VALUE) VALUES (1, 'SiteName', 'North');" +
-                                             "INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (12824, 1, 'Password expired');"))
+                                             "INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (90001, 1, 'Password expired');"))
             using (var probe = new Probe(db.Login()))
             {
                 Assert.Equal("North", probe.Prop("SiteName"));
                 Assert.Equal("", probe.Prop("NoSuchProperty"));
-                Assert.Equal("Password expired", probe.Text(12824, MsgDataType.RESXT));
-                Assert.Equal("", probe.Text(12824, MsgDataType.SQLText));
+                Assert.Equal("Password expired", probe.Text(90001, MsgDataType.RESXT));
+                Assert.Equal("", probe.Text(90001, MsgDataType.SQLText));
 
                 db.Execute("UPDATE NAMSYSPROPERTIES SET VALUE = 'South' WHERE SEQUENCE = 1");
                 Assert.Equal("North", probe.Prop("SiteName"));

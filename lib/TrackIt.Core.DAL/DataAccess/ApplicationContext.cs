@@ -34,6 +34,7 @@ namespace TrackIt.Core.DAL.DataAccess
         public ApplicationContext(MerlinConnection connection, string loginName, int? groupSequence = null, string language = "en-US")
         {
             DBManager.ProviderName = connection.Provider;
+            DataSourceNames.Register(connection.DSN, connection.DataSource, connection.Catalog);
             this.MerlinConnection = connection;
             this.TrackItLanguage = language;
             this.MetaData = new MMetadataClass(connection.DSN, connection.DataSource, connection.Catalog, connection.SysUsername, connection.SysPassword);

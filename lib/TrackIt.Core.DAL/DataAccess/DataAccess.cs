@@ -341,6 +341,7 @@ namespace TrackIt.Core.DAL.DataAccess
             this.Db.ExecuteNonQuery(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", mapping.Table,
                 string.Join(", ", names.Select(Quote)), string.Join(", ", names.Select((n, i) => "?P" + i))),
                 names.Select((n, i) => new { n, i }).ToDictionary(x => "P" + x.i, x => values[x.n]));
+            this.CopyMembers(mapping.Module, vParams, sequence);
             return sequence;
         }
 
