@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Mail;
 using System.Threading;
 using NAMWORKLib;
-using netDumbster.smtp;
 using Xunit;
 
 namespace TrackIt.Core.BLL.Tests.Core
