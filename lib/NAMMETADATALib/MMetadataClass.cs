@@ -113,7 +113,7 @@ namespace NAMMETADATALib
             this.Query("SELECT SEQUENCE, CODE, ISSA, PWDEXPIRES, PWDEXPIRYDATE, PWDWARNDAYS FROM _PERSONNEL_ ORDER BY SEQUENCE", row =>
             {
                 var expiry = row.IsDBNull(4) ? (DateTime?)null : Convert.ToDateTime(row.GetValue(4));
-                loadedUsers.Add(new MUser(Number(row, 0), Text(row, 1), Number(row, 2) != 0, Number(row, 3) != 0, expiry, Number(row, 5)));
+                loadedUsers.Add(new MUser(Number(row, 0), Text(row, 1), Number(row, 2) != 0, Number(row, 3) != 0, expiry, Number(row, 5)) { Metadata = this });
             });
             var loadedGroups = new MGroups();
             this.Query("SELECT SEQUENCE, CODE FROM _GROUPS_ ORDER BY SEQUENCE", row =>

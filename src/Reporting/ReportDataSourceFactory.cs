@@ -148,7 +148,9 @@ namespace TrackIt.Core.BLL.Reporting
 
             if (!applyQueryFilter) return;
             // Report parameters are copied in so that parameter references in the filter resolve
-            // against the query.
+            // against the query; copies made by an earlier call are replaced.
+            foreach (var copied in query.Parameters.Where(q => parameters.Cast<Parameter>().Any(p => p.Name == q.Name)).ToList())
+                query.Parameters.Remove(copied);
             query.Parameters.AddRange(parameters.Cast<Parameter>().Select(parameter => new QueryParameter(parameter.Name, parameter.Type, parameter.Value)));
             query.FilterString = filterString;
         }

@@ -20,7 +20,7 @@ namespace TrackIt.Core.BLL.Reporting
 
         public void Error(string message)
         {
-            Log.Error("Reporting error occurs: ", message);
+            Log.Error("Reporting error occurs: {0}", message);
         }
 
         #endregion

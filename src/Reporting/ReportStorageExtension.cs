@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using DevExpress.XtraReports.Web.Extensions;
-using TrackIt.Core.Utilities.Security;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.Parameters;
 using System.IO;
@@ -10,11 +9,10 @@ using TrackIt.Core.Utilities.Web;
 using TrackIt.Core.DAL.BOM.Reporting;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Core.DAL.Reporting;
-using TrackIt.Core.DAL.DataAccess.DataAccess;
+using static TrackIt.Core.DAL.DataAccess.DataAccess;
 using System.Linq;
 using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Core.DAL.BOM;
-using TrackIt.Framework.ResourceManager;
 
 namespace TrackIt.Core.BLL.Reporting
 {

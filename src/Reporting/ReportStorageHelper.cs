@@ -1,17 +1,16 @@
 using DevExpress.XtraReports.UI;
+using DevExpress.XtraReports.Parameters;
 using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using TrackIt.Core.DAL.BOM.Reporting;
-using TrackIt.Core.DAL.DataAccess.DataAccess;
+using static TrackIt.Core.DAL.DataAccess.DataAccess;
 using TrackIt.Core.DAL.Reporting;
-using TrackIt.Core.Utilities.Security;
 using System.Collections.Generic;
 using TrackIt.Core.Utilities.Web;
 using TrackIt.Core.DAL.BOM;
 using System.Linq;
-using CommonX = TrackIt.Core.DAL.Reporting.Common.Common;
 using TrackIt.Core.Utilities.Common;
 using TrackIt.Core.DAL.DataAccess;
 

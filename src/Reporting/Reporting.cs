@@ -279,8 +279,8 @@ namespace TrackIt.Core.BLL.Reporting
         }
 
         /// <summary>
-        /// Returns true when the feature manager excludes the module or the metadata has no such
-        /// module. Only a found, non-excluded module is checked against CanFetch for the group.
+        /// Returns false when the feature manager excludes the module, and true when the metadata
+        /// has no such module. Only a found, non-excluded module is checked against CanFetch for the group.
         /// </summary>
         private bool IsAutorized(int moduleSequence, IMUser user, IMGroup group)
         {
@@ -292,9 +292,10 @@ namespace TrackIt.Core.BLL.Reporting
                 {
                     return user.CanFetch[group, module];
                 }
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         #region Private Properties

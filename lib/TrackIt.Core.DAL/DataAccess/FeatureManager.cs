@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TrackIt.Core.DAL.DataAccess
 {
@@ -44,6 +45,24 @@ namespace TrackIt.Core.DAL.DataAccess
             DataAccess.ExecuteSqlQuery(this.applicationContext, "SELECT VALUE FROM NAMSYSOPTIONS WHERE NAME = ?NAME",
                 new Dictionary<string, object> { { "NAME", name } }, row => { value = Convert.ToString(row.GetValue(0)); return true; });
             return value;
+        }
+
+        /// <summary>
+        /// Whether the module is left out of this installation: listed (comma separated) in the
+        /// option "ExcludedModules". With no licence installed no edition excludes anything more.
+        /// </summary>
+        public bool isModuleExcluded(int moduleSequence)
+        {
+            return this.getOptionValue("ExcludedModules").Split(',').Contains(moduleSequence.ToString());
+        }
+
+        /// <summary>
+        /// Whether the field is left out: its module is, or the option "ExcludedFields" lists it
+        /// as "module.field".
+        /// </summary>
+        public bool isFieldExcluded(int moduleSequence, int fieldSequence)
+        {
+            return this.isModuleExcluded(moduleSequence) || this.getOptionValue("ExcludedFields").Split(',').Contains(moduleSequence + "." + fieldSequence);
         }
 
         public void setOptionValue(string name, string value)

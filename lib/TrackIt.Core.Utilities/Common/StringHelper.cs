@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
 namespace TrackIt.Core.Utilities.Common
 {
     public static class StringHelper
@@ -8,6 +12,24 @@ namespace TrackIt.Core.Utilities.Common
         public static string GetSafeString(string value)
         {
             return "'" + (value ?? string.Empty).Replace("'", "''") + "'";
+        }
+
+        /// <summary>
+        /// Whether the text has characters the pattern matches.
+        /// </summary>
+        public static bool HasIllegalCharacters(string value, string pattern)
+        {
+            return Regex.IsMatch(value ?? string.Empty, pattern);
+        }
+
+        /// <summary>
+        /// The text with each character the pattern matches replaced by its replacement in the
+        /// map, or removed when the map has none.
+        /// </summary>
+        public static string ReplaceIllegalCharacters(string value, IDictionary<string, string> replacements, string pattern)
+        {
+            return Regex.Replace(value ?? string.Empty, pattern, match =>
+                string.Concat(match.Value.Select(c => replacements.TryGetValue(c.ToString(), out var replacement) ? replacement : string.Empty)));
         }
     }
 
