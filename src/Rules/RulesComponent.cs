@@ -130,9 +130,9 @@ namespace TrackIt.Core.BLL.Rules
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(objConditions);
-                    Marshal.ReleaseComObject(objActions);
-                    Marshal.ReleaseComObject(objRules);
+                    if (Marshal.IsComObject(objConditions)) Marshal.ReleaseComObject(objConditions);
+                    if (Marshal.IsComObject(objActions)) Marshal.ReleaseComObject(objActions);
+                    if (Marshal.IsComObject(objRules)) Marshal.ReleaseComObject(objRules);
                 }
             }
 
@@ -245,7 +245,7 @@ namespace TrackIt.Core.BLL.Rules
 
                     // A separate parameter collection is built and filled by name, so the new
                     // action does not hold the source action's Params object.
-                    IMData imD = (IMData)Activator.CreateInstance(Marshal.GetTypeFromCLSID(Guid.Parse("{3BCC0282-27D7-11D2-8A89-00104B2B7ABC}")));
+                    IMData imD = new NAMDATALib.MData();
 
                     IMData imData = (IMData)act.Params;
                     for (int j = 0; j < (int)imData.Count; j++)
