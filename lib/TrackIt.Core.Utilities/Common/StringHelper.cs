@@ -5,7 +5,7 @@ namespace TrackIt.Core.Utilities.Common
         /// <summary>
         /// The text as a quoted SQL string literal, with its quotes doubled.
         /// </summary>
-        public static string GetSafeString(string value)
+        public static string GetSafeString(this string value)
         {
             return "'" + (value ?? string.Empty).Replace("'", "''") + "'";
         }

@@ -14,6 +14,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory
     {
         private InventoryErrorCode(string code) : base(code) { }
 
+        /// <summary>
+        /// Error numbers the client-management server answers with (0 = no error).
+        /// </summary>
+        public const int Success = 0, BCMAccountDuplicateName = 16405, AccountDomainLengthLimitExceeded = 16406;
+
         [DefaultErrorMessage("The asset is not discovered yet.")]
         public static readonly InventoryErrorCode AssetIsNotDiscovered
         = new InventoryErrorCode("Business.Inventory.001");

@@ -4,14 +4,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
     using System.Collections.Generic;
     using System.Linq;
     using System.Security.Principal;
-    using TrackIt.Core.Utilities.Common.Events;
     using TrackIt.Core.Utilities.Common.Logging;
     using TrackIt.Core.BLL.Administration.Inventory.Bcm;
     using TrackIt.Core.DAL.BOM.Inventory;
     using TrackIt.Core.DAL.DataAccess;
-    using TrackIt.Core.DAL.Hmsso;
     using TrackIt.Framework.ErrorHandling;
-    using System.DirectoryServices.AccountManagement;
 
     /// <summary>
     /// Maps operating systems to agent rollout types and keeps the device groups and credentials of
@@ -478,9 +475,9 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                     // configuration. It reports error -1 instead.
                     return new WebResponse<Result<OperationResult>>() { errorCode = -1, ErrorMsg = "Incorrect configuration settings. Please contact Track-It administrator." };
                 }
-                // Null is returned when the configuration has no rollout accounts or none matches
+                // Nothing to unlink when the configuration has no rollout accounts or none matches
                 // this credential.
-                return null;
+                return new WebResponse<Result<OperationResult>>();
             }
             catch (Exception exception)
             {

@@ -1,7 +1,3 @@
-using TrackIt.Core.BLL.Constants;
-using TrackIt.Core.DAL.BOM.Administration.Services;
-using TrackIt.Core.DAL.Constants;
-
 namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
 {
     /// <summary>

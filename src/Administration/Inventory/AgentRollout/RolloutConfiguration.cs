@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery;
 using TrackIt.Core.BLL.Administration.Inventory.Bcm;
-using TrackIt.Core.DAL.Administration.Inventory;
 using TrackIt.Core.Utilities.Common.Logging;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout

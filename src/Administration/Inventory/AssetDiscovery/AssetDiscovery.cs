@@ -319,7 +319,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                                 Dictionary<string, string> additionalHeaders = new Dictionary<string, string>();
                                 // The session id from the call above must be sent as a header,
                                 // which is why the session is created first.
-                                additionalHeaders.Add("Session-Id", sessionModel.Result.id.session);
+                                additionalHeaders.Add("Session-Id", sessionModel.Result.session.id);
                                 var getResponse = objDiscoveryBase.SendWebRequest<Result<string>>(detailResource, WebRequestType.GET, body, null, isHeader, additionalHeaders);
                                 if (getResponse.Result != null && getResponse.Result.Values != null)
                                 {

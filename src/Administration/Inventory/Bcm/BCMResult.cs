@@ -148,58 +148,6 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
     }
 
     /// <summary>
-	/// ScannerConfiguration
-	/// </summary>
-    public class ScannerConfiguration
-    {
-        /// <summary>
-		/// Gets or sets the scanid.
-		/// </summary>
-		/// <value>The scanid.</value>
-        public int ScanId { get; set; }
-
-        /// <summary>
-        /// Gets or sets the confid.
-        /// </summary>
-        /// <value>
-        /// The confid.
-        /// </value>
-        public int ConfigurationId { get; set; }
-
-        /// <summary>
-        /// Gets or sets the target list identifier.
-        /// </summary>
-        /// <value>
-        /// The target list identifier.
-        /// </value>
-        public int TargetListId { get; set; }
-
-        /// <summary>
-        /// Gets or sets the target lists.
-        /// </summary>
-        /// <value>
-        /// The target list.
-        /// </value>
-        public List<TargetListMember> TargetLists { get; set; }
-
-        /// <summary>
-        /// Gets or sets the configured protocols.
-        /// </summary>
-        /// <value>
-        /// The configured protocols.
-        /// </value>
-        public List<ScanConfigurationProtocol> ConfiguredProtocols { get; set; }
-
-        /// <summary>
-        /// Gets or sets the discovery schedule.
-        /// </summary>
-        /// <value>
-        /// The discovery schedule.
-        /// </value>
-        public DiscoverySchedule DiscoverySchedule { get; set; }
-    }
-
-    /// <summary>
 	/// Member
 	/// </summary>
     public class Member

@@ -58,7 +58,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
         /// <param name="jsonSettings">The json settings.</param>
         /// <returns></returns>
         /// <exception cref="System.ArgumentOutOfRangeException"></exception>
-        public WebResponse<T> SendWebRequest<T>(string url, WebRequestType type, string paramAsJson = "", JsonSerializerSettings jsonSettings = null, bool requiredCustomHeader = false, Dictionary<string, string> customHeaderValue = null)
+        public WebResponse<T> SendWebRequest<T>(string url, WebRequestType type = WebRequestType.GET, string paramAsJson = "", JsonSerializerSettings jsonSettings = null, bool requiredCustomHeader = false, Dictionary<string, string> customHeaderValue = null)
         {
             Log.Debug($"Sending BCM request, URL: '{url}'...");
 

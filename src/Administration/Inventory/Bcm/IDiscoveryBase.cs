@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using TrackIt.Core.BLL.Administration.WorkFlowEngine.Constants;
 using TrackIt.Core.DAL.BOM.Inventory;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
@@ -15,7 +14,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
         
         Language APILanguage { get; }
 
-        WebResponse<T> SendWebRequest<T>(string url, WebRequestType type, string paramAsJson = "",
+        WebResponse<T> SendWebRequest<T>(string url, WebRequestType type = WebRequestType.GET, string paramAsJson = "",
                                                     JsonSerializerSettings jsonSettings = null, bool requiredCustomHeader = false, Dictionary<string, string> customHeaderValue = null);
     }
 }

@@ -1,12 +1,8 @@
-using TrackIt.Core.BLL.Administration.Assets;
 using TrackIt.Core.DAL.BOM.Inventory;
-using TrackIt.Core.Utilities.Common.Assets;
 using TrackIt.Core.Utilities.Common.Logging;
-using TrackIt.Executables.ServiceManagement.Core.ConsoleValidation;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.ImportInventory
 {
-    using TrackIt.Core.DAL.Command.Administration.Inventory;
 
     /// <summary>
     ///		Represents the import asset device os info.

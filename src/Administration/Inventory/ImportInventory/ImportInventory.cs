@@ -11,14 +11,10 @@ using NAMDATALib;
 using TrackIt.Core.BLL.Administration.Inventory.Bcm;
 using TrackIt.Core.DAL.BOM.Inventory;
 using TrackIt.Core.DAL.DataAccess;
-using TrackIt.Core.DAL.DataAccess.Data;
-using TrackIt.Core.DAL.DataAccess.SqlBuilder;
 using TrackIt.Core.Utilities.Common;
 using TrackIt.Core.Utilities.Common.Logging;
 using System.Net.Http;
-using TrackIt.Framework.ResourceManager;
 using Tuple = System.Tuple;
-using NAMWORKLib;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.ImportInventory
 {
