@@ -1,10 +1,15 @@
 using System;
 using System.IO;
+using TrackIt.Core.BLL.Administration.Inventory;
+using TrackIt.Core.BLL.Administration.Inventory.Bcm;
+using TrackIt.Core.BLL.Administration.Inventory.ImportInventory;
 using TrackIt.Core.BLL.Application;
 using TrackIt.Core.BLL.DashboardState;
 using TrackIt.Core.DAL.BOM.Application;
 using TrackIt.Core.DAL.BOM.Dashboard;
+using TrackIt.Core.DAL.BOM.Inventory;
 using TrackIt.Core.DAL.DataAccess;
+using TrackIt.Stubs.Bcm;
 using TrackIt.Stubs.SqlServer;
 
 namespace TrackIt.Example
@@ -51,6 +56,27 @@ namespace TrackIt.Example
                     UserSequence = context.CurrentUser.Sequence, GroupSequence = context.CurrentGroup.Sequence, State = "{\"widgets\":[\"my incidents\"]}"
                 });
                 Console.WriteLine("Saved dashboard: {0}", dashboards.GetDashboardState(context.CurrentUser.Sequence, context.CurrentGroup.Sequence).State);
+            }
+
+            // Inventory: the client-management server's stand-in on 127.0.0.1, its device types
+            // imported as asset types.
+            using (var server = new BcmServer("admin", "secret"))
+            {
+                server.Start();
+                server.State.AddEnumMember("DeviceType", "Laptop", "Portable computers");
+                server.State.AddEnumMember("DeviceType", "Server", "Servers");
+                var discovery = new DiscoveryBase(new WebAPIConfiguration
+                {
+                    URL = server.Host, Port = server.Port.ToString(), SSLRequired = false, UserName = "admin", Password = "secret"
+                }, "English");
+                using (var import = new ImportInventory(discovery, context))
+                    import.ImportBCMAssetTypes();
+                using (var inventory = new Inventory(context))
+                {
+                    Console.WriteLine("Asset types:");
+                    foreach (var type in inventory.GetTIAssetTypes(false))
+                        Console.WriteLine("  {0} {1} ({2})", type.Id, type.Type, type.Description);
+                }
             }
         }
     }

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using TrackIt.Core.BLL.Administration.Inventory;
 using TrackIt.Core.BLL.Administration.Inventory.Bcm;
 using TrackIt.Core.DAL.BOM.Inventory;
+using TrackIt.Stubs.Bcm;
 using Xunit;
 
 namespace TrackIt.Core.BLL.Tests.Inventory
@@ -23,6 +24,14 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.Equal("Track-It!", groups.Result.Values.Single().name);
                 Assert.Null(groups.ErrorMsg);
                 Assert.NotNull(discovery.SendWebRequest<JObject>("objects?class=_DB_OBJECTTYPCLASS_BASIC_").Result);
+
+                // Dates come as UTC text; the epoch stands for never.
+                var scanner = server.State.Devices.Single().Id;
+                server.State.Scans.Add(new BcmScan { Id = server.State.NewId(), ScannerId = scanner, CreateDate = new DateTime(2024, 3, 1, 8, 30, 0) });
+                var scan = discovery.SendWebRequest<Result<List<AttrsResult>>>($"discovery/device/{scanner}/scans", WebRequestType.GET, "",
+                    new JsonSerializerSettings { ContractResolver = new DynamicChangePropertyName("scans") }).Result.Values.Single();
+                Assert.Equal(new DateTime(2024, 3, 1, 8, 30, 0, DateTimeKind.Utc), scan.createDate.ToUniversalTime());
+                Assert.Equal(new DateTime(1970, 1, 1), scan.updateDate);
 
                 // A fault comes back as the server's text in the caller's language.
                 server.State.SetErrorText(16402, "Objeto no encontrado.", "Espanol");
