@@ -140,9 +140,9 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
                 var reverseConditionItems = conditionItems.AsEnumerable().Reverse();
 
                 // Undoes the shift made when writing: each condition takes the join of the item
-                // before it, and the first one gets an empty join.
+                // before it, and the first one gets opLast.
                 return conditionItems.Select(s =>
-                    $"{reverseConditionItems.SkipWhile(x => x != s).Skip(1).FirstOrDefault()?.joinOperator}" + strSeparator +
+                    $"{reverseConditionItems.SkipWhile(x => x != s).Skip(1).FirstOrDefault()?.joinOperator ?? (int)LogicalOpEnum.opLast}" + strSeparator +
                     $"{s.fieldExpression}" + strSeparator +
                     $"{s.compOperator}" + strSeparator +
                     $"{s.value}");

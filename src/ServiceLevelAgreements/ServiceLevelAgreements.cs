@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TrackIt.Core.DAL.BOM.Accelerators;
-using TrackIt.Core.DAL.BOM.Extensions;
+using TrackIt.Core.DAL.BOM;
 using TrackIt.Core.DAL.BOM.SLA;
 using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Core.Utilities.Common;
@@ -56,7 +56,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
         public ServiceLevelAgreement CopyServiceLevelAgreement(int id, string newName)
         {
             // Clones the stored agreement and persists the clone under the new name, passing the
-            // source id as the COLSEQVALB4COPY option.
+            // source id as the COLSEQVALB4COPY parameter.
             var sla = GetServiceLevelAgreement(id).Clone();
             sla.Name = newName;
             sla.PersisterSettings.ConvertDateTimeToServer = false;   // Prevent the backend from changing the date
@@ -65,7 +65,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
                 Tuple.Create("COLSEQVALB4COPY", (object)id)
             }.ToMData();
 
-            return PersistServiceLevelAgreement(sla, vOptions: vOptions);
+            return PersistServiceLevelAgreement(sla, vOptions);
         }
 
         public ServiceLevelAgreement PersistServiceLevelAgreement(ServiceLevelAgreement serviceLevelAgreement, MData vParams = null, MData vOptions = null)

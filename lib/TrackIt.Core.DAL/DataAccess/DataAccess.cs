@@ -277,13 +277,13 @@ namespace TrackIt.Core.DAL.DataAccess
         }
 
         /// <summary>
-        /// Saves the record: a new one (Id 0) is inserted with the next sequence, an existing one
-        /// updated. The merge object's column values are saved over the record's. Returns the saved
-        /// record read back.
+        /// Saves the record: a new one (Id 0) or a copy (COLSEQVALB4COPY) is inserted with the next
+        /// sequence, an existing one updated. The merge object's column values are saved over the
+        /// record's. Returns the saved record read back.
         /// </summary>
         public T PersistObject<T>(T obj, MData vParams = null, MData vOptions = null, DataObject mergeDataObject = null) where T : BOMObject
         {
-            var sequence = this.KeyOf(obj);
+            var sequence = CopySource(vParams) != null ? 0 : this.KeyOf(obj);
             if (sequence == 0)
                 sequence = this.Insert(obj, mergeDataObject, vParams);
             else if (this.Update(obj, mergeDataObject) == 0)
@@ -341,6 +341,7 @@ namespace TrackIt.Core.DAL.DataAccess
             this.Db.ExecuteNonQuery(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", mapping.Table,
                 string.Join(", ", names.Select(Quote)), string.Join(", ", names.Select((n, i) => "?P" + i))),
                 names.Select((n, i) => new { n, i }).ToDictionary(x => "P" + x.i, x => values[x.n]));
+            this.CopyLinkedRecords(mapping.Module, vParams, sequence);
             return sequence;
         }
 
