@@ -3,6 +3,7 @@
 -- stand-in (stubs/SqlServer). Each area keeps its own section; module sequences in use:
 --   5 location, 10 requestor, 11 department, 13 groups, 18 technician, 24 incident,
 --   27 work order, 171-173 service level agreements, milestones, priority hierarchies,
+--   174 decision support schedules (no table yet),
 --   901-904 user data, user sessions, barcode devices, dashboards.
 
 -- Metadata ----------------------------------------------------------------------------------
@@ -82,3 +83,8 @@ INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (172, 6
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (173, 1, 'SEQUENCE', 'Sequence');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (173, 2, 'GROUPID', 'Group');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (173, 3, 'RULES', 'Rules');
+
+-- Service management: the services the infrastructure service hosts (it registers them when it starts) and their jobs --
+CREATE TABLE SMSYSSERVICES (NAME VARCHAR(128) PRIMARY KEY, TYPENAME VARCHAR(256), CRONEXPRESSION VARCHAR(64), SCHEDULETYPE INTEGER);
+CREATE TABLE SMSYSSERVICEJOBS (ID VARCHAR(160) PRIMARY KEY, TYPENAME VARCHAR(256), CRON VARCHAR(64), ARGS TEXT, CUSTOMFIELDS TEXT,
+    STARTDATE DATETIME, NEXTEXECUTION DATETIME, CREATEDAT DATETIME, LASTEXECUTION DATETIME, STATE VARCHAR(32));

@@ -49,14 +49,50 @@ namespace TrackIt.Core.DAL.BOM.Common.ScheduledTasks
     }
 
     /// <summary>
-    /// A recurring task's schedule.
+    /// The kind of task a schedule starts; a configured service names the kind it runs.
     /// </summary>
-    public class Schedule
+    public enum ScheduleType
+    {
+        None = 0,
+        DecisionSupport = 1
+    }
+
+    /// <summary>
+    /// A recurring task's schedule; the schedule of each kind of task is a record of its own module.
+    /// </summary>
+    [Serializable]
+    public class Schedule : BOMObject
     {
         public Recurrence Recurrence { get; set; } = new Recurrence();
 
         public DateTime? StartDate { get; set; }
 
         public DateTime? LastTaskExecutionDate { get; set; }
+
+        public FrequencyType Frequency => this.Recurrence.Frequency;
+
+        public virtual ScheduleType ScheduleType => ScheduleType.None;
+    }
+
+    /// <summary>
+    /// The schedule of the decision support task (module 174).
+    /// </summary>
+    [Serializable]
+    public class DecisionSupportSchedule : Schedule
+    {
+        public static int ModuleSequence => 174;
+
+        public override ScheduleType ScheduleType => ScheduleType.DecisionSupport;
+    }
+
+    public static class ScheduleFactory
+    {
+        /// <summary>
+        /// A new schedule of the module's kind, or null for a module that holds no schedules.
+        /// </summary>
+        public static Schedule GetSchedule(int scheduleModuleSequence)
+        {
+            return scheduleModuleSequence == DecisionSupportSchedule.ModuleSequence ? new DecisionSupportSchedule() : null;
+        }
     }
 }
