@@ -203,8 +203,6 @@ namespace TrackIt.Core.BLL.Solutions
 
         private static string[] SeprateInput(string search)
         {
-            // Doubles single quotes so they survive inside a quoted SQL literal.
-            search = search.Replace("'", "''");
             string text;
             List<string> ls = new List<string>();
             int indexOfQoute, indexOfCloseQoute;
@@ -273,7 +271,7 @@ namespace TrackIt.Core.BLL.Solutions
                     TopicSequence = Convert.ToInt32(reader[4]),
                     CategoryName = Convert.ToString(reader[5]),
                     InActive = Convert.ToBoolean(reader[6]),
-                    IsPrivate = Convert.ToBoolean(reader[7]),
+                    IsPrivate = !Convert.ToBoolean(reader[7]),
                     Rating = Convert.ToInt32(reader[8]),
                     CommentCount = Convert.ToDouble(Convert.ToString(reader[9])),
                     RelevanceCount = Convert.ToInt32(reader[10]),
