@@ -120,6 +120,7 @@ namespace NAMMETADATALib
                 loadedGroups.Add(new MGroup(Number(row, 0), Text(row, 1))));
             this.Query("SELECT \"_GROUP_\", \"_MEMBER_\" FROM _GROUPDET_ ORDER BY \"_GROUP_\", \"_MEMBER_\"", row =>
                 ((MGroup)loadedGroups.GetGroupBySequence(Number(row, 0)))?.Members.Add(Number(row, 1)));
+            this.LoadHiddenFields(loadedGroups);
             this.users = loadedUsers;
             this.groups = loadedGroups;
         }

@@ -164,7 +164,7 @@ namespace TrackIt.Core.BLL.Popups
         {
             var workGroupResult = new StringBuilder();
             NAMLOGICLib.IMLogicDriver monitoredFetch = new NAMLOGICLib.MLogicDriverClass();
-            NAMDATALib.IMData modData = (NAMDATALib.MData)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3BCC0282-27D7-11D2-8A89-00104B2B7ABC")));
+            NAMDATALib.IMData modData = new NAMDATALib.MData();
             NAMDATALib.IMData ciSequence = null;
             try
             {
@@ -188,10 +188,10 @@ namespace TrackIt.Core.BLL.Popups
                     }
                     else
                     {
-                        ciSequence = (NAMDATALib.MData)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3BCC0282-27D7-11D2-8A89-00104B2B7ABC")));
+                        ciSequence = new NAMDATALib.MData();
                         var objModCI = (NAMMETADATALib.IMModule)((NAMMETADATALib.IMModules)ApplicationContext.MetaData.Modules).GetModuleBySequence((int)ModuleTables.CI);
                         var objFieldCI = (objModCI.Fields as NAMMETADATALib.IMFields).GetFieldBySequence((int)CIModuleFields.Name) as NAMMETADATALib.IMField;
-                        criteria = $"\"{objFieldCI.name}\" = {ciValue}";
+                        criteria = $"\"{objFieldCI.name}\" = {TrackIt.Core.Utilities.Common.StringHelper.GetSafeString(ciValue)}";
                         monitoredFetch.Fetch(ApplicationContext.MerlinConnection, ciSequence, objModCI, null, criteria, null, null);
                         if (ciSequence != null && Convert.ToInt32(ciSequence.Count) > 0)
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TrackIt.Core.DAL.DataAccess
 {
@@ -57,6 +58,15 @@ namespace TrackIt.Core.DAL.DataAccess
             DataAccess.ExecuteSqlQuery(this.applicationContext, "SELECT ENABLED FROM NAMSYSOPTIONS WHERE NAME = ?NAME",
                 new Dictionary<string, object> { { "NAME", name } }, row => { enabled = !row.IsDBNull(0) && Convert.ToInt32(row.GetValue(0)) != 0; return true; });
             return enabled;
+        }
+
+        /// <summary>
+        /// Whether the module is left out of this installation: listed in the option
+        /// "ExcludedModules" (comma-separated module sequences).
+        /// </summary>
+        public bool isModuleExcluded(int moduleSequence)
+        {
+            return this.getOptionValue("ExcludedModules").Split(',').Any(s => s.Trim() == moduleSequence.ToString());
         }
 
         /// <summary>
