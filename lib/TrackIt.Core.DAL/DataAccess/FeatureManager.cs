@@ -53,7 +53,7 @@ namespace TrackIt.Core.DAL.DataAccess
         /// </summary>
         public bool isModuleExcluded(int moduleSequence)
         {
-            return this.getOptionValue("ExcludedModules").Split(',').Contains(moduleSequence.ToString());
+            return this.getOptionValue("ExcludedModules").Split(',').Any(s => s.Trim() == moduleSequence.ToString());
         }
 
         /// <summary>
