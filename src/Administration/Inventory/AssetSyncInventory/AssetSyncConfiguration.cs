@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TrackIt.Core.Utilities.Common;
-using TrackIt.Core.Utilities.Common.Exceptions.ErrorDetails;
 using System.Xml.Serialization;
 using TrackIt.Core.Utilities;
 using Newtonsoft.Json;

@@ -44,11 +44,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
         /// </summary>
         private IList<Vendor> Vendors => _vendors ?? (_vendors = GetVendors());
 
-        public AssetSyncInventory(DataAccess.ApplicationContext applicationContext) : base(applicationContext)
+        public AssetSyncInventory(ApplicationContext applicationContext) : base(applicationContext)
         {
         }
 
-        public AssetSyncInventory(IDiscoveryBase discovery, DataAccess.ApplicationContext applicationContext) : base(applicationContext)
+        public AssetSyncInventory(IDiscoveryBase discovery, ApplicationContext applicationContext) : base(applicationContext)
         {
             _discovery = discovery;
         }
@@ -276,7 +276,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
 
                                         foreach (var assetRolloutType in AgentRollout.AgentRollout.GetRolloutType(deviceInfo.OperatingSystemName))
                                         {
-                                            var rolloutGroup = autoInstallDeviceGroups.FirstOrDefault(x => x.Key == assetRolloutType);
+                                            var rolloutGroup = autoInstallDeviceGroups?.FirstOrDefault(x => x.Key == assetRolloutType) ?? default(KeyValuePair<AgentRolloutType, DeviceGroupAttr>);
 
                                             // A miss in FirstOrDefault yields
                                             // default(KeyValuePair). Comparing against it means no
@@ -410,7 +410,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
                 // InventoryLastSyncFrom is a whole number of days added to the cutoff. A value of
                 // -2 moves the cutoff two days earlier and widens the delta. A non-integer value
                 // makes int.Parse throw, which aborts the sync.
-                var filterLastSyncDate = string.IsNullOrEmpty(lastSyncFrom) ? lastSyncDate : lastSyncDate.AddDays(int.Parse(lastSyncFrom));
+                var filterLastSyncDate = string.IsNullOrEmpty(lastSyncFrom) || lastSyncDate == DateTime.MinValue ? lastSyncDate : lastSyncDate.AddDays(int.Parse(lastSyncFrom));
 
                 Log.Info($"{deviceInfos?.DeviceInformations?.Count ?? 0} devices found.");
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using TrackIt.Core.BLL.Administration.Inventory.ImportInventory;
 using TrackIt.Core.DAL;
-using TrackIt.Executables.ServiceManagement.Core.Helper;
 using TrackIt.Framework.ErrorHandling;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
