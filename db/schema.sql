@@ -16,6 +16,8 @@
 --   901-904 user data, user sessions, barcode devices, dashboards.
 --   941-942 solutions, solution details, 943 configuration items, 944-945 popup views of
 --   services and of CI category authors (sub-query views only, no module rows).
+--   13 groups, 18 users, -20 holidays, 951-954 web staff accounts, translations, languages,
+--   system properties as records (244 templates also serve as form templates).
 
 -- Metadata ----------------------------------------------------------------------------------
 CREATE TABLE NAMSYSMODULES (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(64), DISPLAYNAME VARCHAR(128), TABLENAME VARCHAR(128));
@@ -422,3 +424,51 @@ CREATE TABLE _CI_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(128));
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (943, 'CI', 'Configuration Items', '_CI_');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 1, 'SEQUENCE', 'Sequence');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 2, 'NAME', 'Name');
+
+-- Configuration: web staff accounts, mailboxes, services, translations, form templates' groups, --
+-- category tree, groups and users, holidays, system properties as records ----------------------
+CREATE TABLE NAMSYSCSCONFIG (SEQUENCE INTEGER PRIMARY KEY, COMPANY_NAME VARCHAR(128), WEBSTAFFID VARCHAR(64), WEBSTAFFPWD VARCHAR(128),
+    WEBGROUPID VARCHAR(64), ISPASSWORDREQ INTEGER DEFAULT 0);
+-- The mailboxes the mail monitor of a server (BRSERVER) reads.
+CREATE TABLE MAILBOXINFO (SEQUENCE INTEGER PRIMARY KEY, BRSERVER VARCHAR(128), MAILBOXTYPE INTEGER DEFAULT 0, MAILSERVER VARCHAR(128),
+    SSL INTEGER DEFAULT 0, PORT INTEGER DEFAULT 0, TRACE INTEGER DEFAULT 0, ACTIVE INTEGER DEFAULT 0, USERID VARCHAR(128), PASSWORD VARCHAR(128));
+-- The program's Windows services by server; SERVICETYPE as Administration.ServiceType (1 job, 2 mail, 6 service management).
+CREATE TABLE NAMSYSSERVERS (SERVER_NAME VARCHAR(128), SERVICENAME VARCHAR(128), SERVICETYPE INTEGER);
+CREATE TABLE NAMSYSLANGUAGES (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(64), CULTURE VARCHAR(16));
+-- Messages translated into a language; MSGTYPE 1 UI messages, 2 error messages, 3 transaction names.
+CREATE TABLE NAMSYSTRANSLATIONS (SEQUENCE INTEGER PRIMARY KEY, MSGID INTEGER, MSGTYPE INTEGER, LANGID INTEGER, TEXT TEXT);
+-- The groups that may use a template that is not for all groups.
+CREATE TABLE TEMPLATEACCESS (TEMPLATESEQ INTEGER NOT NULL, GROUPSEQ INTEGER NOT NULL);
+ALTER TABLE _TEMPLATE_ ADD COLUMN ALLGROUP INTEGER DEFAULT 1;
+ALTER TABLE _CATEGORY_ ADD COLUMN PARENT INTEGER;
+ALTER TABLE _CATEGORY_ ADD COLUMN "_INACTIVE_:" INTEGER DEFAULT 0;
+-- The name the category path query reads the category tree by.
+CREATE VIEW _CATEGORIES_ AS SELECT SEQUENCE, NAME, PARENT FROM _CATEGORY_;
+-- The name the purchase settings read the order numbers by.
+CREATE VIEW _PO_ AS SELECT SEQUENCE, PONUMBER AS PONUM FROM PURCHASE_ORDER;
+ALTER TABLE _GROUPS_ ADD COLUMN "_INACTIVE_:" INTEGER DEFAULT 0;
+-- The form a popup tab opens its records in.
+ALTER TABLE NAMSYSTABS ADD COLUMN LAUNCHFORMSEQ INTEGER;
+-- Holidays: a fixed date (ONDATE), or with ISRULE = 1 the WEEKNUM-th (0 last) WEEKDAY (1 Sunday) of MONTH (0 every month).
+CREATE TABLE HOLIDAYS (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(128), LENGTH INTEGER DEFAULT 1, ONDATE DATETIME, WEEKNUM INTEGER,
+    WEEKDAY INTEGER, MONTH INTEGER, ISRULE INTEGER DEFAULT 0, YEARLY INTEGER DEFAULT 0);
+INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (13, 'GROUPS', 'Groups', '_GROUPS_'), (18, 'TECHNICIAN', 'Technicians', '_PERSONNEL_'),
+    (-20, 'HOLIDAYS', 'Holidays', 'HOLIDAYS'), (951, 'CSCONFIG', 'Web Staff Accounts', 'NAMSYSCSCONFIG'), (952, 'TRANSLATIONS', 'Translations', 'NAMSYSTRANSLATIONS'),
+    (953, 'LANGUAGES', 'Languages', 'NAMSYSLANGUAGES'), (954, 'SYSPROPERTIES', 'System Properties', 'NAMSYSPROPERTIES');
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (13, 1, 'SEQUENCE', 'Sequence'), (13, 4, 'CODE', 'Group Name'), (13, 9, '_INACTIVE_:', 'Inactive'),
+    (18, 1, 'SEQUENCE', 'Sequence'), (18, 2, 'CODE', 'Login ID'), (18, 3, '_INACTIVE_:', 'Inactive'),
+    (-20, 1, 'SEQUENCE', 'Sequence'), (-20, 2, 'NAME', 'Holiday'), (-20, 3, 'LENGTH', 'Length'), (-20, 4, 'ONDATE', 'Date'), (-20, 5, 'WEEKNUM', 'Week'),
+    (-20, 6, 'WEEKDAY', 'Weekday'), (-20, 7, 'MONTH', 'Month'), (-20, 8, 'ISRULE', 'Rule'), (-20, 9, 'YEARLY', 'Yearly'),
+    (244, 7, 'ALLGROUP', 'All Groups'), (248, 3, 'PARENT', 'Parent'), (248, 4, '_INACTIVE_:', 'Inactive'),
+    (951, 1, 'SEQUENCE', 'Sequence'), (951, 2, 'COMPANY_NAME', 'Company Name'), (951, 3, 'WEBSTAFFID', 'Web Staff ID'), (951, 4, 'WEBSTAFFPWD', 'Web Staff Password'),
+    (951, 5, 'WEBGROUPID', 'Web Group'), (951, 6, 'ISPASSWORDREQ', 'Password Required'),
+    (952, 1, 'SEQUENCE', 'Sequence'), (952, 2, 'MSGID', 'Message ID'), (952, 3, 'MSGTYPE', 'Message Type'), (952, 4, 'LANGID', 'Language'), (952, 5, 'TEXT', 'Text'),
+    (953, 1, 'SEQUENCE', 'Sequence'), (953, 2, 'NAME', 'Name'), (953, 3, 'CULTURE', 'Culture'),
+    (954, 1, 'SEQUENCE', 'Sequence'), (954, 2, 'NAME', 'Name'), (954, 3, 'VALUE', 'Value');
+INSERT INTO NAMSYSLANGUAGES (SEQUENCE, NAME, CULTURE) VALUES (1, 'English', 'en-US');
+-- The words of the holiday rules: ordinals, weekdays, months and the word joining the month.
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (1970, 0, 'First'), (1971, 0, 'Second'), (3920, 0, 'Third'), (3921, 0, 'Fourth'), (3922, 0, 'Fifth'),
+    (1974, 0, 'Last'), (1982, 0, 'Sunday'), (1976, 0, 'Monday'), (1977, 0, 'Tuesday'), (1978, 0, 'Wednesday'), (1979, 0, 'Thursday'),
+    (1980, 0, 'Friday'), (1981, 0, 'Saturday'), (1987, 0, 'of'), (3923, 0, 'every month'), (1366, 0, 'January'), (1367, 0, 'February'),
+    (1368, 0, 'March'), (1369, 0, 'April'), (1370, 0, 'May'), (1371, 0, 'June'), (1372, 0, 'July'), (1373, 0, 'August'),
+    (1374, 0, 'September'), (1375, 0, 'October'), (1376, 0, 'November'), (1377, 0, 'December');

@@ -16,24 +16,59 @@ namespace MGCResManager
     }
 
     /// <summary>
-    /// Resource strings by id and store, read from NAMSYSRESOURCES (ID, TYPE, TEXT).
+    /// The kinds of message that are translated (NAMSYSTRANSLATIONS.MSGTYPE).
+    /// </summary>
+    public enum enumResourceType
+    {
+        enumUIMessage = 1,
+        enumErrorMessage = 2,
+        enumTransactionName = 3
+    }
+
+    /// <summary>
+    /// Resource strings by id and store, read from NAMSYSRESOURCES (ID, TYPE, TEXT); the UI
+    /// messages translated into the user's language (NAMSYSTRANSLATIONS of the language whose
+    /// CULTURE it is) replace the SQL texts of the same id.
     /// </summary>
     public class ResManager
     {
-        private readonly Dictionary<Tuple<int, int>, string> strings = new Dictionary<Tuple<int, int>, string>();
+        private Dictionary<Tuple<int, int>, string> strings = new Dictionary<Tuple<int, int>, string>();
+        private readonly string connectionString;
+        private readonly string language;
 
         public ResManager()
         {
         }
 
-        public ResManager(string connectionString)
+        public ResManager(string connectionString, string language = null)
         {
-            using (var db = new DBManager(connectionString))
-            using (var reader = db.ExecuteReader("SELECT ID, TYPE, TEXT FROM NAMSYSRESOURCES"))
+            this.connectionString = connectionString;
+            this.language = language;
+            this.Load();
+        }
+
+        /// <summary>
+        /// Reads the strings again (a translation was saved).
+        /// </summary>
+        public void Load()
+        {
+            var loaded = new Dictionary<Tuple<int, int>, string>();
+            using (var db = new DBManager(this.connectionString))
             {
-                while (reader.Read())
-                    this.strings[Tuple.Create(Convert.ToInt32(reader.GetValue(0)), Convert.ToInt32(reader.GetValue(1)))] = Convert.ToString(reader.GetValue(2));
+                using (var reader = db.ExecuteReader("SELECT ID, TYPE, TEXT FROM NAMSYSRESOURCES"))
+                {
+                    while (reader.Read())
+                        loaded[Tuple.Create(Convert.ToInt32(reader.GetValue(0)), Convert.ToInt32(reader.GetValue(1)))] = Convert.ToString(reader.GetValue(2));
+                }
+
+                using (var reader = db.ExecuteReader("SELECT T.MSGID, T.TEXT FROM NAMSYSTRANSLATIONS T JOIN NAMSYSLANGUAGES L ON L.SEQUENCE = T.LANGID WHERE L.CULTURE = ?CULTURE AND T.MSGTYPE = ?MSGTYPE",
+                    new Dictionary<string, object> { { "CULTURE", this.language }, { "MSGTYPE", (int)enumResourceType.enumUIMessage } }))
+                {
+                    while (reader.Read())
+                        loaded[Tuple.Create(Convert.ToInt32(reader.GetValue(0)), (int)MsgDataType.SQLText)] = Convert.ToString(reader.GetValue(1));
+                }
             }
+            this.strings = loaded;
         }
 
         /// <summary>

@@ -47,9 +47,15 @@ namespace NAMMETADATALib
         public IMGroups Groups => this.groups;
         public IMUsers Users => this.users;
 
+        /// <summary>
+        /// Raised after a change was synced, for what the metadata does not hold (resources).
+        /// </summary>
+        public event Action<string, string, string> Changed;
+
         public void SyncChanges(string action, string category, string param)
         {
             this.Refresh(action, category, param);
+            this.Changed?.Invoke(action, category, param);
         }
 
         public void Refresh(string action, string category, string param)

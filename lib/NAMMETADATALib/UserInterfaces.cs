@@ -112,27 +112,28 @@ namespace NAMMETADATALib
 
         public IMTab GetPopupTabFor(int moduleSequence, int groupSequence)
         {
-            var popupTabs = ((MUserInterfaces)this.UserInterfaces).PopupTabs.Where(t => t.Module?.Sequence == moduleSequence).ToList();
+            var popupTabs = ((MUserInterfaces)this.UserInterfaces).PopupTabList.Where(t => t.Module?.Sequence == moduleSequence).ToList();
             return popupTabs.FirstOrDefault(t => t.GroupSequence == groupSequence) ?? popupTabs.FirstOrDefault(t => t.GroupSequence == 0);
         }
 
         private MUserInterfaces LoadUserInterfaces()
         {
-            var loaded = new MUserInterfaces();
+            var loaded = new MUserInterfaces { Metadata = this };
             var forms = new Dictionary<int, MForm>();
             var tabs = new Dictionary<int, MTab>();
-            this.Query("SELECT SEQUENCE FROM NAMSYSFORMS ORDER BY SEQUENCE", row =>
+            this.Query("SELECT SEQUENCE, MODULESEQ FROM NAMSYSFORMS ORDER BY SEQUENCE", row =>
             {
-                var form = new MForm(Number(row, 0));
+                var form = new MForm(Number(row, 0)) { Module = this.Modules.GetModuleBySequence(Number(row, 1)) };
                 forms[form.Sequence] = form;
                 loaded.FormList.Add(form);
             });
-            this.Query("SELECT SEQUENCE, MODULESEQ, FORMSEQ, GROUPSEQ, DISPLAYNAME, NUMROWS, POPUPWIDTH, ISASCENDING FROM NAMSYSTABS ORDER BY SEQUENCE", row =>
+            this.Query("SELECT SEQUENCE, MODULESEQ, FORMSEQ, GROUPSEQ, DISPLAYNAME, NUMROWS, POPUPWIDTH, ISASCENDING, LAUNCHFORMSEQ FROM NAMSYSTABS ORDER BY SEQUENCE", row =>
             {
                 var tab = new MTab(Number(row, 0), this.Modules.GetModuleBySequence(Number(row, 1)), Number(row, 3), Text(row, 4), Number(row, 5), Number(row, 6), Number(row, 7));
+                tab.LaunchForm = forms.TryGetValue(Number(row, 8), out var launchForm) ? launchForm : null;
                 tabs[tab.Sequence] = tab;
                 if (row.IsDBNull(2))
-                    loaded.PopupTabs.Add(tab);
+                    loaded.PopupTabList.Add(tab);
                 else if (forms.TryGetValue(Number(row, 2), out var form))
                     form.TabList.Add(tab);
             });
@@ -164,7 +165,7 @@ namespace NAMMETADATALib
     public partial class MUserInterfaces : IMUserInterfaces
     {
         internal readonly MForms FormList = new MForms();
-        internal readonly List<MTab> PopupTabs = new List<MTab>();
+        internal readonly List<MTab> PopupTabList = new List<MTab>();
 
         public IMForms Forms => this.FormList;
     }

@@ -3,44 +3,11 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.Linq;
 using System.Resources;
-using TrackIt.Core.BLL.Account.Employees;
-using TrackIt.Core.BLL.Account.Offices;
 using TrackIt.Core.BLL.Administration;
-using TrackIt.Core.BLL.Analysis;
-using TrackIt.Core.BLL.Analysis.Analyzers;
-using TrackIt.Core.BLL.Analysis.Parsers;
-using TrackIt.Core.BLL.Analysis.PerformanceCounters;
-using TrackIt.Core.BLL.Attachments;
-using TrackIt.Core.BLL.Calendar;
 using TrackIt.Core.BLL.Common;
-using TrackIt.Core.BLL.Data;
-using TrackIt.Core.BLL.Interfaces;
-using TrackIt.Core.BLL.Interfaces.ObjectModels;
-using TrackIt.Core.BLL.Interfaces.Repositories.ServiceCenter;
-using TrackIt.Core.BLL.Interfaces.Repositories.Watch;
-using TrackIt.Core.BLL.Interfaces.Repositories.WorkCenter;
-using TrackIt.Core.BLL.Interfaces.SLA;
-using TrackIt.Core.BLL.Interfaces.Views;
-using TrackIt.Core.BLL.Interfaces.Watch;
-using TrackIt.Core.BLL.Interfaces.WorkCenter;
-using TrackIt.Core.BLL.Logging;
-using TrackIt.Core.BLL.Mail;
-using TrackIt.Core.BLL.Objects;
-using TrackIt.Core.BLL.Objects.ObjectModels;
-using TrackIt.Core.BLL.Queue;
 using TrackIt.Core.BLL.Reporting;
-using TrackIt.Core.BLL.Report.Queries;
-using TrackIt.Core.BLL.ScriptManagement;
-using TrackIt.Core.BLL.SLA;
-using TrackIt.Core.BLL.Watch;
-using TrackIt.Core.BLL.WorkCenter;
 using TrackIt.Core.Configuration;
-using TrackIt.Core.DAL.Account.Msds;
-using TrackIt.Core.DAL.Assets;
 using TrackIt.Core.DAL.DataAccess;
-using TrackIt.Core.DAL.Folders.FilterBLL;
-using TrackIt.Core.DAL.Folders.FilterBLL.PageType;
-using TrackIt.Core.DAL.Knowledgebases;
 using StringHelper = TrackIt.Core.Utilities.Common.StringHelper;
 
 namespace TrackIt.Core.BLL.Configuration
@@ -55,7 +22,7 @@ namespace TrackIt.Core.BLL.Configuration
         public bool PersistIASettings(dynamic jsonSysPropertyConfigInfo)
         {
             // get sysprop fields
-            var sysPropFields = this.GetSysIASettingPropertyFields();
+            var sysPropFields = GetSysIASettingPropertyFields();
 
             // get the sysprop object for update
             var currentSysProp = ApplicationContext.MetaData.SysProps;
@@ -121,7 +88,8 @@ namespace TrackIt.Core.BLL.Configuration
             // the empty string without calling TrimQuote.
             replaceValue = string.IsNullOrEmpty(replaceValue) ? string.Empty : StringHelper.TrimQuote(replaceValue.Trim());
 
-            SDE.ValidatedFields.SaveFieldValues(moduleSequence, datamapCode.ToString(), valuelist, defaultvalue, replaceValue);
+            using (var validatedFields = new Lookups.ValidatedFields(ApplicationContext))
+                validatedFields.SaveFieldValues(moduleSequence, datamapCode.ToString(), valuelist, defaultvalue, replaceValue);
             // The sync is limited to one column of one table: module 5 with datamap code 120 gives
             // "tblseq=5;colseq=120".
             ApplicationContext.MetaData.SyncChanges("2", "17", string.Format("tblseq={0};colseq={1}", moduleSequence, datamapCode));
@@ -139,7 +107,8 @@ namespace TrackIt.Core.BLL.Configuration
 
             // The lookup has its quotes stripped with the same helper used when saving value
             // lists.
-            return SDE.ValidatedFields.CheckLookupItemInUse(moduleSequence, datamapCode.ToString(), StringHelper.TrimQuote(lookup));
+            using (var validatedFields = new Lookups.ValidatedFields(ApplicationContext))
+                return validatedFields.CheckLookupItemInUse(moduleSequence, datamapCode.ToString(), StringHelper.TrimQuote(lookup));
         }
 
         /// <summary>
@@ -151,7 +120,7 @@ namespace TrackIt.Core.BLL.Configuration
         public bool PersistMonitorConfigSettings(dynamic jsonMonitorConfigPropertyInfo, bool isJobMonitor)
         {
             // get sysprop fields
-            var sysPropFields = isJobMonitor ? this.GetJobMonitorPropertyFields() : this.GetMailMonitorPropertyFields();
+            var sysPropFields = isJobMonitor ? GetJobMonitorPropertyFields() : GetMailMonitorPropertyFields();
 
             // get the sysprop object for update
             var currentSysProp = ApplicationContext.MetaData.SysProps;
@@ -164,7 +133,7 @@ namespace TrackIt.Core.BLL.Configuration
                 {
                     // Monitor values go through GetProperOutput instead of the lowercase
                     // true/false handling used for the IA settings.
-                    string data = GetProperOutput(this, jsonMonitorConfigPropertyInfo, sysPropFields[i]);
+                    string data = GetProperOutput(jsonMonitorConfigPropertyInfo, sysPropFields[i]);
                     if ("namMBLJobRetryMax" == sysPropFields[i])
                     {
                         int number = Convert.ToInt32(data);
@@ -189,7 +158,7 @@ namespace TrackIt.Core.BLL.Configuration
                     // but the other monitor fields are still synced.
                     if (info != null)
                     {
-                        string jobServiceParams = GetProperOutput(this, jsonMonitorConfigPropertyInfo, "ParamJob");
+                        string jobServiceParams = GetProperOutput(jsonMonitorConfigPropertyInfo, "ParamJob");
                         // The job parameters go under a key per server, so server "APP01" uses
                         // "namMBLQParams|APP01|job".
                         sysProp.SysProp[string.Format("namMBLQParams|{0}|job", info.ServerName)] = jobServiceParams;

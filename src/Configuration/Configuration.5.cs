@@ -83,7 +83,7 @@ namespace TrackIt.Core.BLL.Configuration
         {
             using (var serviceController = new Administration.Services(ApplicationContext))
             {
-                ServicesInfo si;
+                Administration.ServiceInfo si;
                 if (state)
                 {
                     si = serviceController.StartService((Administration.ServiceType)type, 60);

@@ -7,8 +7,6 @@ namespace TrackIt.Core.BLL.Configuration
     using TrackIt.Core.BLL.Common;
     using TrackIt.Core.DAL.DataAccess;
     using TrackIt.Core.Utilities.Common;
-    using TrackIt.Core.Utilities.Common.CharSets;
-    using MGSmtp = MGCSmtp.MsMgSmtpClass;
     using SvcCommon = Executables.ServiceManagement.Core.Common;
     using System.DirectoryServices;
     using Newtonsoft.Json;
@@ -17,7 +15,6 @@ namespace TrackIt.Core.BLL.Configuration
     using TrackIt.Executables.ServiceManagement.Contracts;
     using TrackIt.Core.Utilities.Common.Logging;
     using System.Security.Principal;
-    using EmailMMCharsetEncoding = TrackIt.Core.Utilities.Common.CharSets.ConvertCharsets_Latest;
     using System.Linq;
     using NAMDATALib;
     using System.Runtime.InteropServices;

@@ -2,7 +2,6 @@ using System;
 using TrackIt.Executables.ServiceManagement.Core;
 using TrackIt.Framework.ErrorHandling;
 using NAMMETADATALib;
-using TrackIt.Core.BLL.Settings;
 using TrackIt.Core.DAL;
 using System.Configuration;
 using Newtonsoft.Json.Linq;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using TrackIt.Core.DAL;
 using TrackIt.Core.DAL.BOM.Administration;
 using TrackIt.Core.DAL.BOM.Configuration;
-using TrackIt.Core.DAL.BOM.Workflow;
 using TrackIt.Core.Utilities.Common;
 
 namespace TrackIt.Core.BLL.Configuration

@@ -13,8 +13,6 @@ using TrackIt.Core.DAL.BOM.Configuration;
 using TrackIt.Core.DAL.BOM.FormTemplate;
 using TrackIt.Core.DAL.BOM.HelpDesk;
 using TrackIt.Core.DAL.BOM.Reporting;
-using TrackIt.Core.DAL.BOM.Security;
-using TrackIt.Core.BLL.Security;
 using TrackIt.Core.Utilities.Common;
 using TrackIt.Core.BLL.Administration;
 using AutoMapper;
@@ -22,7 +20,6 @@ using TrackIt.Core.Utilities.Common.Logging;
 using SDM.ApiEndpoints.Core.v1;
 using Newtonsoft.Json.Linq;
 using NAMMETADATALib;
-using static TrackIt.Core.BLL.BusinessRules.Models.Mo.MimePicklist;
 
 namespace TrackIt.Core.BLL.Configuration
 {
@@ -111,7 +108,7 @@ namespace TrackIt.Core.BLL.Configuration
         {
             using (Reporting.Reporting reporting = new Reporting.Reporting(ApplicationContext))
             {
-                DataAccess.DataAccess.RetrieveContext rp = new DataAccess.DataAccess.RetrieveContext() { Fields = new int[] { 1, 5 } };
+                DataAccess.RetrieveContext rp = new DataAccess.RetrieveContext() { Fields = new int[] { 1, 5 } };
                 return reporting.GetPrintPreviewReports(moduleId, categoryId, rp);
             }
         }

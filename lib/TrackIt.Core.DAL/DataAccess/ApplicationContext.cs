@@ -38,7 +38,12 @@ namespace TrackIt.Core.DAL.DataAccess
             this.MerlinConnection = connection;
             this.TrackItLanguage = language;
             this.MetaData = new MMetadataClass(connection.DSN, connection.DataSource, connection.Catalog, connection.SysUsername, connection.SysPassword);
-            this.ResourceManager = new ResManager(connection.ConnectionString);
+            this.ResourceManager = new ResManager(connection.ConnectionString, language);
+            ((MMetadataClass)this.MetaData).Changed += (action, category, param) =>
+            {
+                if (param != null && param.StartsWith("ssd=ResManager-"))
+                    this.ResourceManager.Load();
+            };
             this.FeatureManager = new FeatureManager(this);
             this.CurrentUser = this.MetaData.Users.GetUserByName(loginName)
                 ?? throw new ArgumentException("Unknown user: " + loginName, nameof(loginName));

@@ -113,8 +113,9 @@ namespace TrackIt.Core.DAL.DataAccess
         }
 
         /// <summary>
-        /// Runs the SQL with ?NAME parameters (a list value fills an IN list) and maps each row's
-        /// columns to T's properties of the same name.
+        /// Runs the SQL with ?NAME parameters (a list value fills an IN list) and maps each row to a
+        /// T: through the map the program registers for T, else its columns to T's properties of
+        /// the same name.
         /// </summary>
         public List<T> ExecuteSqlQuery<T>(string sql, IDictionary<string, object> parameters) where T : new()
         {
@@ -131,8 +132,15 @@ namespace TrackIt.Core.DAL.DataAccess
             }
 
             var result = new List<T>();
+            var map = GetRowMap<T>();
             ExecuteSqlQuery(this.context, sql, expanded, row =>
             {
+                if (map != null)
+                {
+                    result.Add(map(row));
+                    return false;
+                }
+
                 var item = new T();
                 for (var i = 0; i < row.FieldCount; i++)
                 {

@@ -15,6 +15,16 @@ namespace TrackIt.Core.Utilities.Common
         }
 
         /// <summary>
+        /// The text without the quotes (single or double) around it.
+        /// </summary>
+        public static string TrimQuote(string value)
+        {
+            return value != null && value.Length >= 2 && (value[0] == '\'' || value[0] == '"') && value[value.Length - 1] == value[0]
+                ? value.Substring(1, value.Length - 2)
+                : value;
+        }
+
+        /// <summary>
         /// Whether the text has characters the pattern matches.
         /// </summary>
         public static bool HasIllegalCharacters(string value, string pattern)

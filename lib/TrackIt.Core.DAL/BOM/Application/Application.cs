@@ -9,6 +9,12 @@ namespace TrackIt.Core.DAL.BOM.Application
         dept_deleted_member = 3
     }
 
+    public enum DepartmentField
+    {
+        Id = DepartmentModuleField.dept_sequence,
+        IsDisabled = DepartmentModuleField.dept_deleted_member
+    }
+
     /// <summary>
     /// A department (module 11).
     /// </summary>
@@ -29,6 +35,12 @@ namespace TrackIt.Core.DAL.BOM.Application
         loc_sequence = 1,
         loc_name = 2,
         loc_deleted_member = 3
+    }
+
+    public enum LocationField
+    {
+        Id = LocationModuleField.loc_sequence,
+        IsDisabled = LocationModuleField.loc_deleted_member
     }
 
     /// <summary>

@@ -2,6 +2,12 @@ using System;
 
 namespace TrackIt.Core.DAL.BOM.HelpDesk
 {
+    public enum IncidentTemplateField
+    {
+        ModuleSequence = IncidentTemplate.ModuleField,
+        IsDisabled = IncidentTemplate.MarkForDeletionField
+    }
+
     /// <summary>
     /// A template new records of a module start from (module 244).
     /// </summary>
@@ -110,8 +116,15 @@ namespace TrackIt.Core.DAL.BOM.HelpDesk
         public string Name { get; set; }
     }
 
+    public enum CategoryField
+    {
+        Id = 1,
+        Parent = 3,
+        IsDisabled = 4
+    }
+
     /// <summary>
-    /// An incident category (module 248).
+    /// An incident category (module 248), under its parent (none for a top-level one).
     /// </summary>
     [Serializable]
     public class Category : BOMObject
@@ -122,5 +135,11 @@ namespace TrackIt.Core.DAL.BOM.HelpDesk
 
         [ModuleField(2)]
         public string Name { get; set; }
+
+        [ModuleField((int)CategoryField.Parent)]
+        public int? Parent { get; set; }
+
+        [ModuleField((int)CategoryField.IsDisabled)]
+        public bool IsDisabled { get; set; }
     }
 }

@@ -59,9 +59,10 @@ namespace TrackIt.Executables.ServiceManagement.Core
         /// <summary>
         /// The system property of that name, or null when there is none.
         /// </summary>
-        public static SystemSettingNamSysProperty GetSystemSettingNamSysProperty(IMMetadata metadata, string name)
+        public static TrackIt.Core.DAL.BOM.Configuration.SystemSettingNamSysProperty GetSystemSettingNamSysProperty(IMMetadata metadata, string name)
         {
-            return metadata.SysProps.GetSequenceByName(name) == 0 ? null : new SystemSettingNamSysProperty { Name = name, Value = metadata.SysProp[name] };
+            var sequence = metadata.SysProps.GetSequenceByName(name);
+            return sequence == 0 ? null : new TrackIt.Core.DAL.BOM.Configuration.SystemSettingNamSysProperty { Id = sequence, Name = name, Value = metadata.SysProp[name] };
         }
 
         /// <summary>

@@ -39,14 +39,4 @@ namespace TrackIt.Executables.ServiceManagement.Contracts.BOM
         /// </summary>
         public string State { get; set; }
     }
-
-    /// <summary>
-    /// A system property by name.
-    /// </summary>
-    public class SystemSettingNamSysProperty
-    {
-        public string Name { get; set; }
-
-        public string Value { get; set; }
-    }
 }
