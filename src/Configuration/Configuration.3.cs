@@ -42,10 +42,10 @@ namespace TrackIt.Core.BLL.Configuration
                 if (jsonSysPropertyConfigInfo[booleanFields[j]] != null)
                 {
                     string value;
-                    // Only EnableWordWrapping is converted to 1/0 and switched with
-                    // setOptionEnabled; every other flag field passes its text unchanged to
-                    // setOptionValue.
-                    if (booleanFields[j] == "EnableWordWrapping")
+                    // The on/off flags (EnableWordWrapping, DisableNewButton, read back with
+                    // isOptionEnabled) are converted to 1/0 and switched with setOptionEnabled;
+                    // every other flag field passes its text unchanged to setOptionValue.
+                    if (booleanFields[j] == "EnableWordWrapping" || booleanFields[j] == "DisableNewButton")
                     {
                         if (jsonSysPropertyConfigInfo[booleanFields[j]].ToString() == "True")
                         {

@@ -239,7 +239,7 @@ namespace TrackIt.Core.BLL.Configuration
         /// <returns></returns>
         private static string[] GetSysSettingFlagsFields()
         {
-            string[] sysStngflagsFields = new string[] { "TabTitleLength", "Precision", "FirstDay" };
+            string[] sysStngflagsFields = new string[] { "TabTitleLength", "Precision", "FirstDay", "DisableNewButton", "EnableWordWrapping" };
             return sysStngflagsFields;
         }
 

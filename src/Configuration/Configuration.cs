@@ -599,7 +599,7 @@ namespace TrackIt.Core.BLL.Configuration
                 // password is read back so the mask text is never written into SMTPCONFIG.
                 if (smtpSettings.Password == "*************")
                 {
-                    smtpSettings.Password = GetSmtpConfigValues(smtpSettings.FromAddress).Password;
+                    smtpSettings.Password = GetSmtpConfigValues(smtpSettings.FromAddress, true).Password;
                 }
 
                 // If no mail server is given, SMTPCONFIG is left as it is. The from address and
