@@ -1,5 +1,18 @@
 using System;
 
+namespace TrackIt.Core.DAL.BOM
+{
+    /// <summary>
+    /// Field sequences of the users module (10).
+    /// </summary>
+    public enum UserField
+    {
+        Id = 1,
+        LoginName = 2,
+        IsDisabled = 3
+    }
+}
+
 namespace TrackIt.Core.DAL.BOM.Administration
 {
     /// <summary>
@@ -12,13 +25,16 @@ namespace TrackIt.Core.DAL.BOM.Administration
 
         public static int ModuleSequence => 10;
 
-        [ModuleField(1)]
+        [ModuleField((int)UserField.Id)]
         public int Sequence { get; set; }
+
+        [ModuleField((int)UserField.LoginName)]
+        public string LoginName { get; set; }
 
         /// <summary>
         /// 0 for an active user.
         /// </summary>
-        [ModuleField(3)]
+        [ModuleField((int)UserField.IsDisabled)]
         public int InActive { get; set; }
 
         /// <summary>
@@ -26,5 +42,15 @@ namespace TrackIt.Core.DAL.BOM.Administration
         /// </summary>
         [ModuleField(WinUserIdField)]
         public string WinUserId { get; set; }
+    }
+
+    /// <summary>
+    /// A group of users: its sequence and name.
+    /// </summary>
+    [Serializable]
+    public class Groups
+    {
+        public int Seq { get; set; }
+        public string Group { get; set; }
     }
 }
