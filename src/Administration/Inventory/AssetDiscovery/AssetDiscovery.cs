@@ -62,8 +62,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                             //Validate that Access App Gateway user is valid
                             var validateUser = new ValidateUser(_discovery);
                             // Only the first user returned is checked against the service. An
-                            // empty list throws here.
-                            var valUsr = validateUser.GetValidUser(lstUsers[0].id);
+                            // empty list (an unknown user) is not valid.
+                            var valUsr = lstUsers.Count > 0 ? validateUser.GetValidUser(lstUsers[0].id) : new WebResponse<Result<fault>>();
                             if (valUsr.Result == null)
                             {
                                 isValid = false;
@@ -311,7 +311,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                             if (sessionModel != null && sessionModel.Result != null)
                             {
                                 var objDiscoveryBase = _discovery;
-                                var detailResource = String.Format("device/{0}/discovery/details", deviceAppliance.deviceId);
+                                // A GET carries no body: the device's address goes in the query.
+                                string detailResource = String.Format("device/{0}/discovery/details?ipaddress={1}", deviceAppliance.deviceId, Uri.EscapeDataString(deviceInfo.IpAddress ?? string.Empty));
                                 var listColSize = 6;
                                 var body = "{ \"ipaddress\": \"" + deviceInfo.IpAddress + "\" }";
                                 bool isHeader = true;
@@ -625,6 +626,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                                 // loaded before mapping so that unchanged credentials can get
                                 // their passwords back.
                                 selectedProtocol.ProtocolsAttrs = selectedProtocol.GetProtocolAttrs();
+                                // The attributes travel in no JSON: a caller that has none sends them built from the protocol.
+                                objScanConfigurationProtocol.ProtocolsAttrs ??= objScanConfigurationProtocol.GetProtocolAttrs();
                                 MapCredentialsToBCMCredentials(objScanConfigurationProtocol, selectedProtocol);
                             }
                             // The client's attributes are the ones sent, after the mapping above

@@ -51,11 +51,12 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
         }
 
         /// <summary>
-        /// count=1 limits the search to a single match.
+        /// count=1 limits the search to a single match. The query is escaped whole, so a name
+        /// that starts with two hex digits is not read as an escape.
         /// </summary>
         public WebResponse<JObject> GetAssetByName(string name)
         {
-            return _discovery?.SendWebRequest<JObject>($"devices?source=index&query=name%3A%{name}&count=1", WebRequestType.GET);
+            return _discovery?.SendWebRequest<JObject>($"devices?source=index&query={System.Uri.EscapeDataString("name:%" + name)}&count=1", WebRequestType.GET);
         }
     }
 }
