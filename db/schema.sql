@@ -422,3 +422,13 @@ CREATE TABLE _CI_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(128));
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (943, 'CI', 'Configuration Items', '_CI_');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 1, 'SEQUENCE', 'Sequence');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 2, 'NAME', 'Name');
+
+-- Inventory (3): audit messages and the audit states an asset is given ------------------------
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (383, 0, 'The asset has not been discovered, or it is retired.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5720, 0, 'No agent licence is left: no agent can be installed on the asset.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5721, 0, 'The asset could not be added to the agent rollout.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5722, 0, 'No agent can be installed on the operating system of the asset.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5723, 0, 'Some of the assets could not be audited.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (6716, 0, 'Agent rollout requested');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (6717, 0, 'Unable to audit');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (6719, 0, 'Audit request submitted');

@@ -89,7 +89,7 @@ namespace TrackIt.Core.DAL.Reporting
     /// <summary>
     /// A report data source over the client-management server's tables.
     /// </summary>
-    public class BcmSqlReportDataSource : SqlReportDataSource
+    public partial class BcmSqlReportDataSource : SqlReportDataSource
     {
     }
 

@@ -118,7 +118,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 finally
                 {
                     // Releases the COM reference even when GetWorker2 throws.
-                    Marshal.ReleaseComObject(namWorker);
+                    if (Marshal.IsComObject(namWorker)) Marshal.ReleaseComObject(namWorker);
                 }
             }
             catch (Exception ex)
@@ -176,7 +176,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(namWorker);
+                    if (Marshal.IsComObject(namWorker)) Marshal.ReleaseComObject(namWorker);
                 }
 
 
@@ -222,7 +222,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(namWorker);
+                        if (Marshal.IsComObject(namWorker)) Marshal.ReleaseComObject(namWorker);
                     }
                 }
 
@@ -257,7 +257,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(namWorker);
+                        if (Marshal.IsComObject(namWorker)) Marshal.ReleaseComObject(namWorker);
                     }
                 }
 
@@ -267,7 +267,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 connStrBuilder.UserID = configuration.bcmDbSettingsUser;
                 // Build connection string
                 connStrBuilder.Password = sqlPassword;
-                using (SqlConnection conn = new SqlConnection(connStrBuilder.ConnectionString))
+                // Opened through the provider setting, as every database of the product is.
+                using (System.Data.IDbConnection conn = SDE.Data.DBManager.CreateConnection(connStrBuilder.ConnectionString))
                 {
                     conn.Open();
                     if (conn.State != System.Data.ConnectionState.Open)

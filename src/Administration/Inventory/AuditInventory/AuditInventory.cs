@@ -7,7 +7,6 @@ using System.Reflection;
 using MGCResManager;
 using TrackIt.Core.BLL.Administration.Inventory.AgentRollout;
 using TrackIt.Core.BLL.Administration.Inventory.Bcm;
-using TrackIt.Core.BLL.Administration.Inventory.Helper;
 using TrackIt.Core.BLL.Administration.Inventory.ImportInventory;
 using TrackIt.Core.BLL.Administration.Inventory.License;
 using TrackIt.Core.DAL.BOM.Inventory;
@@ -186,9 +185,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                         //Only make api to audit asset if the asset id is of type master or client 
                         if (assetInfoObject.ASSET_TOPOLOGY == "CLIENT" || assetInfoObject.ASSET_TOPOLOGY == "MASTER")
                         {
-                            // AssetId must fit in Int16, or Convert.ToInt16 throws an
-                            // OverflowException.
-                            var webResponse = objAudit.AuditAsset(Convert.ToInt16(assetInfoObject.AssetId));
+                            var webResponse = objAudit.AuditAsset(int.Parse(assetInfoObject.AssetId));
                             totalAssetToBeAudited--;                          
                             if (!string.IsNullOrEmpty(webResponse.ErrorMsg))
                             {
@@ -254,7 +251,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                 WebResponse<InventorySoftwareSummary.SoftwareObject> webResponse = null;
                 if (assetInfoObject != null)
                 {
-                    webResponse = objInventorySoftwareSummary.GetInventorySoftwareSummary(Convert.ToInt16(assetInfoObject.AssetId));
+                    webResponse = objInventorySoftwareSummary.GetInventorySoftwareSummary(int.Parse(assetInfoObject.AssetId));
                 }
                 return webResponse;
             }
@@ -277,7 +274,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                 object obValue = new object();
                 if (assetInfoObject != null)
                 {
-                    webResponse = objInventorySummary.GetInventoryHardwareSummary(Convert.ToInt16(assetInfoObject.AssetId));
+                    webResponse = objInventorySummary.GetInventoryHardwareSummary(int.Parse(assetInfoObject.AssetId));
 
                     // A null result returns null, while an unknown asset returns an empty list.
                     // Callers must handle both.
@@ -415,7 +412,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                 List<InventorySecuritySummary.SummaryInstance> codePostRow = new List<InventorySecuritySummary.SummaryInstance>();
                 if (assetInfoObject != null)
                 {
-                    webResponse = objInventorySummary.GetInventorySecuritySummary(Convert.ToInt16(assetInfoObject.AssetId));
+                    webResponse = objInventorySummary.GetInventorySecuritySummary(int.Parse(assetInfoObject.AssetId));
                     // A missing response or result gives an empty list, so this method never
                     // returns null.
                     if (webResponse?.Result != null)

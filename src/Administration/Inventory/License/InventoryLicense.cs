@@ -2,11 +2,7 @@ using TrackIt.Core.BLL.Administration.Inventory.Bcm;
 using TrackIt.Core.DAL.BOM.Inventory;
 using TrackIt.Core.DAL.DataAccess;
 using System.Collections.Generic;
-using static TrackIt.Executables.ServiceManagement.Core.TrackItEvents;
 using TrackIt.Core.Configuration;
-using static TrackIt.Core.Utilities.Common.Glb;
-using TrackIt.Core.DAL.DataAccess.SqlBuilder;
-using static TrackIt.Core.DAL.DataAccess.SqlBuilder.SqlBuilder;
 
 namespace TrackIt.Core.BLL.Administration.Inventory.License
 {
