@@ -490,3 +490,9 @@ INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (1970, 0, 'First'), (1971, 0
     (1980, 0, 'Friday'), (1981, 0, 'Saturday'), (1987, 0, 'of'), (3923, 0, 'every month'), (1366, 0, 'January'), (1367, 0, 'February'),
     (1368, 0, 'March'), (1369, 0, 'April'), (1370, 0, 'May'), (1371, 0, 'June'), (1372, 0, 'July'), (1373, 0, 'August'),
     (1374, 0, 'September'), (1375, 0, 'October'), (1376, 0, 'November'), (1377, 0, 'December');
+-- Inventory (3): audit messages and the audit states an asset is given ------------------------
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (383, 0, 'The asset has not been discovered, or it is retired.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5720, 0, 'No agent licence is left: no agent can be installed on the asset.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5721, 0, 'The asset could not be added to the agent rollout.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5722, 0, 'No agent can be installed on the operating system of the asset.');
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (5723, 0, 'Some of the assets could not be audited.');
