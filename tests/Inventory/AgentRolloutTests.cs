@@ -36,7 +36,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 using (var accounts = new DiscoveryAndAgentRolloutAccount(discovery, db.Login()))
                 using (var rollout = new AgentRollout(discovery, db.Login()))
                 {
-                    var asset = new Asset { IPAddress = "10.0.0.5", OSVersion = "Microsoft Windows 11", AssetType = "Workstation" };
+                    var asset = new Asset { IPAddress = "127.0.0.5", OSVersion = "Microsoft Windows 11", AssetType = "Workstation" };
                     Assert.Null(accounts.GetAccounts());
                     Assert.False(rollout.CanRolloutAgentOnAsset(asset));
 

@@ -64,8 +64,8 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 wmi.IsActive = true;
                 wmi.ProtocolsAttrs.activated = true;
                 wmi.ProtocolsAttrs.credentials.Add(new CredentialAttrs { login = "root", password = "s3cret", isAdded = true });
-                config.TargetLists.Add(new TargetListMember { ObjectName = "10.0.0.0/24" });
-                config.TargetLists.Add(new TargetListMember { ObjectName = "192.168.1.7" });
+                config.TargetLists.Add(new TargetListMember { ObjectName = "127.0.0.0/24" });
+                config.TargetLists.Add(new TargetListMember { ObjectName = "127.0.1.7" });
                 config.DiscoverySchedule.validity.execution = "immediate";
                 config.DiscoverySchedule.frequency.periodAt = "03:00";
                 Assert.True(discovery.SaveScannerConfiguration(config, true, true).Result);
@@ -77,17 +77,17 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.Single(server.State.Scans);
                 wmi = config.ConfiguredProtocols.Single(p => p.EnumValue == "WMI");
                 Assert.Equal("root:;", wmi.AdminLogin);
-                Assert.Equal(new[] { "10.0.0.0/24", "192.168.1.7" }, config.TargetLists.Select(t => t.ObjectName));
+                Assert.Equal(new[] { "127.0.0.0/24", "127.0.1.7" }, config.TargetLists.Select(t => t.ObjectName));
 
                 // A second save: one target deleted, one added, the unchanged password kept, a
                 // caller that lost the protocol attributes (they travel in no JSON) still saves.
                 config.TargetLists[1].IsDeleted = true;
-                config.TargetLists.Add(new TargetListMember { ObjectName = "PRINTERS", ExcludedMember = "192.168.1.9" });
+                config.TargetLists.Add(new TargetListMember { ObjectName = "PRINTERS", ExcludedMember = "127.0.1.9" });
                 wmi.ProtocolsAttrs = null;
                 config.ConfiguredProtocols.Single(p => p.EnumValue == "SNMP").IsActive = true;
                 Assert.True(discovery.SaveScannerConfiguration(config, true, true).Result);
                 var list = server.State.TargetLists.Single();
-                Assert.Equal(new[] { "10.0.0.0/24", "PRINTERS" }, list.Members.Select(m => m.Member).OrderBy(m => m));
+                Assert.Equal(new[] { "127.0.0.0/24", "PRINTERS" }, list.Members.Select(m => m.Member).OrderBy(m => m));
                 var protocols = server.State.ScanConfigurations.Single().Protocols;
                 var credential = protocols.Single(p => p.Name == "WMI").Credentials.Single();
                 Assert.Equal(new[] { "root", "s3cret" }, new[] { credential.Login, credential.Password });
@@ -106,7 +106,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 var nowProtocols = server.State.ScanConfigurations.Single(c => c.Id == now.ConfigurationId).Protocols;
                 credential = nowProtocols.Single(p => p.Name == "WMI").Credentials.Single();
                 Assert.Equal(new[] { "root", "s3cret" }, new[] { credential.Login, credential.Password });
-                Assert.Equal(new[] { "10.0.0.0/24", "PRINTERS" }, server.State.TargetLists.Single(t => t.Id == now.TargetListIds.Single()).Members.Select(m => m.Member).OrderBy(m => m));
+                Assert.Equal(new[] { "127.0.0.0/24", "PRINTERS" }, server.State.TargetLists.Single(t => t.Id == now.TargetListIds.Single()).Members.Select(m => m.Member).OrderBy(m => m));
                 var schedule = server.State.FindSchedule(now.ScheduleId);
                 Assert.Equal("runCount", (string)schedule.Validity["termination"]);
                 Assert.Equal("*:*", (string)schedule.Frequency["periodAt"]);
@@ -127,12 +127,12 @@ namespace TrackIt.Core.BLL.Tests.Inventory
             {
                 // The scanner's name starts with two hex digits.
                 var scanner = server.State.AddScanner("4F-SCN");
-                scanner.DiscoveryLog = "2024/03/01 08:30:00 INFO 1234 [56] Scan Engine: found 10.0.0.17\n" +
-                                       "2024/03/01 08:30:01 WARN 1234 [56] Scan Engine: no answer from 10.0.0.18\n" +
-                                       "free text about 10.0.0.17";
+                scanner.DiscoveryLog = "2024/03/01 08:30:00 INFO 1234 [56] Scan Engine: found 127.0.0.17\n" +
+                                       "2024/03/01 08:30:01 WARN 1234 [56] Scan Engine: no answer from 127.0.0.18\n" +
+                                       "free text about 127.0.0.17";
                 var device = server.State.AddDevice("PC-17", BcmState.UnconnectedTopology);
                 device.Attributes["_DB_ATTR_DISCOVEREDBY_"] = "4F-SCN";
-                device.Attributes["_DB_ATTR_DEVICE_IPADDRESS_"] = "10.0.0.17";
+                device.Attributes["_DB_ATTR_DEVICE_IPADDRESS_"] = "127.0.0.17";
                 db.Execute("INSERT INTO _ASSET_ (SEQUENCE, NAME, ASSETID) VALUES (1, 'PC-17', '" + device.Id + "')");
 
                 // The web layer sends the anonymous results out as JSON.
@@ -141,9 +141,9 @@ namespace TrackIt.Core.BLL.Tests.Inventory
 
                 var log = JObject.FromObject(discovery.GetDiscoveryDetails(1));
                 Assert.Equal(2, (int)log["total"]);
-                Assert.Equal(new[] { "2024/03/01 08:30:00", "INFO", "1234", "56", "Scan Engine", "found 10.0.0.17" },
+                Assert.Equal(new[] { "2024/03/01 08:30:00", "INFO", "1234", "56", "Scan Engine", "found 127.0.0.17" },
                     ((JObject)log["rows"][0]).Properties().Select(p => (string)p.Value));
-                Assert.Equal("free text about 10.0.0.17", (string)log["rows"][1]["Description"]);
+                Assert.Equal("free text about 127.0.0.17", (string)log["rows"][1]["Description"]);
             }
         }
 

@@ -58,8 +58,8 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                     "SerialNumber", "SN-17", "PrimaryUserDomain", "CORP", "PrimaryUserLogin", "ann"));
                 client.AddCmdbRow("Atrium_CMDB_OperatingSystem", Row("InventoryID", "1", "OSName", "Windows 8"));
                 client.AddCmdbRow("Atrium_CMDB_OperatingSystem", Row("InventoryID", "2", "OSName", "Windows 10", "VersionNumber", "10.0", "BuildNumber", "19045"));
-                client.AddCmdbRow("Atrium_CMDB_NetworkInterface", Row("NetworkInterfaceID", "2", "IPAddress", "10.0.0.2"));
-                client.AddCmdbRow("Atrium_CMDB_NetworkInterface", Row("NetworkInterfaceID", "1", "IPAddress", "10.0.0.1", "MACAddress", "AA"));
+                client.AddCmdbRow("Atrium_CMDB_NetworkInterface", Row("NetworkInterfaceID", "2", "IPAddress", "127.0.0.2"));
+                client.AddCmdbRow("Atrium_CMDB_NetworkInterface", Row("NetworkInterfaceID", "1", "IPAddress", "127.0.0.1", "MACAddress", "AA"));
                 client.AddCmdbRow("Atrium_CMDB_Processor", Row("InventoryID", "1", "Name", "i7"));
                 var unconnected = server.State.AddDevice("PC-18", BcmState.UnconnectedTopology);
                 unconnected.Financial["Vendor"] = "Dell";
@@ -75,7 +75,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                     sync.Sync(config);
 
                 Assert.Equal(new object[] { true, 1, 1 }, new object[] { config.LastSyncResult, config.InsertedRecords, config.UpdatedRecords });
-                Assert.Equal("PC-17|CLIENT|guid-17|SCN1|Windows 10 10.0|19045|10.0.0.1|AA|i7|SN-17|Audited|2020-01-04 08:00:00.000||1",
+                Assert.Equal("PC-17|CLIENT|guid-17|SCN1|Windows 10 10.0|19045|127.0.0.1|AA|i7|SN-17|Audited|2020-01-04 08:00:00.000||1",
                     db.Scalar("SELECT NAME || '|' || ASSET_TOPOLOGY || '|' || GUID || '|' || DISCOVEREDBY || '|' || OSVERSION || '|' || OSVERSIONBUILD || '|' || IPADDRESS"
                         + " || '|' || MACADDRESS || '|' || CPUMODEL || '|' || SERIALNUMBER || '|' || ASSETSTATUS || '|' || AUDITDATE || '|' || COALESCE(REQUESTOR, '') || '|' || SEQ_GROUP FROM _ASSET_ WHERE SEQUENCE = 5"));
                 Assert.Equal("PC-18|UNCONNECTED|4|1|1|PO-1|", db.Scalar("SELECT NAME || '|' || ASSET_TOPOLOGY || '|' || REQUESTOR || '|' || VENDOR || '|' || MAIN_VENDOR || '|' || PO_NUM"
