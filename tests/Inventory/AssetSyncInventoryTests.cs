@@ -130,7 +130,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                     Assert.DoesNotContain(waiting.Id, audited.Members);
 
                     // A group tree the rollout groups can't be read from still lets the asset fail.
-                    server.State.AddDeviceGroup("Printers", server.State.DeviceGroups.Find(g => g.Name == "Track-It!").Id);
+                    server.State.AddDeviceGroup("Printers", server.State.DeviceGroups.Find(g => g.Name == BcmSetup.ProductGroup).Id);
                     db.Execute("UPDATE _ASSET_ SET ASSETSTATUS = 'Agent rollout requested' WHERE SEQUENCE = 2");
                     sync.SyncAuditedAssets(tracked, 2);
                     sync.SyncAuditedAssets(tracked, 2);

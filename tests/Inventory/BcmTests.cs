@@ -21,7 +21,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 var discovery = BcmSetup.Discovery(server);
                 var groups = discovery.SendWebRequest<Result<List<DeviceGroupAttr>>>("group/subgroups?count=100", WebRequestType.GET, "",
                     new JsonSerializerSettings { ContractResolver = new DynamicChangePropertyName("groups") });
-                Assert.Equal("Track-It!", groups.Result.Values.Single().name);
+                Assert.Equal(BcmSetup.ProductGroup, groups.Result.Values.Single().name);
                 Assert.Null(groups.ErrorMsg);
                 Assert.NotNull(discovery.SendWebRequest<JObject>("objects?class=_DB_OBJECTTYPCLASS_BASIC_").Result);
 

@@ -14,7 +14,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
             using (var server = BcmSetup.Start())
             {
                 var groups = new DeviceGroup(BcmSetup.Discovery(server));
-                Assert.Equal("Track-It!", groups.GetTrackItOfferGroup().Result.name);
+                Assert.Equal(BcmSetup.ProductGroup, groups.GetTrackItOfferGroup().Result.name);
                 Assert.Equal("LINUX_32,LINUX_64,MAC,WINDOWS", string.Join(",", groups.GetParentLevelRolloutGroupsUnderTrackItFolder().Result.Select(p => p.Key)));
                 Assert.Equal("All Mac Devices", groups.GetParentLevelRolloutGroupsUnderTrackItFolder(AgentRolloutType.MAC).Result.Single().Value.name);
                 var audited = groups.GetAllAutoInstallRolloutGroup().Result;
@@ -35,7 +35,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.StartsWith("Incorrect configuration settings.", missing.ErrorMsg);
                 Assert.Equal(-1, groups.AssignAssetToInstallRolloutDeviceGroup(device.Id, AgentRolloutType.MAC).errorCode);
                 Assert.Null(groups.GetParentLevelRolloutGroupsUnderTrackItFolder(AgentRolloutType.MAC).Result.Single().Value);
-                server.State.AddDeviceGroup("Printers", server.State.DeviceGroups.Single(g => g.Name == "Track-It!").Id);
+                server.State.AddDeviceGroup("Printers", server.State.DeviceGroups.Single(g => g.Name == BcmSetup.ProductGroup).Id);
                 Assert.Equal(-1, groups.GetAllAutoInstallRolloutGroup().errorCode);
             }
         }

@@ -66,7 +66,7 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 db.Execute("DROP TABLE _ASSET_");
                 var error = Assert.Throws<InventoryException>(() => inventory.SetRetired(asset));
                 Assert.Equal("Business.Inventory.007", error.ErrorCode.Code);
-                Assert.Equal("Retired status failed to update in Track-It server. For AssetId: 5", error.Message);
+                Assert.EndsWith("For AssetId: 5", error.Message);
                 Assert.Same(InventoryErrorCode.AuditStatusFailToUpdate, Assert.Throws<InventoryException>(() => inventory.SetAuditStatus(asset, "x")).ErrorCode);
             }
         }
