@@ -19,6 +19,7 @@
 --   10 requestors (users who own assets), 704 vendors.
 --   13 groups, 18 users, -20 holidays, 951-954 web staff accounts, translations, languages,
 --   system properties as records (244 templates also serve as form templates).
+--   directory import: more fields of 18 technicians and 10 requestors (no new module).
 
 -- Metadata ----------------------------------------------------------------------------------
 CREATE TABLE NAMSYSMODULES (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(64), DISPLAYNAME VARCHAR(128), TABLENAME VARCHAR(128));
@@ -490,3 +491,44 @@ INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (1970, 0, 'First'), (1971, 0
     (1980, 0, 'Friday'), (1981, 0, 'Saturday'), (1987, 0, 'of'), (3923, 0, 'every month'), (1366, 0, 'January'), (1367, 0, 'February'),
     (1368, 0, 'March'), (1369, 0, 'April'), (1370, 0, 'May'), (1371, 0, 'June'), (1372, 0, 'July'), (1373, 0, 'August'),
     (1374, 0, 'September'), (1375, 0, 'October'), (1376, 0, 'November'), (1377, 0, 'December');
+
+-- Directory import: the fields it writes on technicians and requestors, the importer's settings ----
+-- (no location yet) and their template -------------------------------------------------------------
+ALTER TABLE _PERSONNEL_ ADD COLUMN FIRSTNAME VARCHAR(64);
+ALTER TABLE _PERSONNEL_ ADD COLUMN LASTNAME VARCHAR(64);
+ALTER TABLE _PERSONNEL_ ADD COLUMN EMAIL VARCHAR(256);
+ALTER TABLE _PERSONNEL_ ADD COLUMN DEPT VARCHAR(128);
+ALTER TABLE _PERSONNEL_ ADD COLUMN LOCATION VARCHAR(128);
+ALTER TABLE _PERSONNEL_ ADD COLUMN LD_ALLOC_SEQ INTEGER DEFAULT 0;
+ALTER TABLE _PERSONNEL_ ADD COLUMN RS_AD_OBJ_SID VARCHAR(128);
+ALTER TABLE _REQUESTOR_ ADD COLUMN FIRSTNAME VARCHAR(64);
+ALTER TABLE _REQUESTOR_ ADD COLUMN LASTNAME VARCHAR(64);
+ALTER TABLE _REQUESTOR_ ADD COLUMN EMAIL VARCHAR(256);
+ALTER TABLE _REQUESTOR_ ADD COLUMN DEPT VARCHAR(128);
+ALTER TABLE _REQUESTOR_ ADD COLUMN LOCATION VARCHAR(128);
+ALTER TABLE _REQUESTOR_ ADD COLUMN RQL_ACCESS_LEVEL INTEGER DEFAULT 0;
+ALTER TABLE _REQUESTOR_ ADD COLUMN RQ_ALLOC_SEQ INTEGER DEFAULT 0;
+ALTER TABLE _REQUESTOR_ ADD COLUMN RQ_AD_OBJ_SID VARCHAR(128);
+-- Technician fields 4 and 26, requestor fields 8 and 59 are the login ID and inactive flag under the numbers the import uses.
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES
+    (18, 4, 'CODE', 'Login ID', NULL, NULL), (18, 5, 'FIRSTNAME', 'First Name', NULL, NULL), (18, 7, 'LASTNAME', 'Last Name', NULL, NULL),
+    (18, 10, 'EMAIL', 'E-mail', NULL, NULL), (18, 11, 'DEPT', 'Department', 11, 2), (18, 12, 'LOCATION', 'Location', 5, 2),
+    (18, 26, '_INACTIVE_:', 'InActive', NULL, NULL), (18, 44, 'LD_ALLOC_SEQ', 'License Allocation', NULL, NULL),
+    (18, 48, 'RS_AD_OBJ_SID', 'Active Directory SID', NULL, NULL),
+    (10, 8, 'NAME', 'Requestor ID', NULL, NULL), (10, 9, 'FIRSTNAME', 'First Name', NULL, NULL), (10, 11, 'LASTNAME', 'Last Name', NULL, NULL),
+    (10, 12, 'EMAIL', 'E-mail', NULL, NULL), (10, 13, 'DEPT', 'Department', 11, 2), (10, 14, 'LOCATION', 'Location', 5, 2),
+    (10, 59, 'INACTIVE', 'InActive', NULL, NULL), (10, 81, 'RQL_ACCESS_LEVEL', 'Access Level', NULL, NULL),
+    (10, 82, 'RQ_ALLOC_SEQ', 'License Allocation', NULL, NULL), (10, 88, 'RQ_AD_OBJ_SID', 'Active Directory SID', NULL, NULL);
+INSERT INTO NAMSYSPROPERTIES (SEQUENCE, NAME, VALUE) VALUES (190, 'DirectoryImporter',
+    '<configuration><rampComponent><section name="DirectoryLocation"><section name="locationList" /></section>
+    <section name="ImportSettings"><lastRun /><lastResult>false</lastResult><isRunning>false</isRunning></section></rampComponent></configuration>');
+INSERT INTO NAMSYSPROPERTIES (SEQUENCE, NAME, VALUE) VALUES (191, 'DirectoryImporterDefault',
+    '<configuration><rampComponent><section name="Mapping"><section name="ActiveDirectory"><section name="location">
+    <location /><userObjectClass>user</userObjectClass><username /><password /><groupSequence /><deleteUsersNotFoundInAD>false</deleteUsersNotFoundInAD>
+    <section name="TechnicianFields"><field fieldSeq="4" externalName="sAMAccountName" /><field fieldSeq="5" externalName="givenName" />
+    <field fieldSeq="7" externalName="sn" /><field fieldSeq="10" externalName="mail" /><field fieldSeq="11" externalName="department" />
+    <field fieldSeq="12" externalName="l" /></section>
+    <section name="RequestorFields"><field fieldSeq="8" externalName="sAMAccountName" /><field fieldSeq="9" externalName="givenName" />
+    <field fieldSeq="11" externalName="sn" /><field fieldSeq="12" externalName="mail" /><field fieldSeq="13" externalName="department" />
+    <field fieldSeq="14" externalName="l" /></section>
+    <section name="TechnicianImportItems" /><section name="RequestorImportItems" /></section></section></section></rampComponent></configuration>');

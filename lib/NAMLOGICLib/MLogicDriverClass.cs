@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NAMDATALib;
 using NAMMETADATALib;
 using SDE.Data;
@@ -15,8 +16,10 @@ namespace NAMLOGICLib
     {
         /// <summary>
         /// Adds to records one MData per record of the module matching the filter (SQL text
-        /// appended after WHERE; null for all), holding each stored field's value (DBNull when
-        /// empty) under the field's sequence. The other arguments are not used.
+        /// appended after WHERE, where "[Label]" names the field of that display name, alone or
+        /// after its module's as in "[Department Name]"; null for all), holding each stored
+        /// field's value (DBNull when empty) under the field's sequence. The other arguments are
+        /// not used.
         /// </summary>
         void Fetch(MerlinConnection connection, IMData records, IMModule module, object fields, string filter, object orderBy, object options);
 
@@ -32,6 +35,10 @@ namespace NAMLOGICLib
         public void Fetch(MerlinConnection connection, IMData records, IMModule module, object fields, string filter, object orderBy, object options)
         {
             var stored = module.Fields.Where(f => !f.IsVirtual).ToList();
+            if (!string.IsNullOrWhiteSpace(filter))
+                filter = Regex.Replace(filter, @"\[([^\]]+)\]", m => module.Fields.Where(f => string.Equals(f.DisplayName, m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(module.DisplayName + " " + f.DisplayName, m.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
+                    .Select(f => "\"" + f.name + "\"").FirstOrDefault() ?? m.Value);
             var sql = "SELECT " + string.Join(", ", stored.Select(f => "\"" + f.name + "\"")) + " FROM \"" + module.TableName + "\""
                 + (string.IsNullOrWhiteSpace(filter) ? "" : " WHERE " + filter);
             using (var db = new DBManager(connection.ConnectionString))

@@ -20,11 +20,25 @@ namespace NAMWORKLib
             return string.IsNullOrEmpty(value) ? string.Empty : Encoding.UTF8.GetString(Mix(Convert.FromBase64String(value)));
         }
 
+        /// <summary>
+        /// The older pair of names for the same encoding; the directory importer's password uses them.
+        /// </summary>
+        public string SetWorker(string value) => this.SetWorker2(value);
+
+        public string GetWorker(string value) => this.GetWorker2(value);
+
         private static byte[] Mix(byte[] bytes)
         {
             for (var i = 0; i < bytes.Length; i++)
                 bytes[i] ^= (byte)(0x5A + 31 * i);
             return bytes;
         }
+    }
+
+    /// <summary>
+    /// The creatable class of <see cref="NamWorker"/>, as the code names it.
+    /// </summary>
+    public class NamWorkerClass : NamWorker
+    {
     }
 }

@@ -21,7 +21,6 @@ using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Core.Utilities.Common.Logging;
 using System.DirectoryServices.Protocols;
 using System.Xml;
-using NAMMISCNONMTSLib;
 using TrackIt.Core.DAL.DirectoryImporter;
 
 namespace TrackIt.Core.BLL.Administration
@@ -149,7 +148,7 @@ namespace TrackIt.Core.BLL.Administration
             string defaultDirectoryImporterXml = GetSysProp(DIRECTORY_SERVICE_DEFAULT_XML);
             ImporterConfig = GetSysProp(DIRECTORY_SERVICE_XML);
             SelectedDomain = !string.IsNullOrEmpty(selectedDomain) && !selectedDomain.Contains("location_")
-                ? string.Concat("location_", selectedDomain)
+                ? XmlConvert.EncodeLocalName(string.Concat("location_", selectedDomain))
                 : selectedDomain;
             if (loadDefaultXml)
             {
@@ -158,7 +157,7 @@ namespace TrackIt.Core.BLL.Administration
             }
             else
             {
-                if (ImporterConfig == null)
+                if (string.IsNullOrEmpty(ImporterConfig))
                 {
                     Log.Warn(@"Directory importer is not configured");
                     return;
@@ -227,7 +226,7 @@ namespace TrackIt.Core.BLL.Administration
                 XmlNode locationNameNode = defaultLocationNode.SelectSingleNode("location");
                 if (locationNameNode != null && locationNameNode.InnerText.Length > 0)
                 {
-                    string copyOfLocation = $"location_{locationNameNode.InnerText.Trim()}";
+                    string copyOfLocation = XmlConvert.EncodeLocalName($"location_{locationNameNode.InnerText.Trim()}");
                     XmlElement copyOfLocationNode = doc.CreateElement("section");
                     copyOfLocationNode.SetAttribute("name", copyOfLocation);
                     copyOfLocationNode.InnerXml = defaultLocationNode.InnerXml;
@@ -334,7 +333,7 @@ namespace TrackIt.Core.BLL.Administration
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(nam);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(nam)) System.Runtime.InteropServices.Marshal.ReleaseComObject(nam);
             }
         }
 
@@ -422,7 +421,7 @@ namespace TrackIt.Core.BLL.Administration
                 if (dirServiceInfo != null)
                 {
                     string locationName = dirServiceInfo.location;
-                    string newLocationName = $"location_{dirServiceInfo.serverNameOrIp}";
+                    string newLocationName = XmlConvert.EncodeLocalName($"location_{dirServiceInfo.serverNameOrIp}");
 
                     if (this.Username != dirServiceInfo.username)
                     {
@@ -439,7 +438,7 @@ namespace TrackIt.Core.BLL.Administration
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(nam);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(nam)) System.Runtime.InteropServices.Marshal.ReleaseComObject(nam);
                         }
                     }
                     nodeValuesToUpdate.Add("location", dirServiceInfo.serverNameOrIp);
@@ -548,7 +547,7 @@ namespace TrackIt.Core.BLL.Administration
                 password = !Password.Equals(adSettings.password) && adSettings.IsPasswordChanged ? adSettings.password : Password;
             }
                
-            return ActiveDirectory.ActiveDirectory.TestConnection(userName, password, adSettings.location, adSettings.useAnonymousAuthentication, true);
+            return ActiveDirectory.ActiveDirectory.TestConnection(userName, password, adSettings.serverNameOrIp, adSettings.useAnonymousAuthentication, true);
         }
         #region Import Functionality
         
@@ -573,7 +572,7 @@ namespace TrackIt.Core.BLL.Administration
         private string[] ExecuteDirectoryImporter(string domainName)
         {
 
-            domainName = domainName.Replace("location_", "");
+            domainName = XmlConvert.DecodeName(domainName).Replace("location_", "");
             Log.Info("ExecuteDirectoryImporter() started for " + domainName);
             string[] results = { "0", "" };
 
@@ -1599,7 +1598,6 @@ namespace TrackIt.Core.BLL.Administration
                     using (DirectorySearcher searcher = new DirectorySearcher(rootEntry))
                     {
                         searcher.Filter = "(objectClass=*)";
-                        searcher.Asynchronous = true;
                         SearchResult searchResult = searcher.FindOne();
                         if (searchResult != null)
                         {
@@ -1651,7 +1649,6 @@ namespace TrackIt.Core.BLL.Administration
                 {
                     using (DirectorySearcher searcher = new DirectorySearcher(rootEntry, string.Format("((objectguid={0}))", GetBinaryStringFromGuid(parentItemId))))
                     {
-                        searcher.Asynchronous = true;
                         foreach (DirectoryEntry child in searcher.FindOne().GetDirectoryEntry().Children)
                         {
                             items.Add(new SelectionLicense()

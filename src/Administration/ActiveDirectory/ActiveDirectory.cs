@@ -6,6 +6,7 @@ using TrackIt.Core.DAL.DataAccess;
 using System.DirectoryServices.Protocols;
 using System.Net;
 using System.Text.RegularExpressions;
+using Logging = TrackIt.Core.Utilities.Common.Logging;
 
 namespace TrackIt.Core.BLL.Administration.ActiveDirectory
 {
@@ -102,7 +103,6 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
                         dSearch.PropertiesToLoad.Add("member");
                     }
                     dSearch.SearchScope = System.DirectoryServices.SearchScope.Subtree;
-                    dSearch.Asynchronous = true;
                 }
             }
             catch (Exception ex)
