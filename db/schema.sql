@@ -1,25 +1,17 @@
 -- The product database in its plainest working form: module tables, the metadata rows that
 -- describe them, system properties and resource strings. Runs on SQL Server and through the
 -- stand-in (stubs/SqlServer). Each area keeps its own section; module sequences in use:
---   5 location, 10 requestor, 11 department, 13 groups, 18 technician, 24 incident,
---   27 work order, 901-904 user data, user sessions, barcode devices, dashboards,
---   241-249 help desk: assignments, incident and assignment history, templates, activity codes,
---   user statuses, priorities, categories, support actions, 250-252 changes, change approvals and
---   approval reviews, 253-255 change policies, their stages and stage approvers.
---   921-923 announcements, purchase orders, purchase items.
---   27 work order, 901-904 user data, user sessions, barcode devices, dashboards, 930 reports.
---   27 work order, 50 business rules, 51 rule job queue, 901-904 user data, user sessions,
---   barcode devices, dashboards.
---   701-703 assets, asset types, asset statuses.
---   27 work order, 171-173 service level agreements, milestones, priority hierarchies,
---   174 decision support schedules (no table yet),
---   901-904 user data, user sessions, barcode devices, dashboards.
---   941-942 solutions, solution details, 943 configuration items, 944-945 popup views of
---   services and of CI category authors (sub-query views only, no module rows).
---   10 requestors (users who own assets), 704 vendors.
---   13 groups, 18 users, -20 holidays, 951-954 web staff accounts, translations, languages,
---   system properties as records (244 templates also serve as form templates).
---   directory import: more fields of 18 technicians and 10 requestors (no new module).
+--   5 location, 10 requestor (users who own assets), 11 department, 13 groups, 18 technician,
+--   -20 holidays, 24 incident, 27 work order (assignment), 50 business rules, 51 rule job queue,
+--   171-173 service level agreements, milestones, priority hierarchies, 174 decision support
+--   schedules (no table), 242-249 incident and assignment history, templates (also form
+--   templates), activity codes, user statuses, priorities, categories, support actions,
+--   250-252 changes, change approvals, approval reviews, 253-255 change policies, stages, stage
+--   approvers, 701-704 assets, asset types, asset statuses, vendors, 901-904 user data, user
+--   sessions, barcode devices, dashboards, 921-923 announcements, purchase orders, purchase
+--   items, 930 reports, 941-943 solutions, solution details, configuration items (944-945 are
+--   popup views without module rows), 951-954 web staff accounts, translations, languages,
+--   system properties as records.
 
 -- Metadata ----------------------------------------------------------------------------------
 CREATE TABLE NAMSYSMODULES (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(64), DISPLAYNAME VARCHAR(128), TABLENAME VARCHAR(128));
@@ -79,7 +71,7 @@ INSERT INTO SMSYSDASHBOARD (SEQUENCE, USERSEQ, GROUPSEQ, STATE) VALUES (1, 0, 0,
 
 -- HelpDesk: incidents, assignments, history, templates, lookups, support actions ----------------
 CREATE TABLE _INCIDENT_ (SEQUENCE INTEGER PRIMARY KEY, STATE VARCHAR(1), CREATEDDATE DATETIME, CLOSEDDATE DATETIME, SUMMARY VARCHAR(255), STATUS VARCHAR(255), REQUESTORNAME VARCHAR(255), SEQ_CHANGE INTEGER);
-CREATE TABLE _ASSIGNMENT_ (SEQUENCE INTEGER PRIMARY KEY, SEQ_INCIDENT INTEGER, STATE VARCHAR(1), SUMMARY VARCHAR(255));
+CREATE TABLE _ASSIGNMENT_ (SEQUENCE INTEGER PRIMARY KEY, SEQ_INCIDENT INTEGER, STATE VARCHAR(1), SUMMARY VARCHAR(255), CINAMES VARCHAR(255), WORKGROUPS VARCHAR(255), CI VARCHAR(255));
 CREATE TABLE _INCIDENTDET_ (SEQUENCE INTEGER PRIMARY KEY, SEQ_INCIDENT INTEGER, CREATIONDATE DATETIME, FILTERED INTEGER DEFAULT 0, ISSYSTEM INTEGER DEFAULT 0, ISPRIVATE INTEGER DEFAULT 0, SEQ_ACTION INTEGER, DESCRIPTION VARCHAR(255));
 CREATE TABLE _ASSIGNDET_ (SEQUENCE INTEGER PRIMARY KEY, SEQ_ASSIGNMENT INTEGER, CREATIONDATE DATETIME, DESCRIPTION VARCHAR(255));
 CREATE TABLE _TEMPLATE_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(255), MODULESEQ INTEGER, MARKFORDELETION INTEGER DEFAULT 0, PUBLICDISPLAY INTEGER DEFAULT 0, SUMMARY VARCHAR(255));
@@ -89,7 +81,7 @@ CREATE TABLE _PRIORITY_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(255));
 CREATE TABLE _CATEGORY_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(255));
 CREATE TABLE _SUPPORTACTION_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(255), PUBLICDISPLAY INTEGER DEFAULT 0);
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (24, 'INCIDENT', 'Incidents', '_INCIDENT_');
-INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (241, 'ASSIGNMENT', 'Assignments', '_ASSIGNMENT_');
+INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (27, 'ASSIGNMENT', 'Assignments', '_ASSIGNMENT_');
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (242, 'INCIDENTDET', 'Incident History', '_INCIDENTDET_');
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (243, 'ASSIGNDET', 'Assignment History', '_ASSIGNDET_');
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (244, 'TEMPLATE', 'Templates', '_TEMPLATE_');
@@ -106,10 +98,11 @@ INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (24, 22
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (24, 96, 'STATUS', 'Status');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (24, 149, 'REQUESTORNAME', 'Requestor Name');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (24, 150, 'SEQ_CHANGE', 'Change #', 250, 1);
-INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (241, 1, 'SEQUENCE', 'Assignment #');
-INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (241, 2, 'SEQ_INCIDENT', 'Incident #', 24, 1);
-INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (241, 3, 'STATE', 'State');
-INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (241, 4, 'SUMMARY', 'Summary');
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (27, 1, 'SEQUENCE', 'Assignment #');
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (27, 2, 'SEQ_INCIDENT', 'Incident #', 24, 1);
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (27, 3, 'STATE', 'State');
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (27, 4, 'SUMMARY', 'Summary');
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (27, 17, 'CINAMES', 'CI Names'), (27, 22, 'WORKGROUPS', 'Work Groups'), (27, 23, 'CI', 'CI');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (242, 1, 'SEQUENCE', 'Sequence');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (242, 2, 'SEQ_INCIDENT', 'Incident #', 24, 1);
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (242, 3, 'CREATIONDATE', 'Created');
@@ -119,7 +112,7 @@ INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (242, 6
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (242, 7, 'SEQ_ACTION', 'Support Action', 249, 1);
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (242, 8, 'DESCRIPTION', 'Description');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (243, 1, 'SEQUENCE', 'Sequence');
-INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (243, 2, 'SEQ_ASSIGNMENT', 'Assignment #', 241, 1);
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, LINKMODULESEQ, LINKFIELDSEQ) VALUES (243, 2, 'SEQ_ASSIGNMENT', 'Assignment #', 27, 1);
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (243, 3, 'CREATIONDATE', 'Created');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (243, 4, 'DESCRIPTION', 'Description');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (244, 1, 'SEQUENCE', 'Sequence');

@@ -61,7 +61,7 @@ namespace TrackIt.Core.BLL.Tests.HelpDesk
                 var locked = helpDesk.GetAssignment("\"SUMMARY\" = 'Test'", true);
                 Assert.Equal(3, locked.Id);
                 Assert.True(locked.WasLocked);
-                Assert.Equal("ADMIN", db.Scalar("SELECT LOCKEDBY FROM NAMSYSLOCKS WHERE MODULESEQ = 241 AND RECORDSEQ = 3"));
+                Assert.Equal("ADMIN", db.Scalar("SELECT LOCKEDBY FROM NAMSYSLOCKS WHERE MODULESEQ = 27 AND RECORDSEQ = 3"));
             }
         }
 

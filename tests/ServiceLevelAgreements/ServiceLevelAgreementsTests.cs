@@ -86,14 +86,13 @@ namespace TrackIt.Core.BLL.Tests.ServiceLevelAgreements
         [Fact]
         public void ConditionOptionsOfAModule()
         {
-            var fields = string.Concat(new[] { 5, 6, 7, 8 }.Select(f =>
-                $"INSERT OR IGNORE INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (24, {f}, 'F{f}', 'Field {f}');"));
-            using (var db = new TestDatabase("INSERT OR IGNORE INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (24, 'INCIDENT', 'Incidents', 'INCIDENT');" + fields))
+            using (var db = new TestDatabase())
             using (var sla = new Sla(db.Login()))
             {
                 var options = sla.GetServiceLevelAgreementMilestoneConditionOptions(24);
-                Assert.Equal(new[] { 5, 6, 7, 8 }, options.Keys);
-                Assert.Equal(db.Scalar("SELECT DISPLAYNAME FROM NAMSYSFIELDS WHERE MODULESEQ = 24 AND SEQUENCE = 6"), options[6]);
+                Assert.Equal(new[] { 9, 96 }, options.Keys);
+                Assert.Equal("Status", options[96]);
+                Assert.Equal("State", sla.GetServiceLevelAgreementMilestoneConditionOptions(27)[3]);
                 Assert.Throws<ArgumentNullException>(() => sla.GetServiceLevelAgreementMilestoneConditionOptions(5));
             }
         }

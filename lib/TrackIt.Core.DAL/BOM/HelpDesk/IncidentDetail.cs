@@ -45,7 +45,7 @@ namespace TrackIt.Core.DAL.BOM.HelpDesk
     }
 
     /// <summary>
-    /// An assignment (module 241): a piece of work on an incident.
+    /// An assignment, a work order (module 27): a piece of work on an incident.
     /// </summary>
     [Serializable]
     public class Assignment : BOMObject
@@ -54,7 +54,7 @@ namespace TrackIt.Core.DAL.BOM.HelpDesk
         public const int LinkIdField = 2;
         public const int StateField = 3;
 
-        public static int ModuleSequence => 241;
+        public static int ModuleSequence => 27;
 
         /// <summary>
         /// The incident the assignment belongs to.

@@ -28,8 +28,8 @@ namespace TrackIt.Core.DAL.BOM.SLA
         /// </summary>
         public static IEnumerable<KeyValuePair<int, IEnumerable<int>>> ConditionFields { get; } = new Dictionary<int, IEnumerable<int>>
         {
-            { 24, new[] { 5, 6, 7, 8 } },
-            { 27, new[] { 5, 6, 7, 8 } }
+            { 24, new[] { 9, 96 } },
+            { 27, new[] { 3 } }
         };
 
         /// <summary>
