@@ -31,16 +31,12 @@ namespace TrackIt.Core.DAL.DataAccess
                 foreach (var link in child.Fields.Where(f => !f.IsVirtual && f.LinkField?.Module.Sequence == module.Sequence
                     && string.Equals(f.LinkField.name, SequenceColumn, StringComparison.OrdinalIgnoreCase)).ToList())
                 {
-                    var max = this.Db.ExecuteScalar("SELECT MAX(" + Quote(SequenceColumn) + ") FROM " + Quote(child.TableName));
-                    var next = max == null ? 0 : Convert.ToInt32(max);
+                    var next = this.NextSequence(Quote(child.TableName));
                     foreach (var row in this.RetrieveObjects(child.Sequence, null, string.Format(FilterFormat, link.name, source)))
                     {
-                        row[SequenceColumn] = ++next;
+                        row[SequenceColumn] = next++;
                         row[link.name] = sequence;
-                        var names = row.Keys.ToList();
-                        this.Db.ExecuteNonQuery(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", Quote(child.TableName),
-                            string.Join(", ", names.Select(Quote)), string.Join(", ", names.Select((n, i) => "?P" + i))),
-                            names.Select((n, i) => new { n, i }).ToDictionary(x => "P" + x.i, x => row[x.n]));
+                        this.InsertRow(Quote(child.TableName), row);
                     }
                 }
             }

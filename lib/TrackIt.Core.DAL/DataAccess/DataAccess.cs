@@ -338,19 +338,33 @@ namespace TrackIt.Core.DAL.DataAccess
         {
             var mapping = this.GetMapping(obj.GetType());
             if (sequence == 0)
-            {
-                var max = this.Db.ExecuteScalar("SELECT MAX(" + Quote(SequenceColumn) + ") FROM " + mapping.Table);
-                sequence = (max == null ? 0 : Convert.ToInt32(max)) + 1;
-            }
+                sequence = this.NextSequence(mapping.Table);
 
             var values = this.Values(obj, mapping, merge);
             values[SequenceColumn] = sequence;
-            var names = values.Keys.ToList();
-            this.Db.ExecuteNonQuery(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", mapping.Table,
-                string.Join(", ", names.Select(Quote)), string.Join(", ", names.Select((n, i) => "?P" + i))),
-                names.Select((n, i) => new { n, i }).ToDictionary(x => "P" + x.i, x => values[x.n]));
+            this.InsertRow(mapping.Table, values);
             this.CopyChildren(mapping.Module, vParams, sequence);
             return sequence;
+        }
+
+        /// <summary>
+        /// The sequence a new row of the (quoted) table gets: one past the highest.
+        /// </summary>
+        private int NextSequence(string table)
+        {
+            var max = this.Db.ExecuteScalar("SELECT MAX(" + Quote(SequenceColumn) + ") FROM " + table);
+            return (max == null ? 0 : Convert.ToInt32(max)) + 1;
+        }
+
+        /// <summary>
+        /// Inserts a row of column values into the (quoted) table.
+        /// </summary>
+        private void InsertRow(string table, IDictionary<string, object> values)
+        {
+            var names = values.Keys.ToList();
+            this.Db.ExecuteNonQuery(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table,
+                string.Join(", ", names.Select(Quote)), string.Join(", ", names.Select((n, i) => "?P" + i))),
+                names.Select((n, i) => new { n, i }).ToDictionary(x => "P" + x.i, x => values[x.n]));
         }
 
         private int Update(BOMObject obj, DataObject merge)
