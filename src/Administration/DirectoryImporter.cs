@@ -999,32 +999,41 @@ namespace TrackIt.Core.BLL.Administration
             string fullPath = string.Empty;
             try
             {
-                DirectoryEntry rootEntry = ActiveDirectory.ActiveDirectory.GetDirectoryEntry(ServerNameOrIp, Username, Password);
-                if (rootEntry != null)
+                using (DirectoryEntry rootEntry = ActiveDirectory.ActiveDirectory.GetDirectoryEntry(ServerNameOrIp, Username, Password))
                 {
-                    DirectorySearcher searcher = new DirectorySearcher(rootEntry);
-                    string[] selectedHierarchy = GetAllParentHierarchy(selectedGroupPath);
-                    selectedGroupName = GetCleanADObjectName(selectedGroupName);
-                    if (selectedGroupType.Equals("OrganizationalUnit", StringComparison.CurrentCultureIgnoreCase))
+                    if (rootEntry != null)
                     {
-                        searcher.Filter = string.Format("ou={0}", EscapeLdapFilterValue(selectedGroupName));
-                    }
-                    else
-                    {
-                        searcher.Filter = string.Format("cn={0}", EscapeLdapFilterValue(selectedGroupName));
-                    }
-                    searcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
-
-                    foreach (SearchResult searchResult in searcher.FindAll())
-                    {
-                        List<string> parentDirectoryEntries = new List<string>();
-                        DirectoryEntry entry = searchResult.GetDirectoryEntry();
-                        GetAllParentHierarchy(entry, ref parentDirectoryEntries);
-                        if (selectedHierarchy.All(s => parentDirectoryEntries.Contains(s, StringComparer.CurrentCultureIgnoreCase))
-                            && selectedHierarchy.Length == parentDirectoryEntries.Count)
+                        using (DirectorySearcher searcher = new DirectorySearcher(rootEntry))
                         {
-                            fullPath = entry.Path;
-                            break;
+                            string[] selectedHierarchy = GetAllParentHierarchy(selectedGroupPath);
+                            selectedGroupName = GetCleanADObjectName(selectedGroupName);
+                            if (selectedGroupType.Equals("OrganizationalUnit", StringComparison.CurrentCultureIgnoreCase))
+                            {
+                                searcher.Filter = string.Format("ou={0}", EscapeLdapFilterValue(selectedGroupName));
+                            }
+                            else
+                            {
+                                searcher.Filter = string.Format("cn={0}", EscapeLdapFilterValue(selectedGroupName));
+                            }
+                            searcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
+
+                            using (SearchResultCollection searchResults = searcher.FindAll())
+                            {
+                                foreach (SearchResult searchResult in searchResults)
+                                {
+                                    List<string> parentDirectoryEntries = new List<string>();
+                                    using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                                    {
+                                        GetAllParentHierarchy(entry, ref parentDirectoryEntries);
+                                        if (selectedHierarchy.All(s => parentDirectoryEntries.Contains(s, StringComparer.CurrentCultureIgnoreCase))
+                                            && selectedHierarchy.Length == parentDirectoryEntries.Count)
+                                        {
+                                            fullPath = entry.Path;
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
                         }
                     }
                 }
@@ -1369,9 +1378,11 @@ namespace TrackIt.Core.BLL.Administration
                                             foreach (UserPrincipal member in group.GetMembers(true).OfType<UserPrincipal>())
                                             {
                                                 Log.Info("4. Member:" + member.DistinguishedName);
-                                                DirectoryEntry memberEntry = new DirectoryEntry(string.Format("LDAP://{0}/{1}", ServerNameOrIp, member.DistinguishedName), Username, Password);
-                                                Log.Info("5. Building userdata");
-                                                BuildUserDataRow(memberEntry, importType, licenseAllocationType);
+                                                using (DirectoryEntry memberEntry = new DirectoryEntry(string.Format("LDAP://{0}/{1}", ServerNameOrIp, member.DistinguishedName), Username, Password))
+                                                {
+                                                    Log.Info("5. Building userdata");
+                                                    BuildUserDataRow(memberEntry, importType, licenseAllocationType);
+                                                }
                                             }
                                         }
                                     }
@@ -1592,42 +1603,50 @@ namespace TrackIt.Core.BLL.Administration
             List<SelectionLicense> items = new List<SelectionLicense>();
             try
             {
-                DirectoryEntry rootEntry = ActiveDirectory.ActiveDirectory.GetDirectoryEntry(ServerNameOrIp, Username, Password);
-                if (rootEntry != null)
+                using (DirectoryEntry rootEntry = ActiveDirectory.ActiveDirectory.GetDirectoryEntry(ServerNameOrIp, Username, Password))
                 {
-                    using (DirectorySearcher searcher = new DirectorySearcher(rootEntry))
+                    if (rootEntry != null)
                     {
-                        searcher.Filter = "(objectClass=*)";
-                        SearchResult searchResult = searcher.FindOne();
-                        if (searchResult != null)
+                        using (DirectorySearcher searcher = new DirectorySearcher(rootEntry))
                         {
-                            string rootItemId = "1";
-                            items.Add(new SelectionLicense()
+                            searcher.Filter = "(objectClass=*)";
+                            SearchResult searchResult = searcher.FindOne();
+                            if (searchResult != null)
                             {
-                                Name = rootEntry.Name,
-                                DisplayName = rootEntry.Name,
-                                ClassName = "",
-                                ParentId = null,
-                                itemId = rootItemId,
-                                leaf = false
-                            });
-
-                            foreach (DirectoryEntry child in searchResult.GetDirectoryEntry().Children)
-                            {
+                                string rootItemId = "1";
                                 items.Add(new SelectionLicense()
                                 {
-                                    Name = child.Name.Substring(child.Name.IndexOf('=') + 1),
-                                    DisplayName = child.Name.Substring(child.Name.IndexOf('=') + 1) + " <h style=\"color:Gray\">(" + child.SchemaClassName + ")</h>",
-                                    ClassName = child.SchemaClassName,
-                                    ParentId = rootItemId,
-                                    itemId = child.Guid.ToString(),
-                                    leaf = !HasChild(child)
+                                    Name = rootEntry.Name,
+                                    DisplayName = rootEntry.Name,
+                                    ClassName = "",
+                                    ParentId = null,
+                                    itemId = rootItemId,
+                                    leaf = false
                                 });
+
+                                using (DirectoryEntry resultEntry = searchResult.GetDirectoryEntry())
+                                {
+                                    foreach (DirectoryEntry child in resultEntry.Children)
+                                    {
+                                        using (child)
+                                        {
+                                            items.Add(new SelectionLicense()
+                                            {
+                                                Name = child.Name.Substring(child.Name.IndexOf('=') + 1),
+                                                DisplayName = child.Name.Substring(child.Name.IndexOf('=') + 1) + " <h style=\"color:Gray\">(" + child.SchemaClassName + ")</h>",
+                                                ClassName = child.SchemaClassName,
+                                                ParentId = rootItemId,
+                                                itemId = child.Guid.ToString(),
+                                                leaf = !HasChild(child)
+                                            });
+                                        }
+                                    }
+                                }
                             }
-                        }
-                        else
-                        {
-                            Log.Debug(string.Format("Found nothing for '{0}'", rootEntry.Name));
+                            else
+                            {
+                                Log.Debug(string.Format("Found nothing for '{0}'", rootEntry.Name));
+                            }
                         }
                     }
                 }
