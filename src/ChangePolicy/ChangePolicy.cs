@@ -1,5 +1,6 @@
 using BOM = TrackIt.Core.DAL.BOM;
 using System.Collections.Generic;
+using System.Linq;
 using NAMDATALib;
 using TrackIt.Core.DAL.BOM.ChangePolicy;
 using TrackIt.Core.DAL.DataAccess;
@@ -80,7 +81,8 @@ namespace TrackIt.Core.BLL.ChangePolicy
 
 		public BOM.ChangePolicy.ChangePolicy GetChangePolicy(int filter)
 		{
-			var changePolicy = DataAccess.RetrieveObject<BOM.ChangePolicy.ChangePolicy>(filter);
+			// A missing policy reads as one with Id 0, as the check below expects.
+			var changePolicy = DataAccess.RetrieveObject<BOM.ChangePolicy.ChangePolicy>(filter) ?? new BOM.ChangePolicy.ChangePolicy();
 			if (changePolicy.Id != 0)
 			{
 				var stagesProperty = GetModuleField<BOM.ChangePolicy.ChangePolicyStage>(7);
@@ -110,6 +112,10 @@ namespace TrackIt.Core.BLL.ChangePolicy
 
 		public void DeletePolicy(IList<int> ids, MData vParams = null, MData vOptions = null)
 		{
+			// A policy's stages, and with them their approvers, go with it.
+			var stagesProperty = GetModuleField<BOM.ChangePolicy.ChangePolicyStage>(7);
+			foreach (var id in ids)
+				DeletePolicyStage(DataAccess.RetrieveObjects<BOM.ChangePolicy.ChangePolicyStage>(string.Format("\"{0}\" = {1}", stagesProperty.name, id)).Select(stage => stage.Id).ToList());
 			DataAccess.DeleteObjects<BOM.ChangePolicy.ChangePolicy>(ids, vParams, vOptions);
 		}
 		
@@ -133,6 +139,9 @@ namespace TrackIt.Core.BLL.ChangePolicy
 		
 		private void DeletePolicyStage(IList<int> ids, MData vParams = null, MData vOptions = null)
 		{
+			var approverProperty = GetModuleField<BOM.ChangePolicy.ChangePolicyStageApprover>(6);
+			foreach (var id in ids)
+				DataAccess.DeleteObjects<BOM.ChangePolicy.ChangePolicyStageApprover>(string.Format("\"{0}\" = {1}", approverProperty.name, id));
 			DataAccess.DeleteObjects<BOM.ChangePolicy.ChangePolicyStage>(ids, vParams, vOptions);
 		}
 		

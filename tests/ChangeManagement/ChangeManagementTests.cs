@@ -120,6 +120,15 @@ namespace TrackIt.Core.BLL.Tests.ChangeManagement
 
                 policies.DeletePolicy(new[] { saved.Id });
                 Assert.Equal("Desks", policies.GetChangePolicies().Single().Name);
+
+                // Deleted policies take their stages and approvers along: ids are reused.
+                policies.DeletePolicy(policies.GetChangePolicies().Select(p => p.Id).ToList());
+                var next = policies.PersistChangePolicy(new DAL.BOM.ChangePolicy.ChangePolicy { Name = "Next", Stages = { new ChangePolicyStage { Name = "Only" } } });
+                Assert.Equal(saved.Id, next.Id);
+                var stage = policies.GetChangePolicy(next.Id).Stages.Single();
+                Assert.Equal(1, stage.Id);
+                Assert.Empty(stage.StageApprovers);
+                Assert.Equal(0, policies.GetChangePolicy(999).Id);
             }
         }
     }
