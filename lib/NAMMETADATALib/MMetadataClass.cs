@@ -21,6 +21,11 @@ namespace NAMMETADATALib
         private MGroups groups;
         private readonly MSysProps sysProps;
 
+        /// <summary>
+        /// Every live metadata, held weakly, so that a sync reaches the other workers of its database.
+        /// </summary>
+        private static readonly List<WeakReference<MMetadataClass>> Workers = new List<WeakReference<MMetadataClass>>();
+
         public MMetadataClass(string dsn, string dataSource, string catalog, string sysUsername, string sysPassword)
         {
             this.DSN = dsn;
@@ -33,6 +38,11 @@ namespace NAMMETADATALib
             this.LoadModules();
             this.LoadUsers();
             this.sysProps.Load();
+            lock (Workers)
+            {
+                Workers.RemoveAll(worker => !worker.TryGetTarget(out _));
+                Workers.Add(new WeakReference<MMetadataClass>(this));
+            }
         }
 
         public string DSN { get; }
@@ -54,8 +64,15 @@ namespace NAMMETADATALib
 
         public void SyncChanges(string action, string category, string param)
         {
-            this.Refresh(action, category, param);
-            this.Changed?.Invoke(action, category, param);
+            List<MMetadataClass> live;
+            lock (Workers)
+                live = Workers.Select(worker => worker.TryGetTarget(out var metadata) ? metadata : null)
+                    .Where(metadata => metadata != null && metadata.DSN == this.DSN).ToList();
+            foreach (var metadata in live)
+            {
+                metadata.Refresh(action, category, param);
+                metadata.Changed?.Invoke(action, category, param);
+            }
         }
 
         public void Refresh(string action, string category, string param)

@@ -91,6 +91,7 @@ namespace TrackIt.Core.BLL.Tests.Configuration
             using (var db = new TestDatabase(Servers))
             using (var configuration = new BLL.Configuration.Configuration(db.Login()))
             {
+                var otherSession = db.Login();
                 Assert.Equal(25, configuration.GetEmailSettings().SmtpSettings.Port);
                 var smtp = new BLL.Configuration.Configuration.SmtpSettings("help@example.com", "help@example.com", false)
                 {
@@ -100,6 +101,7 @@ namespace TrackIt.Core.BLL.Tests.Configuration
                 var stored = db.Scalar("SELECT VALUE FROM NAMSYSPROPERTIES WHERE NAME = 'SMTPCONFIG'").ToString().Split(',');
                 Assert.Equal("127.0.0.1,587,1,1", string.Join(",", stored.Take(4)));
                 Assert.NotEqual("s3cret", stored[5]);
+                Assert.Equal(string.Join(",", stored), otherSession.MetaData.SysProp["SMTPCONFIG"]);
 
                 var read = configuration.GetEmailSettings().SmtpSettings;
                 Assert.Equal("help@example.com 127.0.0.1 SSL help ************* True", $"{read.FromAddress} {read.MailServer} {read.SecurityType} {read.User} {read.Password} {read.AppendReplyTo}");
