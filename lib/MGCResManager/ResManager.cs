@@ -27,8 +27,8 @@ namespace MGCResManager
 
     /// <summary>
     /// Resource strings by id and store, read from NAMSYSRESOURCES (ID, TYPE, TEXT); the UI
-    /// messages translated into the user's language (NAMSYSTRANSLATIONS of the language whose
-    /// CULTURE it is) replace the SQL texts of the same id.
+    /// messages translated into the user's language (NAMSYSTRANSLATIONS of the language of that
+    /// NAME) replace the SQL texts of the same id.
     /// </summary>
     public class ResManager
     {
@@ -61,8 +61,8 @@ namespace MGCResManager
                         loaded[Tuple.Create(Convert.ToInt32(reader.GetValue(0)), Convert.ToInt32(reader.GetValue(1)))] = Convert.ToString(reader.GetValue(2));
                 }
 
-                using (var reader = db.ExecuteReader("SELECT T.MSGID, T.TEXT FROM NAMSYSTRANSLATIONS T JOIN NAMSYSLANGUAGES L ON L.SEQUENCE = T.LANGID WHERE L.CULTURE = ?CULTURE AND T.MSGTYPE = ?MSGTYPE",
-                    new Dictionary<string, object> { { "CULTURE", this.language }, { "MSGTYPE", (int)enumResourceType.enumUIMessage } }))
+                using (var reader = db.ExecuteReader("SELECT T.MSGID, T.TEXT FROM NAMSYSTRANSLATIONS T JOIN NAMSYSLANGUAGES L ON L.SEQUENCE = T.LANGID WHERE L.NAME = ?NAME AND T.MSGTYPE = ?MSGTYPE",
+                    new Dictionary<string, object> { { "NAME", this.language }, { "MSGTYPE", (int)enumResourceType.enumUIMessage } }))
                 {
                     while (reader.Read())
                         loaded[Tuple.Create(Convert.ToInt32(reader.GetValue(0)), (int)MsgDataType.SQLText)] = Convert.ToString(reader.GetValue(1));

@@ -116,7 +116,7 @@ namespace TrackIt.Core.BLL.Tests.Configuration
                 "INSERT INTO NAMSYSLANGUAGES (SEQUENCE, NAME, CULTURE) VALUES (2, 'French', 'fr-FR');" +
                 "INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (500, 0, 'Save');"))
             {
-                var context = new ApplicationContext(db.Connection, "ADMIN", null, "fr-FR");
+                var context = new ApplicationContext(db.Connection, "ADMIN", null, "French");
                 using (var configuration = Open(db, context))
                 {
                     Assert.Equal(new[] { "English", "French" }, configuration.GetLanguages().Select(l => l.Name));

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TrackIt.Core.BLL.Administration.Inventory;
 using TrackIt.Core.BLL.Administration.Inventory.AgentRollout;
@@ -10,6 +13,7 @@ using TrackIt.Core.BLL.Administration.Inventory.AuditInventory;
 using TrackIt.Core.BLL.Administration.Inventory.ImportInventory;
 using TrackIt.Core.BLL.Administration.Inventory.License;
 using TrackIt.Core.DAL.BOM.Inventory;
+using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Stubs.Bcm;
 using Xunit;
 
@@ -73,6 +77,12 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 server.State.Operators.Single().IsAdministrator = false;
                 Assert.False(inventory.ConnectBCM(Settings(server.Port, "secret"), out code));
                 Assert.Equal("Access denied: the operator is not an administrator.", code);
+                server.State.SetErrorText(BcmErrors.AccessDenied, "Accès refusé : l'opérateur n'est pas administrateur.", "Francais");
+                using (var french = new AssetInventory(new ApplicationContext(db.Connection, "ADMIN", null, "French")))
+                {
+                    Assert.False(french.ConnectBCM(Settings(server.Port, "secret"), out code));
+                    Assert.Equal("Accès refusé : l'opérateur n'est pas administrateur.", code);
+                }
                 server.Stop();
                 Assert.False(inventory.IsBcmClientConfigured());
             }
@@ -81,18 +91,22 @@ namespace TrackIt.Core.BLL.Tests.Inventory
         [Fact]
         public void DatabaseSettingsAndTheirTest()
         {
+            // The server's database is a SQL Server of its own, which can't be had here: a listener that closes
+            // every connection makes the SQL client fail in its handshake, and the test returns the SQL error number.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() => { try { while (true) listener.AcceptTcpClient().Close(); } catch (Exception) { } });
+            var server = "127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port;
             using (var db = new TestDatabase())
             using (var inventory = new AssetInventory(db.Login()))
             {
-                // The server's database is reached through the provider setting: here the SQL Server stand-in.
-                inventory.UpdateBCMConfiguration(Settings(1, "secret", db.Path, "dbpw"));
+                inventory.UpdateBCMConfiguration(Settings(1, "secret", server, "dbpw"));
                 var settings = inventory.GetBcmDbSettings();
-                Assert.Equal(new[] { db.Path, "BCM", "sa", "dbpw" }, new[] { settings.Server, settings.Database, settings.User, settings.Password });
-                Assert.True(inventory.TestBcmDbConnection(Settings(1, "", db.Path, WebAPIConfiguration.PasswordMask), out string error));
-                Assert.Null(error);
-                Assert.False(inventory.TestBcmDbConnection(Settings(1, "", db.Path + ".missing", "dbpw"), out error));
-                Assert.False(string.IsNullOrEmpty(error));
+                Assert.Equal(new[] { server, "BCM", "sa", "dbpw" }, new[] { settings.Server, settings.Database, settings.User, settings.Password });
+                Assert.False(inventory.TestBcmDbConnection(Settings(1, "", server, WebAPIConfiguration.PasswordMask), out string error));
+                Assert.Matches("^[0-9]+$", error);
             }
+            listener.Stop();
         }
 
         [Fact]
@@ -211,19 +225,19 @@ namespace TrackIt.Core.BLL.Tests.Inventory
             {
                 var device = server.State.AddDevice("PC-1");
                 device.Id = 40000;
-                device.HardwareSummary = JObject.Parse(@"{""Processor"":[{""CurrentClockSpeed"":""2400"",""Description"":""i7""},{""CurrentClockSpeed"":""2600"",""Description"":""i9""}],
+                device.HardwareSummary = JObject.Parse(@"{""Processor"":[{""CurrentClockSpeed"":""2400"",""Description"":""i7""},{""CurrentClockSpeed"":""2600"",""Description"":""i9""}],""CDROMDrive"":[],
                     ""Device"":{""DeviceName"":""PC-1""},""KeywordTranslation"":{""Processor"":""CPU"",""CurrentClockSpeed"":""Speed"",""Description"":""Desc""}}");
-                device.SecuritySummary = JObject.Parse(@"{""IAntiMalware"":[{""Name"":""Defender"",""Vendor"":""MS"",""ProductVersion"":""4.18"",""RealTimeProtection"":""On""}]}");
+                device.SecuritySummary = JObject.Parse(@"{""IAntiMalware"":[{""Name"":""Defender"",""Vendor"":""MS"",""ProductVersion"":""4.18"",""RealTimeProtection"":""On""}],""IFirewall"":[]}");
                 device.Software.Add(JObject.Parse(@"{""ObjectId"":7,""Name"":""Editor"",""Version"":""2.1"",""Software Manufacturer"":""Acme""}"));
                 using (var audit = new AuditInventory(BcmSetup.Discovery(server), db.Login()))
                 {
                     var hardware = (List<InventoryHardwareSummary.SummaryResult>)audit.GetInventoryHardwareSummary(1);
                     Assert.Equal(new[] { "CPU Speed|2400|2600", "CPU Desc|i7|i9" }, hardware.Select(r => r.Attribute + "|" + r.Instance1 + "|" + r.Instance2));
 
-                    // Sections come in their order with a blank row between them; a missing one shows empty.
+                    // Sections come in their order with a blank row between them; an empty one shows no rows.
                     var security = (List<InventorySecuritySummary.SummaryInstance>)audit.GetInventorySecurityHistory(1);
-                    Assert.Equal(new[] { "AntiMalware Name|Defender", "AntiMalware Vendor|MS", "AntiMalware ProductVersion|4.18", "AntiMalware RealTimeProtection|On", "|",
-                        "Firewall Name|", "Firewall Vendor|", "Firewall ProductVersion|", "Firewall Status|" }, security.Select(r => r.Attribute + "|" + r.Instance1));
+                    Assert.Equal(new[] { "AntiMalware Name|Defender", "AntiMalware Vendor|MS", "AntiMalware ProductVersion|4.18", "AntiMalware RealTimeProtection|On", "|" },
+                        security.Select(r => r.Attribute + "|" + r.Instance1));
 
                     var software = (Administration.Inventory.Bcm.WebResponse<InventorySoftwareSummary.SoftwareObject>)audit.GetInventorySoftwareHistory(1);
                     var item = software.Result.Object.Single();

@@ -29,9 +29,10 @@ namespace TrackIt.Core.DAL.DataAccess
     {
         /// <summary>
         /// Loads the metadata of the database and finds the user by login name; the current group
-        /// is the given one, else the first group the user belongs to.
+        /// is the given one, else the first group the user belongs to. The language is a name of
+        /// NAMSYSLANGUAGES ("English", "French", ...).
         /// </summary>
-        public ApplicationContext(MerlinConnection connection, string loginName, int? groupSequence = null, string language = "en-US")
+        public ApplicationContext(MerlinConnection connection, string loginName, int? groupSequence = null, string language = "English")
         {
             DBManager.ProviderName = connection.Provider;
             DataSourceNames.Register(connection.DSN, connection.DataSource, connection.Catalog);

@@ -267,8 +267,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 connStrBuilder.UserID = configuration.bcmDbSettingsUser;
                 // Build connection string
                 connStrBuilder.Password = sqlPassword;
-                // Opened through the provider setting, as every database of the product is.
-                using (System.Data.IDbConnection conn = SDE.Data.DBManager.CreateConnection(connStrBuilder.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(connStrBuilder.ConnectionString))
                 {
                     conn.Open();
                     if (conn.State != System.Data.ConnectionState.Open)

@@ -310,10 +310,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                                 if (value is ICollection<object>)
                                 {
                                     // A collection value is read as an object array. The child
-                                    // properties come from element 0, so an empty array throws
-                                    // here and every element must share that type. Each child
-                                    // property becomes one row.
-                                    foreach (PropertyInfo Child in (value as object[])[0].GetType().GetProperties())
+                                    // properties come from element 0, so every element must share
+                                    // that type; an empty array (a section with nothing in it)
+                                    // gives no rows. Each child property becomes one row.
+                                    foreach (PropertyInfo Child in (value as object[]).FirstOrDefault()?.GetType().GetProperties() ?? new PropertyInfo[0])
                                     {
                                         objrow = new InventoryHardwareSummary.SummaryResult();
                                         // The parent label falls back to the property name, but
@@ -429,7 +429,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                                 string data = "";
                                 if (roleInfo is ICollection<object>)
                                 {
-                                    foreach (PropertyInfo propertyInfo in (roleInfo as object[])[0].GetType().GetProperties())
+                                    // An empty array (a section with nothing in it) gives no rows.
+                                    foreach (PropertyInfo propertyInfo in (roleInfo as object[]).FirstOrDefault()?.GetType().GetProperties() ?? new PropertyInfo[0])
                                     {
                                         objrow = new InventorySecuritySummary.SummaryInstance();
                                         // Nothing is added to keyAttributes, so both halves of the
