@@ -30,11 +30,10 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.Contains("<TimeOfDay>2:30 PM</TimeOfDay>", xml);
                 Assert.DoesNotContain("CronExpression", xml);
 
-                // Another session sees the change once it refreshes the system properties.
-                Assert.False(other.IsSyncConfigured());
+                // Another session sees the change at once.
+                Assert.True(other.IsSyncConfigured());
                 var read = other.GetSyncConfiguration();
                 Assert.Equal(new[] { "2:30 PM", "1", "30 14 * * *" }, new[] { read.TimeOfDay, read.SetAssetOwner, read.CronExpression });
-                Assert.True(other.IsSyncConfigured());
 
                 read.TimeOfDay = "";
                 Assert.Equal("0 0 31 2 *", read.CronExpression);
