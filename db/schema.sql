@@ -419,6 +419,38 @@ CREATE TABLE _CI_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(128));
 INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (943, 'CI', 'Configuration Items', '_CI_');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 1, 'SEQUENCE', 'Sequence');
 INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (943, 2, 'NAME', 'Name');
+-- The views the popups hard-code: groups (-2), task lists (-51), their items (-53) and the items taken
+-- onto a record (-50), with their titles (resources 3175, 3176 holidays, 8718); the fields they read on
+-- technicians (18), module 88 (of which the code knows only its group field 21), incidents and work
+-- orders (the virtual task field); the purchase orders already on a telecom record (_TELMASTE_).
+CREATE TABLE _TASKS_ (SEQUENCE INTEGER PRIMARY KEY, DESCRIPTION VARCHAR(255), DUE DATETIME, MODULESEQ INTEGER,
+    ISPUBLIC INTEGER DEFAULT 0, TASKORDER INTEGER, GROUPSEQ INTEGER, INACTIVE INTEGER DEFAULT 0);
+CREATE TABLE _TASKITEMS_ (SEQUENCE INTEGER PRIMARY KEY, ITEM VARCHAR(255), DONE INTEGER DEFAULT 0, SEQ_TASK INTEGER,
+    ITEMORDER INTEGER, DONEBY VARCHAR(64), NOTE VARCHAR(255));
+CREATE TABLE _TASKLINK_ (SEQUENCE INTEGER PRIMARY KEY, ITEM VARCHAR(255), DONE INTEGER DEFAULT 0, SEQ_TASK INTEGER,
+    ITEMORDER INTEGER, DONEBY VARCHAR(64));
+CREATE TABLE _TELMASTE_ (SEQUENCE INTEGER PRIMARY KEY, SEQ_PO INTEGER);
+ALTER TABLE _PERSONNEL_ ADD COLUMN GROUPNAME VARCHAR(64);
+INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (-2, 'GROUPLIST', 'Groups', '_GROUPS_'),
+    (-50, 'TASKLINK', 'Task Links', '_TASKLINK_'), (-51, 'TASKS', 'Task List', '_TASKS_'), (-53, 'TASKITEMS', 'Task Items', '_TASKITEMS_'),
+    (88, 'MODULE88', 'Module 88', NULL);
+INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, DBTYPE, DETYPE, ISVIRTUAL, LINKMODULESEQ, LINKFIELDSEQ) VALUES
+    (-2, 1, 'SEQUENCE', 'Sequence', 3, 0, 0, NULL, NULL), (-2, 2, 'CODE', 'Group Name', 200, 1, 0, NULL, NULL),
+    (-2, 3, '_INACTIVE_:', 'Inactive', 3, 5, 0, NULL, NULL),
+    (-51, 1, 'SEQUENCE', 'Sequence', 3, 0, 0, NULL, NULL), (-51, 3, 'DESCRIPTION', 'Description', 200, 1, 0, NULL, NULL),
+    (-51, 4, 'DUE', 'Due', 7, 2, 0, NULL, NULL), (-51, 5, 'MODULESEQ', 'Module', 3, 0, 0, NULL, NULL),
+    (-51, 7, 'ISPUBLIC', 'Public', 3, 5, 0, NULL, NULL), (-51, 9, 'TASKORDER', 'Order', 3, 0, 0, NULL, NULL),
+    (-51, 11, 'GROUPSEQ', 'Group', 3, 0, 0, NULL, NULL), (-51, 12, 'INACTIVE', 'Inactive', 3, 5, 0, NULL, NULL),
+    (-53, 1, 'SEQUENCE', 'Sequence', 3, 0, 0, NULL, NULL), (-53, 3, 'ITEM', 'Item', 200, 1, 0, NULL, NULL),
+    (-53, 4, 'DONE', 'Done', 3, 5, 0, NULL, NULL), (-53, 5, 'SEQ_TASK', 'Task', 3, 0, 0, NULL, NULL),
+    (-53, 6, 'ITEMORDER', 'Order', 3, 0, 0, NULL, NULL), (-53, 8, 'DONEBY', 'Done By', 200, 1, 0, NULL, NULL),
+    (-53, 10, 'NOTE', 'Note', 200, 1, 0, NULL, NULL),
+    (-50, 1, 'SEQUENCE', 'Sequence', 3, 0, 0, NULL, NULL), (-50, 3, 'ITEM', 'Item', 200, 1, 0, NULL, NULL),
+    (-50, 4, 'DONE', 'Done', 3, 5, 0, NULL, NULL), (-50, 5, 'SEQ_TASK', 'Task', 3, 0, 0, NULL, NULL),
+    (-50, 6, 'ITEMORDER', 'Order', 3, 0, 0, NULL, NULL), (-50, 8, 'DONEBY', 'Done By', 200, 1, 0, NULL, NULL),
+    (18, 14, 'GROUPNAME', 'Group', 200, 1, 0, NULL, NULL), (88, 21, 'GROUPNAME', 'Group', 200, 1, 0, NULL, NULL),
+    (24, 145, 'TASK', 'Task', 200, 1, 1, -51, 3), (27, 123, 'TASK', 'Task', 200, 1, 1, -51, 3);
+INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (3175, 2, 'Groups'), (3176, 2, 'Holidays'), (8718, 2, 'Task List');
 
 -- Asset synchronisation: requestors (asset owners by Windows account), vendors, audit statuses --
 CREATE TABLE _REQUESTOR_ (SEQUENCE INTEGER PRIMARY KEY, NAME VARCHAR(128), INACTIVE INTEGER DEFAULT 0, WINUSERID VARCHAR(256));
@@ -531,3 +563,5 @@ INSERT INTO NAMSYSPROPERTIES (SEQUENCE, NAME, VALUE) VALUES (191, 'DirectoryImpo
     <field fieldSeq="11" externalName="sn" /><field fieldSeq="12" externalName="mail" /><field fieldSeq="13" externalName="department" />
     <field fieldSeq="14" externalName="l" /></section>
     <section name="TechnicianImportItems" /><section name="RequestorImportItems" /></section></section></section></rampComponent></configuration>');
+-- Metadata, last: a field's base name is its column's name, where no other is given.
+UPDATE NAMSYSFIELDS SET BASENAME = NAME WHERE BASENAME IS NULL;

@@ -10,40 +10,20 @@ namespace TrackIt.Core.BLL.Tests.Popups
     public class PopupsTests
     {
         /// <summary>
-        /// The modules the hard-coded popups list (-2, -20, -51, -53) and show (18, 24, 27, 88,
-        /// -50, -20), requestors (10) with popup tabs, a form and a popup of the incident's field
-        /// 14, work orders (27) with their work groups and configuration items.
+        /// The tests' own records: a second group, a requestor field hidden from the first, a popup of the
+        /// incident's requestor name (24, 149), popup tabs and a form tab on requestors (10), work orders,
+        /// configuration items and the rows the sub-queries read.
         /// </summary>
         private const string Seed =
-            "DELETE FROM NAMSYSMODULES WHERE SEQUENCE IN (-2, -20, -50, -51, -53, 10, 18, 24, 27, 88);" +
-            "DELETE FROM NAMSYSFIELDS WHERE MODULESEQ IN (-2, -20, -50, -51, -53, 10, 18, 24, 27, 88);" +
-            "INSERT INTO NAMSYSMODULES (SEQUENCE, NAME, DISPLAYNAME, TABLENAME) VALUES (-2, 'GROUPLIST', 'Groups', 'GROUPLIST'), (-20, 'HOLIDAYS', 'Holidays', 'HOLIDAYS')," +
-            " (-50, 'TASKLINK', 'Task Links', 'TASKLINK'), (-51, 'TASKS', 'Task List', 'TASKS'), (-53, 'TASKITEMS', 'Task Items', 'TASKITEMS'), (10, 'REQUESTOR', 'Requestors', 'REQUESTORS')," +
-            " (18, 'TECHNICIAN', 'Technicians', 'TECHS'), (24, 'INCIDENT', 'Incidents', 'INCIDENTS'), (27, 'WORKORDER', 'Work Orders', 'POPUPTESTWO'), (88, 'OTHER', 'Other', 'OTHER');" +
-            "INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME, BASENAME, DBTYPE, DETYPE, ISVIRTUAL, LINKMODULESEQ, LINKFIELDSEQ) VALUES" +
-            " (-2, 1, 'SEQUENCE', 'Sequence', 'SEQUENCE', 3, 0, 0, NULL, NULL), (-2, 2, 'NAME', 'Group Name', 'NAME', 200, 1, 0, NULL, NULL), (-2, 3, '_INACTIVE_:', 'Inactive', '_INACTIVE_:', 3, 5, 0, NULL, NULL)," +
-            " (-51, 3, 'DESCRIPTION', 'Description', 'DESCRIPTION', 200, 1, 0, NULL, NULL), (-51, 4, 'DUE', 'Due', 'DUE', 7, 2, 0, NULL, NULL), (-51, 5, 'MODULESEQ', 'Module', 'MODULESEQ', 3, 0, 0, NULL, NULL)," +
-            " (-51, 7, 'ISPUBLIC', 'Public', 'ISPUBLIC', 3, 5, 0, NULL, NULL), (-51, 9, 'TASKORDER', 'Order', 'TASKORDER', 3, 0, 0, NULL, NULL), (-51, 11, 'GROUPSEQ', 'Group', 'GROUPSEQ', 3, 0, 0, NULL, NULL)," +
-            " (-51, 12, 'INACTIVE', 'Inactive', 'INACTIVE', 3, 5, 0, NULL, NULL), (-53, 3, 'ITEM', 'Item', 'ITEM', 200, 1, 0, NULL, NULL), (-53, 4, 'DONE', 'Done', 'DONE', 3, 5, 0, NULL, NULL)," +
-            " (-53, 10, 'NOTE', 'Note', 'NOTE', 200, 1, 0, NULL, NULL), (-20, 2, 'NAME', 'Holiday', 'NAME', 200, 1, 0, NULL, NULL), (-20, 3, 'LENGTH', 'Length', 'LENGTH', 3, 0, 0, NULL, NULL)," +
-            " (-20, 4, 'ONDATE', 'Date', 'ONDATE', 7, 2, 0, NULL, NULL), (-20, 9, 'YEARLY', 'Yearly', 'YEARLY', 3, 5, 0, NULL, NULL), (-50, 1, 'SEQUENCE', 'Sequence', 'SEQUENCE', 3, 0, 0, NULL, NULL)," +
-            " (18, 1, 'SEQUENCE', 'Sequence', 'SEQUENCE', 3, 0, 0, NULL, NULL), (18, 3, '_INACTIVE_:', 'Inactive', '_INACTIVE_:', 3, 5, 0, NULL, NULL), (18, 14, 'GROUPNAME', 'Group', 'GROUPNAME', 200, 1, 0, NULL, NULL)," +
-            " (88, 21, 'GROUPNAME', 'Group', 'GROUPNAME', 200, 1, 0, NULL, NULL), (24, 14, 'REQUESTOR', 'Requestor', 'REQUESTOR', 200, 1, 0, NULL, NULL), (24, 145, 'TASK', 'Task', 'TASK', 200, 1, 1, -51, 3)," +
-            " (27, 1, 'SEQUENCE', 'WO Number', 'SEQUENCE', 3, 0, 0, NULL, NULL), (27, 17, 'CINAMES', 'CI Names', 'CINAMES', 200, 1, 0, NULL, NULL), (27, 22, 'WORKGROUPS', 'Work Groups', 'WORKGROUPS', 200, 1, 0, NULL, NULL)," +
-            " (27, 23, 'CI', 'CI', 'CI', 200, 1, 0, NULL, NULL), (27, 123, 'TASK', 'Task', 'TASK', 200, 1, 1, -51, 3)," +
-            " (10, 1, 'SEQUENCE', 'Sequence', 'SEQUENCE', 3, 0, 0, NULL, NULL), (10, 2, 'REQUESTORID', 'Requestor ID', 'REQUESTORID', 200, 1, 0, NULL, NULL)," +
-            " (10, 3, 'LASTNAME', 'Last Name', 'LASTNAME', 200, 1, 0, NULL, NULL), (10, 4, 'EMAIL', 'Email', 'EMAIL', 200, 1, 0, NULL, NULL);" +
-            "INSERT INTO NAMSYSRESOURCES (ID, TYPE, TEXT) VALUES (3175, 2, 'Groups'), (3176, 2, 'Holidays'), (8718, 2, 'Task List');" +
             "INSERT INTO _GROUPS_ (SEQUENCE, CODE) VALUES (2, 'HELPDESK');" +
-            "INSERT INTO NAMSYSHIDDENFIELDS (GROUPSEQ, MODULESEQ, FIELDSEQ) VALUES (1, 10, 4);" +
-            "INSERT INTO NAMSYSPOPUPS (MODULESEQ, FIELDSEQ, VIEWSEQ, VIEWFIELDSEQ, DISPLAYNAME, COLUMNMAPPINGS) VALUES (24, 14, 10, 2, 'Requestors', '%f%=2');" +
+            "INSERT INTO NAMSYSHIDDENFIELDS (GROUPSEQ, MODULESEQ, FIELDSEQ) VALUES (1, 10, 12);" +
+            "INSERT INTO NAMSYSPOPUPS (MODULESEQ, FIELDSEQ, VIEWSEQ, VIEWFIELDSEQ, DISPLAYNAME, COLUMNMAPPINGS) VALUES (24, 149, 10, 2, 'Requestors', '%f%=2');" +
             "INSERT INTO NAMSYSFORMS (SEQUENCE, NAME, MODULESEQ) VALUES (1, 'Incident', 24);" +
             "INSERT INTO NAMSYSTABS (SEQUENCE, MODULESEQ, FORMSEQ, GROUPSEQ, DISPLAYNAME, NUMROWS, POPUPWIDTH, ISASCENDING) VALUES" +
             " (1, 10, NULL, 1, 'Requestors', 25, 0, 1), (2, 10, NULL, 0, 'All Requestors', 0, 500, 1), (5, 10, 1, NULL, 'Contacts', 0, 600, 0), (6, 10, 1, NULL, 'Others', 0, 0, 1);" +
-            "INSERT INTO NAMSYSFOLDERS (TABSEQ, SEQUENCE, FIELDSEQ, DISPLAYNAME, WIDTH) VALUES (1, 1, 2, 'ID', 150), (1, 2, 3, 'Name', 200), (1, 3, 4, 'Mail', 100)," +
-            " (2, 1, 3, 'Name', 490), (5, 1, 3, 'Contact', 300), (5, 2, 2, 'Contact ID', 100), (6, 1, 4, 'Mail', 100);" +
-            "CREATE TABLE POPUPTESTWO (SEQUENCE INTEGER PRIMARY KEY, CINAMES VARCHAR(128), WORKGROUPS VARCHAR(128), CI VARCHAR(64));" +
-            "INSERT INTO POPUPTESTWO (SEQUENCE, CINAMES, WORKGROUPS, CI) VALUES (1, 'srv1', 'Net; Desk', 'srv1'), (2, NULL, 'Desk', 'printer-7');" +
+            "INSERT INTO NAMSYSFOLDERS (TABSEQ, SEQUENCE, FIELDSEQ, DISPLAYNAME, WIDTH) VALUES (1, 1, 2, 'ID', 150), (1, 2, 11, 'Name', 200), (1, 3, 12, 'Mail', 100)," +
+            " (2, 1, 11, 'Name', 490), (5, 1, 11, 'Contact', 300), (5, 2, 2, 'Contact ID', 100), (6, 1, 12, 'Mail', 100);" +
+            "INSERT INTO _ASSIGNMENT_ (SEQUENCE, CINAMES, WORKGROUPS, CI) VALUES (1, 'srv1', 'Net; Desk', 'srv1'), (2, NULL, 'Desk', 'printer-7');" +
             "INSERT INTO _CI_ (SEQUENCE, NAME) VALUES (1, 'srv1'), (2, 'srv2');" +
             "INSERT INTO _LOCATION_ (SEQUENCE, NAME) VALUES (1, 'HQ'), (2, 'Lab'), (3, 'Depot');" +
             "INSERT INTO _GROUPDET_ (\"_GROUP_\", \"_MEMBER_\") VALUES (5, 1), (5, 2), (6, 1);" +
@@ -98,14 +78,14 @@ namespace TrackIt.Core.BLL.Tests.Popups
             using (var popups = new BLL.Popups.Popups(db.Login()))
             {
                 var context = db.Login();
-                var requestors = popups.GetGridView(new GridViewParams(context) { ModuleSequence = 24, FieldSequence = 14, WhereClause = "||3|| = 'Smith' AND ||EMAIL|| IS NOT NULL" });
+                var requestors = popups.GetGridView(new GridViewParams(context) { ModuleSequence = 24, FieldSequence = 149, WhereClause = "||11|| = 'Smith' AND ||EMAIL|| IS NOT NULL" });
                 // The group's popup tab; the mail folder is hidden from the group, yet counts in the share of the width left (786 - 10 - 350) / 3.
-                Assert.Equal(new object[] { GridViewSourceType.Tab, 10, 2, "14=2,14=22,15=14,106=23", "Requestors", "2:Requestor ID:292 3:Last Name:342", 25 },
+                Assert.Equal(new object[] { GridViewSourceType.Tab, 10, 2, "149=2,14=22,15=14,106=23", "Requestors", "2:Requestor ID:292 11:Last Name:342", 25 },
                     new object[] { requestors.SourceType, requestors.viewSequence, requestors.viewFieldSequence, requestors.columnMappings, requestors.viewDisplayName, Columns(requestors), requestors.pageSize });
-                Assert.Equal(new[] { 2, 3 }, requestors.layout.fields.Select(f => f.sequence));
+                Assert.Equal(new[] { 2, 11 }, requestors.layout.fields.Select(f => f.sequence));
                 Assert.Equal("\"LASTNAME\" = 'Smith' AND \"EMAIL\" IS NOT NULL", requestors.sqlFilters);
 
-                Assert.Throws<Exception>(() => popups.GetGridView(new GridViewParams(context) { ModuleSequence = 24, FieldSequence = 14, WhereClause = "||99|| = 1" }));
+                Assert.Throws<Exception>(() => popups.GetGridView(new GridViewParams(context) { ModuleSequence = 24, FieldSequence = 149, WhereClause = "||99|| = 1" }));
             }
         }
 
@@ -126,12 +106,12 @@ namespace TrackIt.Core.BLL.Tests.Popups
                 using (var other = new BLL.Popups.Popups(helpDesk))
                 {
                     var all = other.GetGridView(new GridViewParams(helpDesk) { ModuleSequence = 10, SourceType = GridViewSourceType.Tab });
-                    Assert.Equal(new object[] { "All Requestors", "3:Last Name:490", 0 }, new object[] { all.viewDisplayName, Columns(all), all.pageSize });
+                    Assert.Equal(new object[] { "All Requestors", "11:Last Name:490", 0 }, new object[] { all.viewDisplayName, Columns(all), all.pageSize });
                 }
 
                 var formTab = new GridViewParams(context) { ModuleSequence = 10, SourceType = GridViewSourceType.FormTab, FormSequence = 1, FormTabSequence = 5 };
                 var contacts = popups.GetGridView(formTab);
-                Assert.Equal(new object[] { "Contacts", "3:Contact:395 2:Contact ID:195", "desc", "Last Name" },
+                Assert.Equal(new object[] { "Contacts", "11:Contact:395 2:Contact ID:195", "desc", "Last Name" },
                     new object[] { contacts.viewDisplayName, Columns(contacts), contacts.layout.sorter.direction, contacts.layout.sorter.fieldName });
 
                 context.FeatureManager.setOptionValue("ExcludedModules", "27,10");

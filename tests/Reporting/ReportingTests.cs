@@ -190,6 +190,15 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     Assert.Equal(newId, reporting.FindReportByTitle("Department card (2)").Id.ToString());
                 }
 
+                // A filter on a column as the designer shows it still binds after the report is opened and saved unchanged.
+                var shown = ((SelectQuery)((SqlDataSource)report.DataSource).Queries["Department"]).Columns[1].ActualName;
+                report.FilterString = "[" + shown + "] = ?id";
+                storage.SetData(report, current.Id.ToString());
+                storage.SetData(XtraReport.FromStream(new MemoryStream(storage.GetData(current.Id.ToString())), true), current.Id.ToString());
+                var running = (XtraReportTemplate)new ReportStorageHelper(context).LoadXtraReport(current.Id.ToString());
+                ReportDataSourceFactory.OnDataSourceDemanded(running, EventArgs.Empty);
+                Assert.Equal("[NAME] = ?id", ((SelectQuery)((SqlDataSource)running.DataSource).Queries["Department"]).FilterString);
+
                 var fault = Assert.Throws<FaultException>(() => storage.GetData("999"));
                 Assert.Equal("An error occured while getting the report.", fault.Message);
                 Assert.Throws<FaultException>(() => storage.SetData(report, "999"));
@@ -206,7 +215,7 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                 Assert.Equal(new[] { "T", "T" }, new[] { "Name", "DisplayName" }.Select(a => (string)layout.Attribute(a)));
                 var source = layout.Element("ComponentStorage").Element("Component");
                 Assert.Equal("SqlDataSource", (string)source.Attribute("Name"));
-                Assert.Equal(new[] { "SEQUENCE", "NAME", "DELETED" }, source.Descendants("View").Single(v => (string)v.Attribute("Name") == "Department").Elements().Select(f => (string)f.Attribute("Name")));
+                Assert.Equal(new[] { "SEQUENCE", "Name", "Deleted" }, source.Descendants("View").Single(v => (string)v.Attribute("Name") == "Department").Elements().Select(f => (string)f.Attribute("Name")));
                 Assert.Null(Xml(helper.GetBlankReportLayout(new Report { Title = "Blank", Category = 8, DataSources = "", Module = 0 })).Attribute("DataSource"));
 
                 var report = new XtraReport();
@@ -285,8 +294,7 @@ namespace TrackIt.Core.BLL.Tests.Reporting
         [Fact]
         public void DesignerColumnsComeFromTheModuleFields()
         {
-            using (var db = new TestDatabase("UPDATE NAMSYSFIELDS SET BASENAME = 'SEQUENCE' WHERE MODULESEQ = 11 AND SEQUENCE = 1;" +
-                                             "INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (11, 4, 'TICKETNO', 'Ticket #');" +
+            using (var db = new TestDatabase("INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (11, 4, 'TICKETNO', 'Ticket #');" +
                                              "INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (11, 5, 'SECRET', 'Secret');" +
                                              "INSERT INTO NAMSYSFIELDS (MODULESEQ, SEQUENCE, NAME, DISPLAYNAME) VALUES (11, 6, 'AB', 'A&B v.2');" +
                                              "INSERT INTO NAMSYSOPTIONS (NAME, VALUE) VALUES ('ExcludedFields', '11.5');"))

@@ -3,7 +3,9 @@ using System.Linq;
 using System.Xml.Serialization;
 using DevExpress.DataAccess.Sql;
 using NAMMETADATALib;
+using TrackIt.Core.BLL.Reporting;
 using TrackIt.Core.DAL.DataAccess;
+using TrackIt.Core.Utilities.Common;
 
 namespace TrackIt.Core.DAL.Reporting
 {
@@ -119,7 +121,10 @@ namespace TrackIt.Core.DAL.Reporting
 
         /// <summary>
         /// A data source with one query per mapping (a list of <see cref="TableMapping"/>; other
-        /// entries are skipped), named after the module and selecting its stored fields.
+        /// entries are skipped), named after the module and selecting its stored fields under the
+        /// names the designer gives them (ReportDataSourceFactory's GetReportQuery): the SEQUENCE
+        /// field under its column name, the others under their display name with the illegal
+        /// characters replaced, excluded fields left out.
         /// </summary>
         public object CreateDataSource(object settings)
         {
@@ -132,11 +137,20 @@ namespace TrackIt.Core.DAL.Reporting
                 var query = new SelectQuery { Name = module?.DisplayName ?? mapping.TableName };
                 query.Tables.Add(table);
                 foreach (var field in module?.Fields.Where(f => !f.IsVirtual) ?? Enumerable.Empty<IMField>())
-                    query.Columns.Add(new Column { Expression = new ColumnExpression { ColumnName = field.name, Table = table } });
+                {
+                    if (this.ApplicationContext.FeatureManager.isFieldExcluded(module.Sequence, field.Sequence))
+                        continue;
+                    var alias = field.BaseName == SequenceColumn ? field.name : field.DisplayName;
+                    if (StringHelper.HasIllegalCharacters(alias, ReportDataSourceFactory.IllegalCharactersPattern))
+                        alias = StringHelper.ReplaceIllegalCharacters(alias, ReportDataSourceFactory.IllegalCharactersReplacement, ReportDataSourceFactory.IllegalCharactersPattern);
+                    query.Columns.Add(new Column { Expression = new ColumnExpression { ColumnName = field.name, Table = table }, Alias = alias });
+                }
                 source.Queries.Add(query);
             }
             return source;
         }
+
+        private const string SequenceColumn = "SEQUENCE";
 
         protected virtual SqlReportDataSource NewDataSource() => new SqlReportDataSource();
     }
