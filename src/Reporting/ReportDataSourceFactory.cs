@@ -194,16 +194,8 @@ namespace TrackIt.Core.BLL.Reporting
                                 Table = queryTable
                             }
                         };
-                        var isSequence = field.BaseName == "SEQUENCE";
                         if (field == null || ApplicationContext.FeatureManager.isFieldExcluded(module.Sequence, field.Sequence)) continue;
-                        // The SEQUENCE field keeps its raw name as alias; other fields take their
-                        // display name.
-                        column.Alias = isSequence ? field.name : field.DisplayName;
-                        if (StringHelper.HasIllegalCharacters(column.Alias, IllegalCharactersPattern))
-                        {
-                            // Uses the replacement map, e.g. "Ticket #" becomes "Ticket No".
-                            column.Alias = StringHelper.ReplaceIllegalCharacters(column.Alias, IllegalCharactersReplacement, IllegalCharactersPattern);
-                        }
+                        column.Alias = GetColumnAlias(field);
                         columns.Add(column);
                     }
                     // Columns are swapped only after the full list is built; if no mapping or
@@ -214,6 +206,20 @@ namespace TrackIt.Core.BLL.Reporting
             }
 
             return query;
+        }
+
+        /// <summary>
+        /// The name a field's query column goes by: the SEQUENCE field keeps its raw name; other fields
+        /// take their display name, through the replacement map (e.g. "Ticket #" becomes "Ticket No").
+        /// </summary>
+        public static string GetColumnAlias(IMField field)
+        {
+            var alias = field.BaseName == "SEQUENCE" ? field.name : field.DisplayName;
+            if (StringHelper.HasIllegalCharacters(alias, IllegalCharactersPattern))
+            {
+                alias = StringHelper.ReplaceIllegalCharacters(alias, IllegalCharactersReplacement, IllegalCharactersPattern);
+            }
+            return alias;
         }
 
         private void ReplaceReportDataSource(int id, List<SqlReportDataSource> sqlReportDataSources)

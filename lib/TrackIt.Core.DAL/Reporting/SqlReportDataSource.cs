@@ -5,7 +5,6 @@ using DevExpress.DataAccess.Sql;
 using NAMMETADATALib;
 using TrackIt.Core.BLL.Reporting;
 using TrackIt.Core.DAL.DataAccess;
-using TrackIt.Core.Utilities.Common;
 
 namespace TrackIt.Core.DAL.Reporting
 {
@@ -122,9 +121,8 @@ namespace TrackIt.Core.DAL.Reporting
         /// <summary>
         /// A data source with one query per mapping (a list of <see cref="TableMapping"/>; other
         /// entries are skipped), named after the module and selecting its stored fields under the
-        /// names the designer gives them (ReportDataSourceFactory's GetReportQuery): the SEQUENCE
-        /// field under its column name, the others under their display name with the illegal
-        /// characters replaced, excluded fields left out.
+        /// names the designer gives them (<see cref="ReportDataSourceFactory.GetColumnAlias"/>),
+        /// excluded fields left out.
         /// </summary>
         public object CreateDataSource(object settings)
         {
@@ -140,17 +138,12 @@ namespace TrackIt.Core.DAL.Reporting
                 {
                     if (this.ApplicationContext.FeatureManager.isFieldExcluded(module.Sequence, field.Sequence))
                         continue;
-                    var alias = field.BaseName == SequenceColumn ? field.name : field.DisplayName;
-                    if (StringHelper.HasIllegalCharacters(alias, ReportDataSourceFactory.IllegalCharactersPattern))
-                        alias = StringHelper.ReplaceIllegalCharacters(alias, ReportDataSourceFactory.IllegalCharactersReplacement, ReportDataSourceFactory.IllegalCharactersPattern);
-                    query.Columns.Add(new Column { Expression = new ColumnExpression { ColumnName = field.name, Table = table }, Alias = alias });
+                    query.Columns.Add(new Column { Expression = new ColumnExpression { ColumnName = field.name, Table = table }, Alias = ReportDataSourceFactory.GetColumnAlias(field) });
                 }
                 source.Queries.Add(query);
             }
             return source;
         }
-
-        private const string SequenceColumn = "SEQUENCE";
 
         protected virtual SqlReportDataSource NewDataSource() => new SqlReportDataSource();
     }
