@@ -35,6 +35,13 @@ namespace TrackIt.Stubs.Bcm
             {
                 this.routes = this.BuildRoutes();
             }
+            foreach (KeyValuePair<string, int> fault in this.State.Faults)
+            {
+                if (Regex.IsMatch(request.Method + " " + request.Path, fault.Key))
+                {
+                    throw new BcmFaultException(fault.Value);
+                }
+            }
             foreach (Route route in this.routes)
             {
                 if (route.Method != request.Method)

@@ -148,6 +148,12 @@ namespace TrackIt.Stubs.Bcm
         public Dictionary<string, string> ErrorTexts { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
+        /// Gets the refused requests: a pattern matching "METHOD path" (such as "PUT schedule/") to
+        /// the fault code the server answers it with.
+        /// </summary>
+        public Dictionary<string, int> Faults { get; } = new Dictionary<string, int>();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="BcmState"/> class with the error texts of
         /// the codes the server answers.
         /// </summary>
