@@ -17,12 +17,14 @@ namespace TrackIt.Core.BLL.Tests.Inventory
             using (var server = BcmSetup.Start(false))
             {
                 server.State.AddOperator("clerk", "pw", false);
+                server.State.AddOperator("R&D", "pw");
                 using (var discovery = new AssetDiscovery(BcmSetup.Discovery(server), db.Login()))
                 {
                     Assert.True(discovery.UserValidation("admin", out var code));
                     Assert.Equal("200", code);
                     // A login the server does not know is not valid.
                     Assert.False(discovery.UserValidation("nobody", out code));
+                    Assert.True(discovery.UserValidation("R&D", out code));
                 }
                 var clerk = new DiscoveryBase(new WebAPIConfiguration { URL = server.Host, Port = server.Port.ToString(), UserName = "clerk", Password = "pw" }, "English");
                 using (var discovery = new AssetDiscovery(clerk, db.Login()))
@@ -115,6 +117,9 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.False(discovery.IsImmediateScheduleIsRunning(scanner));
                 Assert.True(discovery.StartDiscoveryScanNow(scanner));
                 Assert.Equal(2, server.State.Scans.Count);
+                // A save the server refuses fails the scan now.
+                server.State.Faults["^PUT schedule/"] = BcmErrors.InvalidRequest;
+                Assert.False(discovery.StartDiscoveryScanNow(scanner));
             }
         }
 
@@ -153,7 +158,14 @@ namespace TrackIt.Core.BLL.Tests.Inventory
             var protocol = new ScanConfigurationProtocol { AdminLogin = "admin:YWJj;root:eHl6;" };
             using (var db = new TestDatabase())
             using (var discovery = new AssetDiscovery(null, db.Login()))
+            {
                 discovery.CleanPasswordsFromScanConfigurationProtocol(protocol);
+                var last = new ScanConfigurationProtocol { AdminLogin = "admin:YWJj;root:eHl6" };
+                discovery.CleanPasswordsFromScanConfigurationProtocol(last);
+                Assert.Equal("admin:;root:", last.AdminLogin);
+                // Without a connection no scan is made: the configuration comes back with an error.
+                Assert.NotEmpty(discovery.GetScannerConfiguration(1).ErrorMsg);
+            }
             Assert.Equal("admin:;root:;", protocol.AdminLogin);
             Assert.Equal(new[] { "admin", "root" }, protocol.GetProtocolAttrs().credentials.Select(c => c.login));
 

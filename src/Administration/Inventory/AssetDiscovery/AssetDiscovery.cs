@@ -465,11 +465,13 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
 
                 //Get Schedule Scanner Configuration to Push Immediate Scan
                 var scannerConfig = GetScannerConfiguration(scannerId, configSettings.ScheduledScanId, out var isError);
+                isSuccess = !isError;
                 // Get Immediate Scanner Configuration and Re-Assign With new schedule details(INOW) and save the scan configuration
                 if (!isError)
                 {
                     //Get existing configured scan, dummy scan for scan schuduled now
                     var immedScanConfig = GetScannerConfiguration(scannerId, configSettings.ImmediateScanId, out var isImmedScanError);
+                    isSuccess = !isImmedScanError;
                     if (!isImmedScanError)
                     {
                         //Re-Assign protocols
@@ -494,7 +496,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                         // The immediate scan's own protocol objects are saved, because
                         // SaveConfigurationProtocols matches each one by AssignId against that
                         // scan's configuration.
-                        SaveConfigurationProtocols(immedScanConfig.ScanId, immedScanConfig.ConfigurationId,
+                        isSuccess &= !SaveConfigurationProtocols(immedScanConfig.ScanId, immedScanConfig.ConfigurationId,
                             immedScanConfig.ConfiguredProtocols);
 
                         //Re-Assign Target List Members
@@ -510,14 +512,14 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                             };
                             immedScanConfig.TargetLists?.Add(scannerImmedConfigTargetList);
                         }
-                        SaveTargetListMembers(immedScanConfig.ScanId, immedScanConfig.TargetListId, immedScanConfig.TargetLists);
+                        isSuccess &= !SaveTargetListMembers(immedScanConfig.ScanId, immedScanConfig.TargetListId, immedScanConfig.TargetLists);
 
                         //Re-Assign Schedule options
                         immedScanConfig.DiscoverySchedule.validity.execution = "immediate";
                         immedScanConfig.DiscoverySchedule.validity.termination = "runCount";
                         immedScanConfig.DiscoverySchedule.validity.terminationRunCount = 1;
                         immedScanConfig.DiscoverySchedule.frequency.periodAt = "*:*";
-                        SaveDiscoverSchedule(immedScanConfig.ScanId, immedScanConfig.DiscoverySchedule);
+                        isSuccess &= !SaveDiscoverSchedule(immedScanConfig.ScanId, immedScanConfig.DiscoverySchedule);
                         // The immediate scan may have just been created. Its id is saved so that
                         // the next call reuses it instead of creating another scan.
                         configSettings.ImmediateScanId = immedScanConfig.ScanId;
@@ -1066,10 +1068,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
             {
                 return string.Empty;
             }
-            // Removes each run of characters other than ':' or ';' that ends at a ';', so only the
-            // part after each login's colon is dropped. Example: "admin:YWJj;root:eHl6;" becomes
-            // "admin:;root:;". Text after the last ';' is kept as it is.
-            return Regex.Replace(LoginPasswordPair, @"([^:;]*);", ";");
+            // Removes each run of characters other than ':' or ';' that ends at a ';' or at the end,
+            // so only the part after each login's colon is dropped. Example: "admin:YWJj;root:eHl6"
+            // becomes "admin:;root:", and "admin:YWJj;root:eHl6;" becomes "admin:;root:;".
+            return Regex.Replace(LoginPasswordPair, @"[^:;]*(;|$)", "$1");
         }
 
         /// <summary>

@@ -65,8 +65,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
         }
 
         /// <summary>
-        /// Returns true with scanId 0 when the response has neither a result nor an error message,
-        /// so callers should also check scanId.
+        /// Returns false without a discovery base. Returns true with scanId 0 when the response has
+        /// neither a result nor an error message, so callers should also check scanId.
         /// </summary>
         internal bool CreateNewScan(int scannerId, out int scanId)
         {
@@ -78,14 +78,14 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                 notes = "Asset Discovery Scan Created from Track-It! Application"
             };
             WebResponse<ScanResult> response = CreateDiscoveryScan(scannerId, objScanAttrs);
-            if (response.Result != null)
+            if (response?.Result != null)
             {
                 scanId = response.Result.scan.id;
             }
-            else if (!string.IsNullOrEmpty(response.ErrorMsg))
+            else if (response == null || !string.IsNullOrEmpty(response.ErrorMsg))
             {
                 success = false;
-                Log.Error("An Error occured while create asset discovery scan, Error From WebAPI: {0}", response.ErrorMsg);
+                Log.Error("An Error occured while create asset discovery scan, Error From WebAPI: {0}", response?.ErrorMsg);
             }
             return success;
         }

@@ -171,8 +171,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
         /// <summary>
         /// Creates an empty list named after the scan and then assigns it to that scan. The success
         /// flag reflects only the creation step, because the response from the assignment is not
-        /// examined. It also returns true with targetListId 0 when the response has neither a
-        /// result nor an error message.
+        /// examined. It returns false without a discovery base, and true with targetListId 0 when
+        /// the response has neither a result nor an error message.
         /// </summary>
         internal bool CreateNewTargetList(int scanId, out int targetListId)
         {
@@ -186,16 +186,16 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
             };
             WebResponse<TargetListResult> response = CreateTargetList(objTargetList);
 
-            if (response.Result != null)
+            if (response?.Result != null)
             {
                 targetListId = response.Result.targetlist.id;
                 // The list id only exists after creation, so assignment has to come second.
                 AssignTargetListToScan(scanId, targetListId);
             }
-            else if (!string.IsNullOrEmpty(response.ErrorMsg))
+            else if (response == null || !string.IsNullOrEmpty(response.ErrorMsg))
             {
                 success = false;
-                Log.Error("An Error occured while create targetlist of scan Id: {0}, Error From WebAPI: {1}", scanId, response.ErrorMsg);
+                Log.Error("An Error occured while create targetlist of scan Id: {0}, Error From WebAPI: {1}", scanId, response?.ErrorMsg);
             }
             return success;
         }

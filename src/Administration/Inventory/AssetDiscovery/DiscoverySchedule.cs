@@ -173,7 +173,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                             daysInMonthList.Add("Third");
                             break;
                         case 4:
-                            daysInMonthList.Add("Forth");
+                            daysInMonthList.Add("Fourth");
                             break;
                     }
                 }

@@ -39,7 +39,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
             if (objDiscoveryBase != null)
             {
                 return objDiscoveryBase.SendWebRequest<Result<List<User>>>(
-                     string.Format("object/102/insts?source=All&attr=_DB_ATTR_ADMIN_LOGIN_&operator=_DB_QUERYOPERATOR_EQUAL_&value={0}", userName),
+                     string.Format("object/102/insts?source=All&attr=_DB_ATTR_ADMIN_LOGIN_&operator=_DB_QUERYOPERATOR_EQUAL_&value={0}", System.Uri.EscapeDataString(userName ?? string.Empty)),
                      WebRequestType.GET, "", new JsonSerializerSettings
                      {
                          ContractResolver = new DynamicChangePropertyName("insts", "total", "errorCode")
