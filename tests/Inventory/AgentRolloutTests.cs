@@ -98,6 +98,9 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 var error = Assert.Throws<InventoryException>(() => accounts.AddNewAccount(new DiscoveryAndAgentRolloutAccountAttr { Name = "New", Login = "jo", Password = "pw" }));
                 Assert.Same(InventoryErrorCode.IncorrectBCMConfigurationImport, error.ErrorCode);
                 Assert.Equal(2, server.State.Accounts.Count);
+                server.State.RolloutFolders.Clear();
+                Assert.Throws<InventoryException>(() => accounts.AddNewAccount(new DiscoveryAndAgentRolloutAccountAttr { Name = "New", Login = "jo", Password = "pw" }));
+                Assert.Equal(2, server.State.Accounts.Count);
             }
         }
 

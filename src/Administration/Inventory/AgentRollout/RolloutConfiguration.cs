@@ -99,9 +99,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                 if (null != trackItRolloutFoldersResponse && string.IsNullOrEmpty(trackItRolloutFoldersResponse.ErrorMsg))
                 {
                     var trackItRolloutFolders = trackItRolloutFoldersResponse.Result;
-                    // When the server reports no folders at all, no folder is created and the
-                    // method returns null.
-                    if (null != trackItRolloutFolders && null != trackItRolloutFolders.Values && trackItRolloutFolders.Values.Count > 0)
+                    // When the server reports no folders at all, the rollout folder is created.
+                    if (null != trackItRolloutFolders && null != trackItRolloutFolders.Values)
                     {
                         RolloutFolder rolloutFolder = null;
                         // The folder name match is case-insensitive under the current culture. If
@@ -114,11 +113,15 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
 
                             if (null != trackItRolloutFolderCreationResponse && string.IsNullOrEmpty(trackItRolloutFolderCreationResponse.ErrorMsg))
                             {
-                                rolloutFolder = trackItRolloutFolderCreationResponse.Result.Values;
+                                rolloutFolder = trackItRolloutFolderCreationResponse.Result?.Values;
                             }
                         }
                         else
                             rolloutFolder = configFolder.First();
+                        if (null == rolloutFolder)
+                        {
+                            return null;
+                        }
 
 
                         // The configuration is created empty here. Its attributes are applied in a
@@ -163,6 +166,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                         throw exc;
                     }
                     rolloutServerConfiguration = AssignRolloutConfigurationToRolloutServer(rolloutConfig);
+                    if (null == rolloutServerConfiguration)
+                    {
+                        throw exc;
+                    }
 
                     var assignGroupResult = AssignGroupToRollout(rolloutServerConfiguration, rolloutType);
                     if (!assignGroupResult)
@@ -242,9 +249,9 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
         }
 
         /// <summary>
-        /// Returns false only when folders are listed but the rollout folder is missing, or when
-        /// the folder lacks the four named configurations. A failed or empty folder listing, or a
-        /// failed configuration listing, falls through to true.
+        /// Returns true only when the rollout folder is listed and holds the four named
+        /// configurations. A failed or empty folder listing, or a failed configuration listing,
+        /// gives false.
         /// </summary>
         public bool CheckIfRolloutConfigurationsPresent() {
             try
@@ -290,12 +297,13 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                                 {
                                     return false;
                                 }
+                                return true;
                             }
                         }
                     }
                 }
 
-                return true;
+                return false;
             }
             catch (Exception e)
             {
@@ -465,13 +473,13 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
         }
 
         /// <summary>
-        /// Returns false on an error response or when the assignment has no groups. Otherwise the
-        /// group name is compared case-insensitively.
+        /// Returns false without a response, on an error response or when the assignment has no
+        /// groups. Otherwise the group name is compared case-insensitively.
         /// </summary>
         public bool CheckIfGroupAssignedToRollout(int rolloutAssignId, string rolloutGroupName = "")
         {
            var groupsResult = GetDeviceGroupsAssignedToRollout(rolloutAssignId);
-           if (!string.IsNullOrEmpty(groupsResult.ErrorMsg))
+           if (null == groupsResult || !string.IsNullOrEmpty(groupsResult.ErrorMsg))
                 return false;
 
             var groups = groupsResult.Result.Values;
