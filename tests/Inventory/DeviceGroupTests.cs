@@ -37,6 +37,12 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 Assert.Null(groups.GetParentLevelRolloutGroupsUnderTrackItFolder(AgentRolloutType.MAC).Result.Single().Value);
                 server.State.AddDeviceGroup("Printers", server.State.DeviceGroups.Single(g => g.Name == BcmSetup.ProductGroup).Id);
                 Assert.Equal(-1, groups.GetAllAutoInstallRolloutGroup().errorCode);
+
+                // No groups at all, or a refused listing, is an error, not a null response.
+                server.State.DeviceGroups.Clear();
+                Assert.Equal(-1, groups.GetOSSpecificAutoInstallRolloutGroup(AgentRolloutType.MAC).errorCode);
+                server.State.Faults["^GET group/subgroups"] = BcmErrors.AccessDenied;
+                Assert.Equal(BcmErrors.AccessDenied, groups.GetParentLevelRolloutGroupsUnderTrackItFolder().errorCode);
             }
         }
     }

@@ -436,7 +436,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory
                     WebResponse<Result<List<DeviceGroupAttr>>> rolloutGroups = GetSubGroups(trackItGroup.Result.id);
                     if (string.IsNullOrEmpty(rolloutGroups.ErrorMsg))
                     {
-                        if (rolloutGroups != null && rolloutGroups.Result != null)
+                        if (rolloutGroups != null && rolloutGroups.Result != null && rolloutGroups.Result.Values != null)
                         {
                             // Lookup is by name only, so when two subgroups share a name, the
                             // first in the name-sorted list wins.
@@ -513,9 +513,9 @@ namespace TrackIt.Core.BLL.Administration.Inventory
         }
 
         /// <summary>
-        /// Returns null, not an error response, when the root listing is null, carries an error
-        /// message, or has no groups. An error response is produced only when groups exist but none
-        /// is named "Track-It!". Search is limited to what GetRootLevelGroups returns.
+        /// Returns the root listing's error when it carries one, and code -1 when the listing is
+        /// missing, has no groups, or has none named "Track-It!". Search is limited to what
+        /// GetRootLevelGroups returns.
         /// </summary>
         public WebResponse<DeviceGroupAttr> GetTrackItOfferGroup()
         {
@@ -537,6 +537,15 @@ namespace TrackIt.Core.BLL.Administration.Inventory
                     {
                         resultObj = GetResponse<DeviceGroupAttr>(result);
                     }
+                }
+                else if (rootGroups != null && !string.IsNullOrEmpty(rootGroups.ErrorMsg))
+                {
+                    resultObj = GetResponse<DeviceGroupAttr>(null, rootGroups.errorCode, rootGroups.ErrorMsg);
+                }
+                else
+                {
+                    Log.Error("No device groups found.");
+                    resultObj = GetResponse<DeviceGroupAttr>(null, -1, "Incorrect configuration settings. Visit Track-It help page to know more about how to import essential configuration settings.");
                 }
                 return resultObj;
             }
