@@ -18,7 +18,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
         public void Dispose()
         {
             this.Dispose(disposing: true);
-            GC.SuppressFinalize(true);
+            GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)
