@@ -94,10 +94,6 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
         {
             WebAPIConfiguration configuration = new WebAPIConfiguration();
 
-            // Created outside the try, so if any earlier property read fails, the finally never
-            // runs and the COM object is not released here.
-            NamWorker namWorker = new NamWorkerClass();
-
             try
             {
                 configuration.URL = GetSysProp(BCMMASTERSERVER);
@@ -111,6 +107,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 // in only up to that point.
                 configuration.SSLRequired = !string.IsNullOrEmpty(sslRequired) ? Convert.ToBoolean(Convert.ToInt32(sslRequired)) : sslEnabled;
                 configuration.UserName = GetSysProp(BCMMASTERUSERNAME);
+                // Created just before its own try, so the finally below always releases it.
+                NamWorker namWorker = new NamWorkerClass();
                 try
                 {
                     configuration.Password = namWorker.GetWorker2(GetSysProp(BCMMASTERPASSWORD));
@@ -426,7 +424,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                     // BcmServerConnectionError, using the innermost message available. Everything
                     // else, including the InventoryExceptions thrown above, is rethrown with its
                     // stack intact.
-                    HttpRequestException httpRequestException = ((ex.InnerException ?? ex) as HttpRequestException);
+                    HttpRequestException httpRequestException = (ex as HttpRequestException) ?? (ex.InnerException as HttpRequestException);
 
                     if (httpRequestException != null)
                     {
