@@ -213,6 +213,8 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                     Assert.Equal(Text(db, 5720), message);
                     Assert.True(audit.AuditNow(new[] { 1 }, out message));
                     Assert.Null(message);
+                    // An id whose asset is gone is passed over.
+                    Assert.True(audit.AuditNow(new[] { 99, 1 }, out message));
                 }
             }
         }
@@ -226,13 +228,14 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 var device = server.State.AddDevice("PC-1");
                 device.Id = 40000;
                 device.HardwareSummary = JObject.Parse(@"{""Processor"":[{""CurrentClockSpeed"":""2400"",""Description"":""i7""},{""CurrentClockSpeed"":""2600"",""Description"":""i9""}],""CDROMDrive"":[],
-                    ""Device"":{""DeviceName"":""PC-1""},""KeywordTranslation"":{""Processor"":""CPU"",""CurrentClockSpeed"":""Speed"",""Description"":""Desc""}}");
+                    ""Disk Drive"":[{""Name"":""sda"",""Size"":""512""}],""Parallel Port"":[{""Description"":""LPT1""}],""Device"":{""DeviceName"":""PC-1""},
+                    ""KeywordTranslation"":{""Processor"":""CPU"",""CurrentClockSpeed"":""Speed"",""Description"":""Desc"",""Disk Drive"":""Disk"",""Name"":""Name"",""Size"":""Size"",""Parallel Port"":""Port""}}");
                 device.SecuritySummary = JObject.Parse(@"{""IAntiMalware"":[{""Name"":""Defender"",""Vendor"":""MS"",""ProductVersion"":""4.18"",""RealTimeProtection"":""On""}],""IFirewall"":[]}");
                 device.Software.Add(JObject.Parse(@"{""ObjectId"":7,""Name"":""Editor"",""Version"":""2.1"",""Software Manufacturer"":""Acme""}"));
                 using (var audit = new AuditInventory(BcmSetup.Discovery(server), db.Login()))
                 {
                     var hardware = (List<InventoryHardwareSummary.SummaryResult>)audit.GetInventoryHardwareSummary(1);
-                    Assert.Equal(new[] { "CPU Speed|2400|2600", "CPU Desc|i7|i9" }, hardware.Select(r => r.Attribute + "|" + r.Instance1 + "|" + r.Instance2));
+                    Assert.Equal(new[] { "Disk Name|sda|", "Disk Size|512|", "Port Desc|LPT1|", "CPU Speed|2400|2600", "CPU Desc|i7|i9" }, hardware.Select(r => r.Attribute + "|" + r.Instance1 + "|" + r.Instance2));
 
                     // Sections come in their order with a blank row between them; an empty one shows no rows.
                     var security = (List<InventorySecuritySummary.SummaryInstance>)audit.GetInventorySecurityHistory(1);

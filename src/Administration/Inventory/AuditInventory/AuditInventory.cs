@@ -76,6 +76,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
                 {
                     bool isValidLinkToRolloutCredentials = true;
                     var assetInfoObject = GetAsset(assetId);
+                    // An id whose asset no longer exists is skipped.
+                    if (assetInfoObject == null)
+                    {
+                        continue;
+                    }
                     Log.Info($"Starting audit process for Asset with BCM id:{assetInfoObject.AssetId}");
                     using (ImportInventory.ImportInventory objImportInventory = new ImportInventory.ImportInventory(_discovery, ApplicationContext))
                     {

@@ -207,6 +207,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
             [JsonProperty(PropertyName = "Desktop Monitor")]
             public string DesktopMonitor { get; set; }
 
+            [JsonProperty(PropertyName = "Disk Drive")]
             public string DiskDrive { get; set; }
 
             [JsonProperty(PropertyName = "Disk Partition")]
@@ -226,6 +227,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AuditInventory
             [JsonProperty(PropertyName = "Operating System")]
             public string OperatingSystem { get; set; }
 
+            [JsonProperty(PropertyName = "Parallel Port")]
             public string ParallelPort { get; set; }
 
             [JsonProperty(PropertyName = "Physical Memory")]
