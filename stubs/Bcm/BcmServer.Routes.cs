@@ -170,6 +170,11 @@ namespace TrackIt.Stubs.Bcm
             var keywords = new JObject();
             foreach (string name in names.Values<string>())
             {
+                // A keyword set to null has no translation: the answer leaves it out.
+                if (this.State.Keywords.TryGetValue(language + "|" + name, out var none) && none == null)
+                {
+                    continue;
+                }
                 keywords[name] = this.State.Keywords.TryGetValue(language + "|" + name, out var text) ? text : name;
             }
             return new JObject { ["keywords"] = keywords };

@@ -138,7 +138,7 @@ namespace TrackIt.Stubs.Bcm
 
         /// <summary>
         /// Gets the keyword translations: "language|keyword" to text. A keyword without a
-        /// translation is answered with itself.
+        /// translation is answered with itself; one set to null is left out of the answer.
         /// </summary>
         public Dictionary<string, string> Keywords { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 

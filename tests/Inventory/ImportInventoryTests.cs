@@ -55,6 +55,8 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                 {
                     Assert.Equal(new[] { "SRV", "LAPTOP", "WKS" }, import.GetAssetTypes().Result.Values.members.Select(m => m.name));
                     Assert.Equal("Arbeitsplatz", import.GetAssetTypeTranslatedName("WKS"));
+                    server.State.SetKeyword("Deutsch", "TAB", null);
+                    Assert.Equal("TAB", import.GetAssetTypeTranslatedName("TAB"));
 
                     // Only names not there yet are added, in name order; a second import adds nothing.
                     import.ImportBCMAssetTypes();

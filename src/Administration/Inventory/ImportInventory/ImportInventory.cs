@@ -75,14 +75,15 @@ namespace TrackIt.Core.BLL.Administration.Inventory.ImportInventory
             {
                 name = new[] { assetTypeName }
             });
-            // The translation is read from the "keywords" object, keyed by the name that was sent.
+            // The translation is read from the "keywords" object, keyed by the name that was sent;
+            // a name the reply does not translate is kept as it is.
             JToken jt;
             ((JObject)(_discovery?.SendWebRequest<JObject>(
                 string.Format("i18n/keywords?language={0}", _discovery.APILanguage.GetDescription()),
                 WebRequestType.POST, body)
                 .Result).GetValue("keywords")).TryGetValue(assetTypeName, out jt);
 
-            return jt.ToString();
+            return jt?.ToString() ?? assetTypeName;
         }
 
         public WebResponse<Result<List<BCMAssetInfo>>> GetBCMDeviceInfo(int deviceId)
