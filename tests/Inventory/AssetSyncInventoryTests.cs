@@ -94,6 +94,17 @@ namespace TrackIt.Core.BLL.Tests.Inventory
                     sync.Sync(config);
                 Assert.Equal(new[] { 0, 2 }, new[] { config.InsertedRecords, config.UpdatedRecords });
                 Assert.Equal("2 1", db.Scalar("SELECT (SELECT COUNT(*) FROM _ASSET_) || ' ' || (SELECT COUNT(*) FROM _VENDOR_)"));
+
+                // A client that has not reported yet is saved too; a device that can't be saved keeps the cutoff.
+                server.State.AddDevice("PC-19").AddCmdbRow("Atrium_CMDB_ComputerSystem", Row("TopologyType", "_DB_DEVTYPE_CLIENT_"));
+                using (var sync = new AssetSyncInventory(BcmSetup.Discovery(server), db.Login()))
+                    sync.Sync(config);
+                Assert.Equal(new object[] { true, 1, 2 }, new object[] { config.LastSyncResult, config.InsertedRecords, config.UpdatedRecords });
+                db.Execute("CREATE TRIGGER refuse BEFORE UPDATE ON _ASSET_ WHEN NEW.NAME = 'PC-19' BEGIN SELECT RAISE(ABORT, 'refused'); END");
+                var cutoff = config.LastSyncedOn;
+                using (var sync = new AssetSyncInventory(BcmSetup.Discovery(server), db.Login()))
+                    sync.Sync(config);
+                Assert.Equal(new object[] { false, cutoff }, new object[] { config.LastSyncResult, config.LastSyncedOn });
             }
         }
 

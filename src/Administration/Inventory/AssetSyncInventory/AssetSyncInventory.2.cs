@@ -55,13 +55,15 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
 
         /// <summary>
         /// Delta sync. It fetches all devices, keeps those updated since LastSyncedOn, saves them,
-        /// then stamps the new LastSyncedOn and the counts. Exceptions are logged and rethrown.
+        /// then stamps the counts and, when every device was saved, the time the sync started as
+        /// the new LastSyncedOn. Exceptions are logged and rethrown.
         /// </summary>
         public void Sync(AssetSyncConfiguration assetSyncConfiguration)
         {
             try
             {
                 Log.Info("Asset management sync process started...");
+                var syncStartedOn = DateTime.UtcNow;
                 var lastSyncDateTime = GetLastSyncDateTime(assetSyncConfiguration.LastSyncedOn);
 
                 Log.Info($"Get delta of devices using last Sync Date ({lastSyncDateTime}) which is saved in Track-It! Database...");
@@ -81,11 +83,13 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
 
                 assetSyncConfiguration.LastSyncResult = results.Success;
                 // Stored as milliseconds since 1970-01-01 UTC, as text. For example, 1970-01-02
-                // 00:00 UTC is stored as "86400000". It is set even when results.Success is false,
-                // because SaveDeviceInformation catches its own errors. Only an exception thrown
-                // before this line keeps the previous value.
-                assetSyncConfiguration.LastSyncedOn =
-                    Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString();
+                // 00:00 UTC is stored as "86400000". A device that could not be saved keeps the
+                // previous value, so the next delta sync picks it up again.
+                if (results.Success)
+                {
+                    assetSyncConfiguration.LastSyncedOn =
+                        Convert.ToInt64((syncStartedOn - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString();
+                }
                 Log.Info("Asset management sync process finished.");
             }
             catch (AggregateException ex)
@@ -733,9 +737,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
                 if (deviceInfo.TopologyType.Equals(DeviceTopologyTypes._DB_DEVTYPE_CLIENT_.ToString()) ||
                     deviceInfo.TopologyType.Equals(DeviceTopologyTypes._DB_DEVTYPE_MASTER_.ToString()))
                 {
-                    // For client and master devices, LastUpdate must be a date DateTime.Parse can
-                    // read. An empty or bad value throws and ends the batch with ErrorCode 1.
-                    dbAsset.AuditDate = DateTime.Parse(deviceInfo.LastUpdate).ToLocalTime();
+                    // For client and master devices, LastUpdate must be empty (the stored date is
+                    // kept) or a date DateTime.Parse can read. A bad value throws and ends the batch
+                    // with ErrorCode 1.
+                    dbAsset.AuditDate = !string.IsNullOrEmpty(deviceInfo.LastUpdate) ? DateTime.Parse(deviceInfo.LastUpdate).ToLocalTime() : dbAsset.AuditDate;
                     dbAsset.AssetStatus = ApplicationContext.ResourceManager.GetLocalizedString(6718);
                 }
 
@@ -801,9 +806,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
         /// </summary>
         private List<T> GetDeviceInformation<T>(ImportViewType importType, List<KeyValuesPair> filters=null)
         {
-            var importCmdb = new ImportInventory.ImportInventory(_discovery, ApplicationContext);
-            var assetResult = importCmdb.GetAssetInformation<T>(importType, filters);
-            return assetResult.Result?.Values;
+            using (var importCmdb = new ImportInventory.ImportInventory(_discovery, ApplicationContext))
+            {
+                var assetResult = importCmdb.GetAssetInformation<T>(importType, filters);
+                return assetResult.Result?.Values;
+            }
         }
 
         /// <summary>
