@@ -26,10 +26,9 @@ namespace TrackIt.Core.BLL.Reporting
 
         private ICacheService CacheService { get; }
         /// <summary>
-        /// Static so the static handlers and GetReportQuery can reach it; every new factory
-        /// overwrites the value they all see.
+        /// The context of this factory; the designer refresh hands it on to GetReportQuery.
         /// </summary>
-        private static ApplicationContext ApplicationContext { get; set; }
+        private ApplicationContext ApplicationContext { get; set; }
 
         public static IDictionary<string, string> IllegalCharactersReplacement = new Dictionary<string, string>()
         {
@@ -111,14 +110,14 @@ namespace TrackIt.Core.BLL.Reporting
         /// </summary>
         public void RefreshDataSource(XtraReport xtraReport)
         {
-            RefreshDataSource(xtraReport.DataSource, xtraReport.DataMember, xtraReport.FilterString, xtraReport.Parameters, true);
+            RefreshDataSource(xtraReport.DataSource, xtraReport.DataMember, xtraReport.FilterString, xtraReport.Parameters, true, ApplicationContext);
             foreach (var detailReport in xtraReport.Controls.OfType<DetailReportBand>())
             {
                 RefreshDataSource(detailReport, xtraReport.Parameters);
             }
         }
 
-        private static void RefreshDataSource(object dataSource, string dataMember, string filterString, ParameterCollection parameters, bool isDesigner = false)
+        private static void RefreshDataSource(object dataSource, string dataMember, string filterString, ParameterCollection parameters, bool isDesigner = false, ApplicationContext applicationContext = null)
         {
             var source = dataSource as SqlDataSource;
             (source as SqlReportDataSource)?.RefreshConnectionParameters(false);
@@ -130,7 +129,7 @@ namespace TrackIt.Core.BLL.Reporting
             var query = source.Queries[queryName] as SelectQuery;
             if (isDesigner)
             {
-                query = GetReportQuery(source, queryName);
+                query = GetReportQuery(source, queryName, applicationContext);
             }
 
             if (query == null) return;
@@ -167,16 +166,15 @@ namespace TrackIt.Core.BLL.Reporting
             }
         }
 
-        private static SelectQuery GetReportQuery(SqlDataSource source, string queryName)
+        private static SelectQuery GetReportQuery(SqlDataSource source, string queryName, ApplicationContext applicationContext)
         {
             var ds = source as SqlReportDataSource;
             var query = ds.Queries[queryName] as SelectQuery;
-            // Compares the part after the first dot, so "dbo.TASKS" matches "x.TASKS". Both names
-            // must contain a dot, or the index fails.
-            var table = ds.Mappings.FirstOrDefault(m => query.Tables.Any(info => info.Name.Split('.')[1].Equals(m.TableName.Split('.')[1])));
+            // Compares the part after the last dot, so "dbo.TASKS" matches "x.TASKS" and "TASKS".
+            var table = ds.Mappings.FirstOrDefault(m => query.Tables.Any(info => info.Name.Split('.').Last().Equals(m.TableName.Split('.').Last())));
             if (table != null)
             {
-                var module = ApplicationContext.MetaData.Modules.GetModuleBySequence(table.ModuleSequence);
+                var module = applicationContext.MetaData.Modules.GetModuleBySequence(table.ModuleSequence);
                 if (module != null)
                 {
                     IMFields fields = (IMFields) module.Fields;
@@ -194,7 +192,7 @@ namespace TrackIt.Core.BLL.Reporting
                                 Table = queryTable
                             }
                         };
-                        if (field == null || ApplicationContext.FeatureManager.isFieldExcluded(module.Sequence, field.Sequence)) continue;
+                        if (field == null || applicationContext.FeatureManager.isFieldExcluded(module.Sequence, field.Sequence)) continue;
                         column.Alias = GetColumnAlias(field);
                         columns.Add(column);
                     }
@@ -237,10 +235,10 @@ namespace TrackIt.Core.BLL.Reporting
                 });
                 foreach (var detailReport in report.Controls.OfType<DetailReportBand>())
                 {
-                    ReplaceDataSource(detailReport, sqlReportDataSources, (source, dataMember) =>
+                    ReplaceDataSource(detailReport, sqlReportDataSources, (band, source, dataMember) =>
                     {
-                        detailReport.DataSource = source;
-                        detailReport.DataMember = dataMember;
+                        band.DataSource = source;
+                        band.DataMember = dataMember;
                         saveReport = true;
                     });
                 }
@@ -279,12 +277,15 @@ namespace TrackIt.Core.BLL.Reporting
             }
         }
 
-        private static void ReplaceDataSource(DetailReportBand detailReport, List<SqlReportDataSource> sqlReportDataSources, Action<SqlReportDataSource, string> callbackAction)
+        /// <summary>
+        /// The callback gets the band whose source is replaced: the band itself or one of its sub-bands.
+        /// </summary>
+        private static void ReplaceDataSource(DetailReportBand detailReport, List<SqlReportDataSource> sqlReportDataSources, Action<DetailReportBand, SqlReportDataSource, string> callbackAction)
         {
-            ReplaceDataSource(detailReport.DataSource, detailReport.DataMember, sqlReportDataSources, callbackAction);
+            ReplaceDataSource(detailReport.DataSource, detailReport.DataMember, sqlReportDataSources, (source, dataMember) => callbackAction(detailReport, source, dataMember));
             foreach (var subDetailReport in detailReport.Controls.OfType<DetailReportBand>())
             {
-                ReplaceDataSource(subDetailReport.DataSource, subDetailReport.DataMember, sqlReportDataSources, callbackAction);
+                ReplaceDataSource(subDetailReport.DataSource, subDetailReport.DataMember, sqlReportDataSources, (source, dataMember) => callbackAction(subDetailReport, source, dataMember));
             }
         }
 

@@ -239,10 +239,10 @@ namespace TrackIt.Core.BLL.Reporting
         /// <returns>The Report category</returns>
         public ReportCategory GetReportCategory(int id)
         {
-            // Returns null for an unknown id. No clone is taken, so the filter is set on the
-            // category held by Categories. Excluded and SA-only categories are not filtered out
-            // here.
-            var cat = Categories.FirstOrDefault(category => category.Id == id);
+            // Returns null for an unknown id. The filter is set on a clone, so the category held
+            // by Categories keeps all its modules. Excluded and SA-only categories are not
+            // filtered out here.
+            var cat = Categories.FirstOrDefault(category => category.Id == id)?.Clone();
 
             if (cat != null)
                 cat.Modules = cat.Modules.Where(module => IsAutorized(module, ApplicationContext.CurrentUser, ApplicationContext.CurrentGroup)).ToList();
@@ -279,8 +279,8 @@ namespace TrackIt.Core.BLL.Reporting
         }
 
         /// <summary>
-        /// Returns false when the feature manager excludes the module, and true when the metadata
-        /// has no such module. Only a found, non-excluded module is checked against CanFetch for the group.
+        /// Returns false when the feature manager excludes the module or the metadata has no such
+        /// module. Only a found, non-excluded module is checked against CanFetch for the group.
         /// </summary>
         private bool IsAutorized(int moduleSequence, IMUser user, IMGroup group)
         {
@@ -292,7 +292,7 @@ namespace TrackIt.Core.BLL.Reporting
                 {
                     return user.CanFetch[group, module];
                 }
-                return true;
+                return false;
             }
 
             return false;

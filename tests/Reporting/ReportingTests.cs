@@ -127,6 +127,7 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     Assert.Equal(new[] { 1, 8 }, categories.Select(c => c.Id));
                     Assert.All(categories, c => Assert.Equal(new[] { 5 }, c.Modules));
                     Assert.Equal(new[] { 5 }, reporting.GetReportCategory(1).Modules);
+                    Assert.Equal(new[] { 5, 11 }, reporting.GetReportCategories(admin.CurrentUser, admin.CurrentGroup)[0].Modules);
                     Assert.Null(reporting.GetReportCategory(42));
                     Assert.Equal(new[] { "Locations" }, reporting.GetReportDataSources().Select(s => s.DisplayText));
                     Assert.Empty(reporting.GetReportDataSources(9));
@@ -140,6 +141,11 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     Assert.Equal(new[] { 901 }, categories.First(c => c.Id == 9).Modules);
                     Assert.Equal(new[] { "Departments" }, reporting.GetReportDataSources().Select(s => s.DisplayText));
                 }
+
+                // A module the metadata does not know is not authorised.
+                db.Execute("DELETE FROM NAMSYSMODULES WHERE SEQUENCE = 901");
+                using (var reporting = new ReportingBO(Login(db)))
+                    Assert.Empty(reporting.GetReportCategory(9).Modules);
             }
         }
 
@@ -234,7 +240,7 @@ namespace TrackIt.Core.BLL.Tests.Reporting
         [Fact]
         public void DataSourcesAreChosenMergedAndRepointed()
         {
-            using (var db = new TestDatabase())
+            using (var db = new TestDatabase(Bob))
             {
                 var context = Login(db);
                 using (var factory = new ReportDataSourceFactory(context, new InMemoryCache()))
@@ -243,13 +249,18 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     string[] Queries(IDictionary<string, object> sources) => ((SqlReportDataSource)sources.Single().Value).Queries.Select(q => q.Name).ToArray();
                     Assert.Equal(new[] { "Department" }, Queries(factory.GetDataSources(new Report { Module = 11 }, 1, null)));
                     Assert.Equal(new[] { "Location", "Department" }, Queries(factory.GetDataSources(new Report { Module = 11 }, 1, new[] { 1, 2 })));
-                    Assert.Equal(new[] { "Location", "Department", "User Sessions" }, Queries(factory.GetDataSources(new Report { Type = ReportType.XtraReport }, 1, null)));
+                    // Another user's factory leaves this one's context alone.
+                    using (new ReportDataSourceFactory(db.Login("BOB"), new InMemoryCache()))
+                        Assert.Equal(new[] { "Location", "Department", "User Sessions" }, Queries(factory.GetDataSources(new Report { Type = ReportType.XtraReport }, 1, null)));
                     Assert.Equal("SqlDataSource", factory.GetDataSources(new Report { Module = 11 }, 1, null).Single().Key);
 
                     var stale = new SqlReportDataSource { Name = "SqlDataSource" };
                     stale.Queries.Add(new SelectQuery { Name = "Old" });
                     var report = new XtraReportTemplate { DataSource = stale, DataMember = "Old" };
                     report.CalculatedFields.Add(new CalculatedField { DataSource = stale, DataMember = "Old" });
+                    var band = new DetailReportBand { DataSource = stale, DataMember = "Old" };
+                    band.Bands.Add(new DetailReportBand { DataSource = stale, DataMember = "Old" });
+                    report.Bands.Add(band);
                     var saved = helper.SaveReport(report, "Stale");
 
                     factory.GetDataSources(saved, 1, new[] { 2 });
@@ -257,6 +268,8 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     Assert.Equal(new[] { "Department" }, ((SqlReportDataSource)reloaded.DataSource).Queries.Select(q => q.Name));
                     Assert.Null(reloaded.DataMember);
                     Assert.Same(reloaded.DataSource, reloaded.CalculatedFields[0].DataSource);
+                    var sub = reloaded.Controls.OfType<DetailReportBand>().Single().Controls.OfType<DetailReportBand>().Single();
+                    Assert.Same(reloaded.DataSource, sub.DataSource);
                 }
             }
         }
@@ -308,6 +321,14 @@ namespace TrackIt.Core.BLL.Tests.Reporting
                     Assert.Equal(new[] { "SEQUENCE", "Name", "Deleted", "Ticket No", "AB v 2" }, query.Columns.Select(c => c.ActualName));
                     Assert.Equal("TICKETNO", ((ColumnExpression)query.Columns[3].Expression).ColumnName);
                     Assert.All(query.Columns, c => Assert.Same(query.Tables[0], ((ColumnExpression)c.Expression).Table));
+
+                    // A table named without its schema.
+                    var plain = new SelectQuery { Name = "Plain" };
+                    plain.Tables.Add(new Table { Name = "_DEPARTMENT_" });
+                    ((SqlDataSource)report.DataSource).Queries.Add(plain);
+                    report.DataMember = "Plain";
+                    factory.RefreshDataSource(report);
+                    Assert.Equal(5, plain.Columns.Count);
                 }
             }
         }
