@@ -153,7 +153,7 @@ namespace TrackIt.Core.BLL.Popups
             }
             if (vResult.Count > 0)
             {
-                return string.Join(",", vResult.Select(val => isString ? $"'{val}'" : val));
+                return string.Join(",", vResult.Select(val => isString ? $"'{val.Replace("'", "''")}'" : val));
             }
             return isString ? " '' " : " 0 ";
         }
@@ -201,11 +201,11 @@ namespace TrackIt.Core.BLL.Popups
                                 string ciName = currCISequence[(int)CIModuleColumns.Name].ToString();
                                 if (!string.IsNullOrEmpty(ciName))
                                 {
-                                    workGroupResult.Append(ciName);
-                                    if (i < count - 1)
+                                    if (workGroupResult.Length > 0)
                                     {
                                         workGroupResult.Append(",");
                                     }
+                                    workGroupResult.Append(ciName);
                                 }
                             }
                         }

@@ -29,7 +29,7 @@ namespace TrackIt.Core.BLL.Tests.Popups
             "INSERT INTO _GROUPDET_ (\"_GROUP_\", \"_MEMBER_\") VALUES (5, 1), (5, 2), (6, 1);" +
             "INSERT INTO _SERVSERVLINK_ (SEQ_SERVICE, SUPPORTED_SRV) VALUES (1, 2), (1, 3), (4, 1);" +
             "INSERT INTO _ROLEDET_ (\"_ROLE_\", \"_MEMBER_\") VALUES (6, 7), (2, 7), (2, 8);" +
-            "INSERT INTO _AUTHOR_ (CODE, CATEGORY) VALUES ('ann', 1), ('bob', 1);";
+            "INSERT INTO _AUTHOR_ (CODE, CATEGORY) VALUES ('ann', 1), ('bob', 1), ('o''neil', 2);";
 
         private static GridView Get(BLL.Popups.Popups popups, DAL.DataAccess.ApplicationContext context, int module, int field)
         {
@@ -143,6 +143,7 @@ namespace TrackIt.Core.BLL.Tests.Popups
                 Assert.Equal("6,2", List(popups, PopupViewTables.Staff, (int)PopupViewColumnsForStaff.RolesForStaff, "7"));
                 Assert.Equal("'ann','bob'", List(popups, PopupViewTables.CI_CATEGORY_AUTHOR, (int)PopupViewColumnsForAuthor.Author, "1"));
                 Assert.Equal(" '' ", List(popups, PopupViewTables.CI_CATEGORY_AUTHOR, (int)PopupViewColumnsForAuthor.Author, "9"));
+                Assert.Equal("'o''neil'", List(popups, PopupViewTables.CI_CATEGORY_AUTHOR, (int)PopupViewColumnsForAuthor.Author, "2"));
 
                 // Any other view: a field of the records whose where field holds one of the values.
                 Assert.Equal("'HQ','Lab'", List(popups, (PopupViewTables)5, 2, "1;2"));
