@@ -100,8 +100,8 @@ namespace TrackIt.Core.BLL.Rules
             if (loadDetails)
             {
                 MBLBusinessLogic objRules = new MBLBusinessLogicClass();
-                MBLConditions objConditions = new MBLConditionsClass();
-                MBLActions objActions = new MBLActionsClass();
+                MBLConditions objConditions = null;
+                MBLActions objActions = null;
 
                 try
                 {
@@ -130,8 +130,8 @@ namespace TrackIt.Core.BLL.Rules
                 }
                 finally
                 {
-                    if (Marshal.IsComObject(objConditions)) Marshal.ReleaseComObject(objConditions);
-                    if (Marshal.IsComObject(objActions)) Marshal.ReleaseComObject(objActions);
+                    if (objConditions != null && Marshal.IsComObject(objConditions)) Marshal.ReleaseComObject(objConditions);
+                    if (objActions != null && Marshal.IsComObject(objActions)) Marshal.ReleaseComObject(objActions);
                     if (Marshal.IsComObject(objRules)) Marshal.ReleaseComObject(objRules);
                 }
             }
@@ -205,13 +205,10 @@ namespace TrackIt.Core.BLL.Rules
                     op1New.Init(objParams);
                     op2New.Init(objParams);
 
-                    // After these assignments condNew refers to the source condition and its
-                    // operands, so the copy receives the source objects rather than the freshly
-                    // initialised ones.
-                    op1New = op1;
-                    op2New = op2;
-
-                    condNew = imbCond;
+                    // The new operands take the source's values, so the copy holds objects of its
+                    // own rather than the source condition and its operands.
+                    op1New.Value = op1.Value;
+                    op2New.Value = op2.Value;
 
                     condNew.Operand1 = op1New;
                     condNew.Operand2 = op2New;
