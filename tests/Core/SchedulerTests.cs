@@ -100,6 +100,13 @@ namespace TrackIt.Core.BLL.Tests.Core
                 Assert.False(new FixedWeekly(s, new DateTime(2026, 3, 5, 9, 0, 0)).IsReadyToRun(out _));  // Thursday not selected
                 Assert.False(new FixedWeekly(s, new DateTime(2026, 3, 9, 9, 0, 0)).IsReadyToRun(out _));  // one week later
                 Assert.True(new FixedWeekly(s, new DateTime(2026, 3, 16, 9, 0, 0)).IsReadyToRun(out _));  // two weeks later
+
+                // Across a year end: Fridays 2026-12-18 and 2026-12-25, then 2027-01-01.
+                s.Recurrence.WeekDays = WeekDays.Friday;
+                s.LastTaskExecutionDate = new DateTime(2026, 12, 18, 8, 0, 0);
+                Assert.True(new FixedWeekly(s, new DateTime(2027, 1, 1, 9, 0, 0)).IsReadyToRun(out _));   // two weeks later
+                s.LastTaskExecutionDate = new DateTime(2026, 12, 25, 8, 0, 0);
+                Assert.False(new FixedWeekly(s, new DateTime(2027, 1, 1, 9, 0, 0)).IsReadyToRun(out _));  // one week later
             }
             finally
             {

@@ -49,11 +49,11 @@ namespace TrackIt.Core.BLL.Common.ScheduledTasks
                             // culture.
                             int dayDiff =
                                 GetWeekNumber(startDateTime.Date) - GetWeekNumber(_schedule.LastTaskExecutionDate.Value);
-                            // Across a year end the difference goes negative, so the new year's
-                            // week number is used instead. For example, a last run in week 52 and
-                            // today in week 2 give 2 - 52 = -50, replaced by 2.
-                            if (dayDiff < 0 && startDateTime.Year > _schedule.LastTaskExecutionDate.Value.Date.Year)
-                                dayDiff = GetWeekNumber(startDateTime.Date);
+                            // Week numbers restart at a year end, so across one the weeks between
+                            // the first days of the two weeks are counted instead. For example, a
+                            // last run on Friday 18 December and today Friday 1 January give 2.
+                            if (startDateTime.Year > _schedule.LastTaskExecutionDate.Value.Date.Year)
+                                dayDiff = (GetWeekStart(startDateTime) - GetWeekStart(_schedule.LastTaskExecutionDate.Value)).Days / 7;
 
                             // && binds before ||. A run is ready on another selected weekday in
                             // the same week, or once at least Periodicity weeks have passed.
@@ -82,6 +82,12 @@ namespace TrackIt.Core.BLL.Common.ScheduledTasks
         {
             var ci = System.Threading.Thread.CurrentThread.CurrentCulture;
             return ci.Calendar.GetWeekOfYear(date, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek);
+        }
+
+        private static DateTime GetWeekStart(DateTime date)
+        {
+            var firstDay = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+            return date.Date.AddDays(-((7 + (int)date.DayOfWeek - (int)firstDay) % 7));
         }
 
         private static WeekDays ConvertToWeekDays(DayOfWeek dayOfWeek)
