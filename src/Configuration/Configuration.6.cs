@@ -48,13 +48,13 @@ namespace TrackIt.Core.BLL.Configuration
 
                     StringBuilder htext = new StringBuilder();
 
-                    if (Indata[5] != null)
+                    if (!IsDbNullOrMissing(Indata[5]))
                         day = Indata[5];
 
-                    if (Indata[6] != null)
+                    if (!IsDbNullOrMissing(Indata[6]))
                         month = Indata[6];
 
-                    if (Indata[7] != null)
+                    if (!IsDbNullOrMissing(Indata[7]))
                         date = Indata[7];
 
                     Dictionary<int, string> dict = new Dictionary<int, string>
@@ -68,10 +68,9 @@ namespace TrackIt.Core.BLL.Configuration
                     };
 
                     // Field 5 selects an ordinal word (keys 0–5), field 6 a weekday (keys 1–7) and
-                    // field 7 a month (keys 0–12). The dictionary indexer throws
-                    // KeyNotFoundException for any value outside those keys, including the -1 left
-                    // by a null field.
-                    if (!String.IsNullOrEmpty(dict[day]))
+                    // field 7 a month (keys 0–12). A value outside those keys, such as the -1 left
+                    // by a null field, adds no word.
+                    if (dict.ContainsKey(day) && !String.IsNullOrEmpty(dict[day]))
                     {
                         htext.Append(dict[day]).Append(" ");
                     }
@@ -87,7 +86,7 @@ namespace TrackIt.Core.BLL.Configuration
                         { 7, LocalizedText(1981) }, /*Saturday*/
                     };
 
-                    if (!String.IsNullOrEmpty(dict1[month]))
+                    if (dict1.ContainsKey(month) && !String.IsNullOrEmpty(dict1[month]))
                     {
                         htext.Append(dict1[month]).Append(" ");
                     }
@@ -111,10 +110,11 @@ namespace TrackIt.Core.BLL.Configuration
                     };
 
                     // The month clause is joined by text 1987. For example, fields 1, 2 and 1 give
-                    // text 1970, then text 1976, then text 1987 followed by text 1366.
-                    if (!String.IsNullOrEmpty(dict2[date]))
+                    // text 1970, then text 1976, then text 1987 followed by text 1366. The words
+                    // before it already end with a space.
+                    if (dict2.ContainsKey(date) && !String.IsNullOrEmpty(dict2[date]))
                     {
-                        htext.Append(" ").Append(LocalizedText(1987)).Append(" ").Append(dict2[date]);
+                        htext.Append(LocalizedText(1987)).Append(" ").Append(dict2[date]);
                     }
                     aHoliday.Date = htext.ToString();
 

@@ -195,12 +195,16 @@ namespace TrackIt.Core.BLL.Tests.Configuration
                 using (var configuration = new BLL.Configuration.Configuration(context))
                 {
                     var holidays = configuration.GetHolidays(new CultureInfo("de-DE")).Cast<Holidays>().ToList();
-                    Assert.Equal("First Monday  of January|25.12.2025|Last Friday  of every month", string.Join("|", holidays.Select(h => h.Date)));
+                    Assert.Equal("First Monday of January|25.12.2025|Last Friday of every month", string.Join("|", holidays.Select(h => h.Date)));
                     Assert.Equal("1 2 1 1|2 0|0 6 0 1", $"{holidays[0].Param1} {holidays[0].Param2} {holidays[0].Param3} {holidays[0].Param4Ext}|{holidays[1].Length} {holidays[1].Param4Ext}|{holidays[2].Param1} {holidays[2].Param2} {holidays[2].Param3} {holidays[2].Param4Ext}");
                     Assert.Equal(new DateTime(2025, 12, 25, 2, 0, 0), holidays[1].StartDate);
 
                     configuration.DeleteHoliday("2");
                     Assert.Equal(new[] { 1, 3 }, configuration.GetHolidays(CultureInfo.InvariantCulture).Cast<Holidays>().Select(h => h.sequence));
+
+                    // A null field of a rule adds no word.
+                    db.Execute("INSERT INTO HOLIDAYS (SEQUENCE, NAME, LENGTH, WEEKNUM, WEEKDAY, MONTH, ISRULE) VALUES (4, 'Mondays', 1, NULL, 2, 1, 1);");
+                    Assert.Equal("Monday of January", configuration.GetHolidays(CultureInfo.InvariantCulture).Cast<Holidays>().Last().Date);
                 }
             }
         }
