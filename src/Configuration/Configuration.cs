@@ -578,18 +578,24 @@ namespace TrackIt.Core.BLL.Configuration
             {
                 IMSysProps sysProps = (IMSysProps)ApplicationContext.MetaData.SysProps;
                 ServiceInfo serviceInfo = services.GetService(ServiceType.Mail);
-                string prefix = $@"namMBLQParams|{serviceInfo.ServerName}|";
 
-                // A sequence greater than zero means the property already exists, so it is
-                // updated. Otherwise it is created, because set_SysProp is used here only for
-                // names known to exist.
-                if (sysProps.GetSequenceByName(prefix + "mailsmtp") > 0)
+                // The from address is kept per mail server, so with no mail service it is not
+                // stored; the settings below still are.
+                if (serviceInfo != null)
                 {
-                    sysProps.set_SysProp(prefix + "mailsmtp", smtpSettings.FromAddress);
-                }
-                else
-                {
-                    sysProps.AddNew(prefix + "mailsmtp", smtpSettings.FromAddress);
+                    string prefix = $@"namMBLQParams|{serviceInfo.ServerName}|";
+
+                    // A sequence greater than zero means the property already exists, so it is
+                    // updated. Otherwise it is created, because set_SysProp is used here only for
+                    // names known to exist.
+                    if (sysProps.GetSequenceByName(prefix + "mailsmtp") > 0)
+                    {
+                        sysProps.set_SysProp(prefix + "mailsmtp", smtpSettings.FromAddress);
+                    }
+                    else
+                    {
+                        sysProps.AddNew(prefix + "mailsmtp", smtpSettings.FromAddress);
+                    }
                 }
 
                 // namMBLMailAppendReplyTo = 1
@@ -663,9 +669,10 @@ namespace TrackIt.Core.BLL.Configuration
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed, so the caller is not told when the URL was not
-                // saved or not synced.
+                // Errors are logged and passed on, so the caller knows the URL was not saved or
+                // not synced.
                 Log.Error($"Error while saving Self Service Response URL: {ex.ToString()}");
+                throw;
             }
         }
 

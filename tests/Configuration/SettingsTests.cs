@@ -114,6 +114,14 @@ namespace TrackIt.Core.BLL.Tests.Configuration
                 Assert.Equal("bot|noreply@example.com|Out of office", configuration.GetRestrictedEmailProperties());
                 Assert.Equal("http://127.0.0.1/ssd", db.Scalar("SELECT VALUE FROM NAMSYSPROPERTIES WHERE NAME = 'namMBLSSDResponseURL'"));
             }
+
+            // With no mail service the server settings are still saved.
+            using (var db = new TestDatabase())
+            using (var configuration = new BLL.Configuration.Configuration(db.Login()))
+            {
+                configuration.SaveEmailSettings(new BLL.Configuration.Configuration.SmtpSettings("help@example.com", "help@example.com", false) { MailServer = "127.0.0.1", Port = 2525 });
+                Assert.StartsWith("127.0.0.1,2525,", db.Scalar("SELECT VALUE FROM NAMSYSPROPERTIES WHERE NAME = 'SMTPCONFIG'").ToString());
+            }
         }
 
         [Fact]
