@@ -124,27 +124,31 @@ namespace TrackIt.Core.BLL.Configuration
                     {
                         // The account name is escaped so filter characters in it cannot change the
                         // search.
-                        DirectorySearcher searcher = new DirectorySearcher(entry)
+                        using (DirectorySearcher searcher = new DirectorySearcher(entry)
                         {
                             Filter = string.Format("(sAMAccountName={0})", EscapeLdapFilterValue(domainUser)),
                             SearchScope = SearchScope.Subtree
-                        };
-                        Log.Info("Try to Find Particular User In Domain");
-                        searcher.PropertiesToLoad.Add("objectSid");
-                        var res = searcher.FindAll();
-                        foreach (SearchResult result in res)
+                        })
                         {
-                            // The first result whose objectSid is a byte array wins. Its binary
-                            // SID becomes the "S-1-..." string form.
-                            if (result.Properties["objectSid"] != null)
+                            Log.Info("Try to Find Particular User In Domain");
+                            searcher.PropertiesToLoad.Add("objectSid");
+                            using (var res = searcher.FindAll())
                             {
-                                var sid = result.Properties["objectSid"][0];
-
-                                if (sid is byte[])
+                                foreach (SearchResult result in res)
                                 {
-                                    sid = new SecurityIdentifier((byte[])sid, 0);
-                                    userSIDValue = sid.ToString();
-                                    break;
+                                    // The first result whose objectSid is a byte array wins. Its
+                                    // binary SID becomes the "S-1-..." string form.
+                                    if (result.Properties["objectSid"] != null)
+                                    {
+                                        var sid = result.Properties["objectSid"][0];
+
+                                        if (sid is byte[])
+                                        {
+                                            sid = new SecurityIdentifier((byte[])sid, 0);
+                                            userSIDValue = sid.ToString();
+                                            break;
+                                        }
+                                    }
                                 }
                             }
                         }
@@ -283,15 +287,14 @@ namespace TrackIt.Core.BLL.Configuration
             var smtpConfig = GetSysProp("SMTPCONFIG");
             var appendReplyTo = GetSysProp("namMBLMailAppendReplyTo").Trim() == "1";
             SmtpSettings smtpSettings = new SmtpSettings(fromAddress, fromAddress, appendReplyTo);
-            // Port 25 applies only when SMTPCONFIG is blank.
+            // Port 25 applies when SMTPCONFIG is blank or its port is not a number.
             smtpSettings.Port = 25;
             if (!string.IsNullOrWhiteSpace(smtpConfig))
             {
                 var smtpConfigArray = smtpConfig.Split(',');
                 smtpSettings.MailServer = CheckNullString(smtpConfigArray[0].Trim());
-                Int32 portNum = 25;
-                Int32.TryParse(CheckNullString(smtpConfigArray[1]), out portNum);
-                smtpSettings.Port = portNum;
+                Int32 portNum;
+                smtpSettings.Port = Int32.TryParse(CheckNullString(smtpConfigArray[1]), out portNum) ? portNum : 25;
                 ConnectionSecurityType encMode;
                 Enum.TryParse(CheckNullString(smtpConfigArray[2]), out encMode);
                 smtpSettings.SecurityType = encMode;
