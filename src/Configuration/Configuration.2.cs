@@ -43,13 +43,8 @@ namespace TrackIt.Core.BLL.Configuration
             // A null or empty messageType falls back to UI messages. A non-numeric value throws
             // here, before anything is saved.
             int resourceType = !string.IsNullOrEmpty(messageType)? Int32.Parse(messageType) : (int)MGCResManager.enumResourceType.enumUIMessage;
-            // Rows are written before the type is checked, so an unsupported type still saves
-            // everything and then throws. An empty list saves nothing but still sends the reload.
-            foreach (TranslationsConfiguration tc in translationmessages)
-            {
-                // Persist message
-                  DataAccess.PersistObject<TranslationsConfiguration>(tc);
-            }
+            // A non-numeric langId throws here too; a null langId converts to 0.
+            int languageId = Convert.ToInt32(langId);
             //  Sync the in-memory Resource Manager
             string objKey;
             // Each supported resource type has its own cache key suffix.
@@ -73,11 +68,16 @@ namespace TrackIt.Core.BLL.Configuration
                 default:
                     throw new NotSupportedException();
             }
+            // Rows are written once the type and language are known, so an unsupported type
+            // saves nothing. An empty list saves nothing but still sends the reload.
+            foreach (TranslationsConfiguration tc in translationmessages)
+            {
+                // Persist message
+                  DataAccess.PersistObject<TranslationsConfiguration>(tc);
+            }
             // The key is passed with its {0} placeholder unfilled, and the language id travels
-            // separately. langId is converted only after every row is saved, so a non-numeric
-            // langId throws with the rows already stored and no reload sent. A null langId
-            // converts to 0.
-            SyncChanges(new SyncChangesObject(SyncAction.Update, SyncCategory.CategoryApplicationObj, objKey, Convert.ToInt32(langId)));
+            // separately.
+            SyncChanges(new SyncChangesObject(SyncAction.Update, SyncCategory.CategoryApplicationObj, objKey, languageId));
         }
     }
 }

@@ -131,13 +131,13 @@ namespace TrackIt.Core.BLL.Tests.Configuration
                     Assert.Equal(new[] { "Annuler", "Enregistrer" }, configuration.GetTranslationByMessageType(1, 2).Select(t => t.Text).OrderBy(t => t));
 
                     // An error message is saved but not shown as a UI text; an unknown type is
-                    // saved, then refused.
+                    // refused, and nothing saved.
                     configuration.PersistTranslationMessages(new List<TranslationsConfiguration> { new TranslationsConfiguration { MessageId = 500, MessageCauseType = 2, LanguageId = 2, Text = "Erreur" } }, "2", "2");
                     Assert.Throws<NotSupportedException>(() => configuration.PersistTranslationMessages(
                         new List<TranslationsConfiguration> { new TranslationsConfiguration { MessageId = 9, MessageCauseType = 9, LanguageId = 2, Text = "x" } }, "2", "9"));
                     Assert.Equal("Enregistrer", context.ResourceManager.GetLocalizedString(500));
                     Assert.Single(configuration.GetTranslationByMessageType(2, 2));
-                    Assert.Single(configuration.GetTranslationByMessageType(9, 2));
+                    Assert.Empty(configuration.GetTranslationByMessageType(9, 2));
                 }
             }
         }
