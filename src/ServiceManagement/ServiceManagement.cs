@@ -80,9 +80,10 @@ namespace TrackIt.Core.BLL.ServiceManagement
         /// </summary>
         public void Trigger(Schedule schedule, int? recordSequence = null)
         {
-            // The record sequence comes from the argument, not from schedule.Id. A missing
-            // schedule configuration throws here, outside the wrapping try below.
-            Trigger(GetScheduleServiceName(schedule), recordSequence);
+            // The record sequence comes from the argument, else from schedule.Id as when the job
+            // was added. A missing schedule configuration throws here, outside the wrapping try
+            // below.
+            Trigger(GetScheduleServiceName(schedule), recordSequence ?? schedule.Id);
         }
 
         /// <summary>

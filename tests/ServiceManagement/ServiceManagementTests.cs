@@ -88,6 +88,8 @@ namespace TrackIt.Core.BLL.Tests.ServiceManagement
                     status = (ScheduledJob)services.GetStatus("Decision Support", 5);
                     Assert.Equal(ServiceManager.Enqueued, status.State);
                     Assert.InRange(status.LastExecution.Value, DateTime.UtcNow.AddHours(2).AddMinutes(-1), DateTime.UtcNow.AddHours(2).AddMinutes(1));
+                    // Without a record sequence the schedule's id picks the job, as when it was added.
+                    services.Trigger(new DecisionSupportSchedule { Id = 5 });
 
                     Assert.Equal(ServiceManagementErrorCode.FailedToTriggerServiceJob,
                         Assert.Throws<ServiceManagementException>(() => services.Trigger("Decision Support", 9)).ErrorCode);
