@@ -161,11 +161,17 @@ namespace TrackIt.Core.BLL.Solutions
 
         private string GetSoltuionIds(string search, bool searchAllWords, int pageSize)
         {
+            // A blank search has no terms, and an empty full-text predicate is an error, so
+            // nothing is searched and nothing matches.
+            string pattern = GetSearchPattern(search, searchAllWords);
+            if (pattern.Length == 0)
+                return string.Empty;
+
             // CONTAINSTABLE's top_n argument is pageSize, so at most pageSize ids come back, best
             // rank first.
             var sql = "SELECT FT_TBL.[Solution ID] FROM _SMDBA_.Solutions AS FT_TBL INNER JOIN CONTAINSTABLE(" + 
                         "_SMDBA_.Solutions, *, " + 
-                        StringHelper.GetSafeString(GetSearchPattern(search, searchAllWords)) + "," +
+                        StringHelper.GetSafeString(pattern) + "," +
                         pageSize + ") AS KEY_TBL" + 
                         " ON FT_TBL.[Solution ID] = KEY_TBL.[KEY] ORDER BY RANK DESC";
             var result = new List<int>();

@@ -49,6 +49,7 @@ namespace TrackIt.Core.BLL.Tests.Solutions
 
                 Assert.Null(solutions.GetSolutions("scanner", true, 10, "Rating"));
                 Assert.Null(solutions.GetSolutionObjects("printer scanner", true, 10, "Rating"));
+                Assert.Null(solutions.GetSolutions("  ", false, 10, "Rating"));
             }
         }
 
