@@ -68,6 +68,7 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
             Assert.True(AD.TestConnection(Admin, Password, Server, false, false).ConnectionEstablished);
             Assert.False(AD.TestConnection(Admin, "wrong", Server, false, false).ConnectionEstablished);
             Assert.NotNull(AD.GetDirectoryEntry(Server, Admin, Password));
+            Assert.NotNull(AD.GetDirectoryEntry("LDAP://" + Server, Admin, Password));
             Assert.Null(AD.GetDirectoryEntry(Server, Admin, "wrong"));
             using (var db = new TestDatabase())
             {

@@ -98,6 +98,7 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
                 if (!string.IsNullOrEmpty(dataValue.ItemPath))
                 {
                     dSearch = new DirectorySearcher(new DirectoryEntry(dataValue.ItemPath, userName, password));
+                    dSearch.PropertiesToLoad.AddRange(attributes);
                     if (dataValue.ObjectClass == "group")
                     {
                         dSearch.PropertiesToLoad.Add("member");
@@ -157,7 +158,7 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
                     {
                         serverIp = "LDAP://" + serverIp;
                     }
-                    if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password) && IsValidConnection(serverNameOrIp, userName, password))
+                    if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password) && IsValidConnection(serverNameOrIp.Replace("LDAP://", ""), userName, password))
                     {
                         dirEntry = new DirectoryEntry(serverIp, userName, password);
                     }
