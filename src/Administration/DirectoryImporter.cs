@@ -137,6 +137,12 @@ namespace TrackIt.Core.BLL.Administration
         bool importSuccess = true;
         private List<KeyValuePair<string, string>> technicianAttributes = new List<KeyValuePair<string, string>>();
         private List<KeyValuePair<string, string>> requestorAttributes = new List<KeyValuePair<string, string>>();
+
+        /// <summary>
+        /// Paths of the groups whose members one fetch has read, so groups nested in each other
+        /// are read once.
+        /// </summary>
+        private HashSet<string> visitedGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         public DirectoryImporter(ApplicationContext applicationContext, string selectedDomain = "", bool loadDefaultXml = false, bool refreshSysProp = false) : base(applicationContext)
@@ -564,7 +570,10 @@ namespace TrackIt.Core.BLL.Administration
                     Log.Info($"Getting properties for {parentSection}");
                     GetPropertyValues(parentSection);
                     CreateAttributes();
-                    results = ExecuteDirectoryImporter(parentSection);
+                    // The first location that fails gives the result code.
+                    string[] locationResults = ExecuteDirectoryImporter(parentSection);
+                    results[0] = results[0] == "0" ? locationResults[0] : results[0];
+                    results[1] = locationResults[1];
                 }
             }
             return results;
@@ -766,6 +775,10 @@ namespace TrackIt.Core.BLL.Administration
 
         private void GetRecursiveGroupMembers(DirectoryEntry groupEntry, ImportType importType, string licenseAllocationType)
         {
+            if (!visitedGroups.Add(groupEntry.Path))
+            {
+                return;
+            }
             foreach (object member in groupEntry.Properties["member"])
             {
                 DirectoryEntry memberEntry = new DirectoryEntry("LDAP://" + ServerNameOrIp + "/" + member.ToString(), Username, Password);
@@ -778,6 +791,7 @@ namespace TrackIt.Core.BLL.Administration
                 {
                     Log.Info("Error occurred while fetching groupmember details : Error-" + ex.Message);
                 }
+                memberEntry.Dispose();
             }
         }
 
@@ -840,7 +854,7 @@ namespace TrackIt.Core.BLL.Administration
                     primaryKeyColumn = dt.PrimaryKey[0].ColumnName;
                 }
 
-                if (result.Properties.Contains(userAccountControl) && result.Properties[userAccountControl].Value.ToString().Contains("514"))
+                if (result.Properties.Contains(userAccountControl) && (Convert.ToInt32(result.Properties[userAccountControl].Value) & 2) != 0) // ACCOUNTDISABLE
                 {
                     if (result.Properties["givenName"].Value != null)
                     {
@@ -1298,6 +1312,7 @@ namespace TrackIt.Core.BLL.Administration
             List<KeyValuePair<string, string>> attributes = technicianAttributes;
             DirectoryEntry rootEntry = ActiveDirectory.ActiveDirectory.GetDirectoryEntry(ServerNameOrIp, Username, Password);
             dt = new DataTable("ADSIResult");
+            visitedGroups.Clear();
 
             if (rootEntry != null)
             {
@@ -1401,9 +1416,11 @@ namespace TrackIt.Core.BLL.Administration
                             directoryImportLog.AppendLine(string.Format("Unable to fetch data for import item: {0}{1}", importItem.ItemName, Environment.NewLine));
                             Log.Info(string.Format("Unable to fetch data for import item: {0}", importItem.ItemName));
                         }
+                        searcher?.SearchRoot.Dispose();
                     }
                 }
             }
+            rootEntry?.Dispose();
             Log.Info("FetchData() method finished.");
             return dt;
         }

@@ -166,6 +166,8 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
         {
             using (var db = new TestDatabase())
             {
+                // OU=Staff holds a disabled account with other flags set, and (in OU=Contractors) a
+                // group nested in a group that holds it.
                 Configure(db);
                 var context = db.Login();
                 var result = new DirectoryImporter(context, Server).ExecuteDirectoryImporter();

@@ -86,8 +86,8 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
             }
         }
         /// <summary>
-        /// Returns null when ItemPath is empty. The searcher owns a new entry built with the given
-        /// credentials.
+        /// Returns null when ItemPath is empty. The searcher's root is a new entry built with the
+        /// given credentials, which the caller disposes with the searcher.
         /// </summary>
         internal static DirectorySearcher GetDirectorySearcher(string userName, string password, string[] attributes, DataValue dataValue)
         {
