@@ -132,9 +132,12 @@ namespace TrackIt.Core.BLL.Administration
             {
                 // _loadDefaultXML is set under the same lock as the document, so readers never
                 // combine a new document with the old flag.
-                _xmlDoc = new XmlDocument();
+                // The text is loaded before it replaces the document, so text that is not well
+                // formed leaves the document as it was.
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(configxml);
+                _xmlDoc = xmlDoc;
                 _configxml = configxml;
-                _xmlDoc.LoadXml(_configxml);
                 _loadDefaultXML = loadDefault;
             }
         }
@@ -147,9 +150,8 @@ namespace TrackIt.Core.BLL.Administration
             var locationXmlNode = _xmlDoc.SelectSingleNode($"/configuration/rampComponent/section[@name=\"DirectoryLocation\"]");
             if (defaultXmlNode!=null && locationXmlNode != null)
             {
-                // A path starting with // searches from the document root, so the match is not
-                // limited to descendants of defaultXmlNode.
-                var fromXmlNode = defaultXmlNode.SelectSingleNode(("//section[@name=\"" + fromSectionName + "\"]"));
+                // The path starts at defaultXmlNode, so the match is one of its descendants.
+                var fromXmlNode = defaultXmlNode.SelectSingleNode((".//section[@name=\"" + fromSectionName + "\"]"));
                 var locationListXmlNode = locationXmlNode.SelectSingleNode("//section[@name=\"locationList\"]");
                 if (fromXmlNode != null && locationListXmlNode != null)
                 {
@@ -161,10 +163,11 @@ namespace TrackIt.Core.BLL.Administration
 
                     locationListXmlNode.AppendChild(fieldNode);
 
-                    // The rename is made on the node in the default document before ImportNode, so
-                    // the imported copy already carries newSectionName.
-                    fromXmlNode.Attributes["name"].Value = newSectionName;
-                    locationXmlNode.AppendChild(_xmlDoc.ImportNode(fromXmlNode, true));
+                    // The rename is made on the imported copy, so the default document keeps its
+                    // template for the next location.
+                    XmlNode copyXmlNode = _xmlDoc.ImportNode(fromXmlNode, true);
+                    copyXmlNode.Attributes["name"].Value = newSectionName;
+                    locationXmlNode.AppendChild(copyXmlNode);
                 }
             }
         }
@@ -212,9 +215,13 @@ namespace TrackIt.Core.BLL.Administration
 
                 if (removeNode != null)
                 {
-                    // The list entry is removed before its section. The search starts at the
-                    // document root and takes the first element named locationName.
-                    locationListXmlNode.RemoveChild(locationListXmlNode.SelectSingleNode("//"+locationName));
+                    // The list entry, a child of locationList named locationName, is removed
+                    // before its section; a section without an entry is removed too.
+                    var listEntryNode = locationListXmlNode.SelectSingleNode(locationName);
+                    if (listEntryNode != null)
+                    {
+                        locationListXmlNode.RemoveChild(listEntryNode);
+                    }
 
                     locationXmlNode.RemoveChild(removeNode);
                 }
@@ -578,12 +585,14 @@ namespace TrackIt.Core.BLL.Administration
         {
             lock (_lockObj)
             {
-                _xmlDoc = new XmlDocument();
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(configxml);
+                XmlDocument defaultXmlDoc = new XmlDocument();
+                defaultXmlDoc.LoadXml(defaultConfigxml);
+                _xmlDoc = xmlDoc;
                 _configxml = configxml;
-                _xmlDoc.LoadXml(_configxml);
-                _defaultXmlDoc = new XmlDocument();
+                _defaultXmlDoc = defaultXmlDoc;
                 _defaultConfigxml = defaultConfigxml;
-                _defaultXmlDoc.LoadXml(_defaultConfigxml);
                 // This overload always uses the single-level section paths.
                 _loadDefaultXML = false;
             }

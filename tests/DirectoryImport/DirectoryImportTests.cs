@@ -112,6 +112,15 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
                 importer.DeleteLocationSetting("location_127.0.0.1");
                 Assert.Empty(new DirectoryImporter(context).ActiveDirectoryLocationList);
                 Assert.DoesNotContain("location_127", Settings(db));
+
+                // Two locations in a row from one importer; one whose list entry is lost is deleted too.
+                importer = new DirectoryImporter(context);
+                importer.SaveLocationSetting(new ActiveDirectorySettings { serverNameOrIp = "localhost", username = Admin, password = Password });
+                importer.SaveLocationSetting(new ActiveDirectorySettings { serverNameOrIp = "dc2.example.com", username = Admin, password = Password });
+                Assert.Equal(2, new DirectoryImporter(context).ActiveDirectoryLocationList.Count);
+                db.Execute("UPDATE NAMSYSPROPERTIES SET VALUE = REPLACE(VALUE, '<location_localhost>true</location_localhost>', '') WHERE NAME = 'DirectoryImporter'");
+                new DirectoryImporter(db.Login()).DeleteLocationSetting("location_localhost");
+                Assert.DoesNotContain("localhost", Settings(db));
             }
         }
 
