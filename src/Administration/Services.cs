@@ -92,6 +92,7 @@ namespace TrackIt.Core.BLL.Administration
                 {
                     var serviceController = GetServiceController(serviceInfo.ServiceName);
                     serviceInfo.ServiceState = serviceController == null ? ServiceState.UnKnown : ToServiceState(serviceController.Status);
+                    serviceController?.Dispose();
                 });
             }
 
@@ -130,6 +131,7 @@ namespace TrackIt.Core.BLL.Administration
             {
                 var serviceController = GetServiceController(result.ServiceName);
                 result.ServiceState = serviceController == null ? ServiceState.UnKnown : ToServiceState(serviceController.Status);
+                serviceController?.Dispose();
             }
 
             Log.Debug($"'{serviceType}' service information has been successfully obtained.");
