@@ -68,6 +68,7 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
             Assert.True(AD.TestConnection(Admin, Password, Server, false, false).ConnectionEstablished);
             Assert.False(AD.TestConnection(Admin, "wrong", Server, false, false).ConnectionEstablished);
             Assert.NotNull(AD.GetDirectoryEntry(Server, Admin, Password));
+            Assert.NotNull(AD.GetDirectoryEntry("LDAP://" + Server, Admin, Password));
             Assert.Null(AD.GetDirectoryEntry(Server, Admin, "wrong"));
             using (var db = new TestDatabase())
             {
@@ -111,6 +112,15 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
                 importer.DeleteLocationSetting("location_127.0.0.1");
                 Assert.Empty(new DirectoryImporter(context).ActiveDirectoryLocationList);
                 Assert.DoesNotContain("location_127", Settings(db));
+
+                // Two locations in a row from one importer; one whose list entry is lost is deleted too.
+                importer = new DirectoryImporter(context);
+                importer.SaveLocationSetting(new ActiveDirectorySettings { serverNameOrIp = "localhost", username = Admin, password = Password });
+                importer.SaveLocationSetting(new ActiveDirectorySettings { serverNameOrIp = "dc2.example.com", username = Admin, password = Password });
+                Assert.Equal(2, new DirectoryImporter(context).ActiveDirectoryLocationList.Count);
+                db.Execute("UPDATE NAMSYSPROPERTIES SET VALUE = REPLACE(VALUE, '<location_localhost>true</location_localhost>', '') WHERE NAME = 'DirectoryImporter'");
+                new DirectoryImporter(db.Login()).DeleteLocationSetting("location_localhost");
+                Assert.DoesNotContain("localhost", Settings(db));
             }
         }
 
@@ -165,6 +175,8 @@ namespace TrackIt.Core.BLL.Tests.DirectoryImport
         {
             using (var db = new TestDatabase())
             {
+                // OU=Staff holds a disabled account with other flags set, and (in OU=Contractors) a
+                // group nested in a group that holds it.
                 Configure(db);
                 var context = db.Login();
                 var result = new DirectoryImporter(context, Server).ExecuteDirectoryImporter();

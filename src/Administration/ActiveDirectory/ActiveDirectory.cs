@@ -86,8 +86,8 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
             }
         }
         /// <summary>
-        /// Returns null when ItemPath is empty. The searcher owns a new entry built with the given
-        /// credentials.
+        /// Returns null when ItemPath is empty. The searcher's root is a new entry built with the
+        /// given credentials, which the caller disposes with the searcher.
         /// </summary>
         internal static DirectorySearcher GetDirectorySearcher(string userName, string password, string[] attributes, DataValue dataValue)
         {
@@ -98,6 +98,7 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
                 if (!string.IsNullOrEmpty(dataValue.ItemPath))
                 {
                     dSearch = new DirectorySearcher(new DirectoryEntry(dataValue.ItemPath, userName, password));
+                    dSearch.PropertiesToLoad.AddRange(attributes);
                     if (dataValue.ObjectClass == "group")
                     {
                         dSearch.PropertiesToLoad.Add("member");
@@ -157,7 +158,7 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
                     {
                         serverIp = "LDAP://" + serverIp;
                     }
-                    if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password) && IsValidConnection(serverNameOrIp, userName, password))
+                    if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password) && IsValidConnection(serverNameOrIp.Replace("LDAP://", ""), userName, password))
                     {
                         dirEntry = new DirectoryEntry(serverIp, userName, password);
                     }
