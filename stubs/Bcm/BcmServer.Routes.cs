@@ -178,11 +178,12 @@ namespace TrackIt.Stubs.Bcm
             foreach (string name in names.Values<string>())
             {
                 // A keyword set to null has no translation: the answer leaves it out.
-                if (this.State.Keywords.TryGetValue(language + "|" + name, out var none) && none == null)
+                bool known = this.State.Keywords.TryGetValue(language + "|" + name, out var text);
+                if (known && text == null)
                 {
                     continue;
                 }
-                keywords[name] = this.State.Keywords.TryGetValue(language + "|" + name, out var text) ? text : name;
+                keywords[name] = known ? text : name;
             }
             return new JObject { ["keywords"] = keywords };
         }
