@@ -35,10 +35,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
 
             for (int i = 0; i < accounts.Count; i++)
             {
-                var actoutAttr = accounts[i];
-                if (actoutAttr.accountCredentialId == AccountCredentialId)
+                var accountAttr = accounts[i];
+                if (accountAttr.accountCredentialId == AccountCredentialId)
                 {
-                    return actoutAttr;
+                    return accountAttr;
                 }
             }
 

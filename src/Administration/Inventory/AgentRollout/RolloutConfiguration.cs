@@ -226,12 +226,12 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                     {
                         // The match on rolloutName is case-insensitive and takes the first
                         // assignment.
-                        var linuxRolloutServerConfigAssignment = rolloutServerConfigAssignmentListResp.Result.Values.FirstOrDefault(x => x.rolloutName.Equals(AgentRolloutName, StringComparison.CurrentCultureIgnoreCase));
-                        if (null != linuxRolloutServerConfigAssignment)
+                        var rolloutServerConfigAssignment = rolloutServerConfigAssignmentListResp.Result.Values.FirstOrDefault(x => x.rolloutName.Equals(AgentRolloutName, StringComparison.CurrentCultureIgnoreCase));
+                        if (null != rolloutServerConfigAssignment)
                         {
                             // scheduleId arrives as a string. int.Parse throws on null or
                             // non-numeric text, and that exception is not caught here.
-                            scheduleId = int.Parse(linuxRolloutServerConfigAssignment.scheduleId);
+                            scheduleId = int.Parse(rolloutServerConfigAssignment.scheduleId);
                             // For example, a rollout named "Windows Agent Rollout" gets the
                             // schedule "Windows Agent Rollout Schedule".
                             var scheduleName = AgentRolloutName + " Schedule";
@@ -500,7 +500,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                Log.Info("Starting GetRolloutConfiguration method of RolloutConfiguration");
                try
                {
-                    var linuxRolloutName = AgentRollout.GetRolloutName(rolloutType);
+                    var agentRolloutName = AgentRollout.GetRolloutName(rolloutType);
                     var rolloutServerResp = GetRolloutServers();
                     if (null != rolloutServerResp && null != rolloutServerResp.Result)
                     {
@@ -518,7 +518,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                                         {
                                              foreach (var rollout in rolloutServerConfigAssignmentList.Values)
                                              {
-                                                  if (rollout.rolloutName.Equals(linuxRolloutName, StringComparison.CurrentCultureIgnoreCase))
+                                                  if (rollout.rolloutName.Equals(agentRolloutName, StringComparison.CurrentCultureIgnoreCase))
                                                        return rollout;
                                              }
                                         }
