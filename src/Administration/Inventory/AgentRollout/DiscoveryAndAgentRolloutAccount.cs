@@ -43,7 +43,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
             {
                 Account objAccount = new Account(_objDiscoveryBase);
                 WebResponse<Result<List<AccountAttr>>> response = objAccount.GetAccounts();
-                if (response.errorCode == (int)InventoryErrorCode.Success)
+                if (response.errorCode == InventoryErrorCode.Success)
                 {
                     if (response != null && response.Result != null)
                     {
@@ -64,8 +64,8 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                                      // account ids 3, 5 and 7 with AssignIds 5 and 7 give accounts
                                      // 5 and 7. An account matched by two credentials appears
                                      // twice.
-                                     var accountsList = response.Result.Values.Cast<AccountAttr>()
-                            .SelectMany(account => rolloutAccounts.Cast<RolloutAccountCredentials>(), (account, rolloutCredential) => new { account, rolloutCredential })
+                                     var accountsList = response.Result.Values
+                            .SelectMany(account => rolloutAccounts, (account, rolloutCredential) => new { account, rolloutCredential })
                             .Where(c => c.account.accountCredentialId == c.rolloutCredential.AssignId)
                             .Select(c => c.account)
                             .ToList();
@@ -141,11 +141,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                 string errorMessage = accountResponse.ErrorMsg;
                 // Only the duplicate-name and domain-length errors are replaced with localized
                 // text. Every other service message is passed through as is.
-                if (accountResponse.errorCode == (int)InventoryErrorCode.BCMAccountDuplicateName)
+                if (accountResponse.errorCode == InventoryErrorCode.BCMAccountDuplicateName)
                 {
                     errorMessage = ApplicationContext.ResourceManager.GetLocalizedString((int)Resource.SDE_6846);
                 }
-                else if (accountResponse.errorCode == (int)InventoryErrorCode.AccountDomainLengthLimitExceeded)
+                else if (accountResponse.errorCode == InventoryErrorCode.AccountDomainLengthLimitExceeded)
                 {
                     errorMessage = ApplicationContext.ResourceManager.GetLocalizedString((int)Resource.SDE_6847);
                 }
@@ -181,11 +181,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
             // Uses the same error localization as AddNewAccount.
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                if (edit.errorCode == (int)InventoryErrorCode.BCMAccountDuplicateName)
+                if (edit.errorCode == InventoryErrorCode.BCMAccountDuplicateName)
                 {
                     errorMessage = ApplicationContext.ResourceManager.GetLocalizedString((int)Resource.SDE_6846);
                 }
-                else if (edit.errorCode == (int)InventoryErrorCode.AccountDomainLengthLimitExceeded)
+                else if (edit.errorCode == InventoryErrorCode.AccountDomainLengthLimitExceeded)
                 {
                     errorMessage = ApplicationContext.ResourceManager.GetLocalizedString((int)Resource.SDE_6847);
                 }

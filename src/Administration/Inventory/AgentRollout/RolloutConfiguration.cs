@@ -135,8 +135,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AgentRollout
                                 // The id is copied into the shared entry only after the edit
                                 // succeeds, because the server assignment sends this id.
                                 rolloutConfig.id = rolloutCreationResp.Result.Values.id;
-                                var rolloutServerConfigAssignmentAttr = AssignRolloutConfigurationToRolloutServer(rolloutConfig);
-                                return rolloutServerConfigAssignmentAttr;
+                                return AssignRolloutConfigurationToRolloutServer(rolloutConfig);
                             }
                         }
                     }
