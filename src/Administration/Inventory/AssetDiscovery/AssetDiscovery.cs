@@ -324,7 +324,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                                 var getResponse = objDiscoveryBase.SendWebRequest<Result<string>>(detailResource, WebRequestType.GET, body, null, isHeader, additionalHeaders);
                                 if (getResponse.Result != null && getResponse.Result.Values != null)
                                 {
-                                    var getAllStirn = getResponse.Result.Values.Split('\n').Select(s =>
+                                    var logEntries = getResponse.Result.Values.Split('\n').Select(s =>
                                     {
                                         // Splits one log line into six captured columns: a
                                         // "yyyy/MM/dd HH:mm:ss" timestamp, two space-free tokens,
@@ -363,7 +363,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                                             };
                                         }
                                     }).ToList();
-                                    return new { rows = getAllStirn, total = getAllStirn.Count };
+                                    return new { rows = logEntries, total = logEntries.Count };
                                 }
                                 // The failed response is returned as it is so that the caller
                                 // receives its ErrorMsg. The return type is dynamic for this
@@ -396,20 +396,20 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
             Log.Info("Start Function GetAssetDeviceByName");
             //Get Device Id where discovered
             var webRequest = new AssetScanner(_discovery);
-            var deviceId = webRequest.GetAssetByName(assetName);
+            var assetSearchResponse = webRequest.GetAssetByName(assetName);
             dynamic result = null;
-            if (deviceId.Result == null)
+            if (assetSearchResponse.Result == null)
             {
                 // An error with code 16402 is not treated as a failure and leaves the result null.
                 // Any other failure throws with the service message.
-                if (deviceId.errorCode != 16402)
+                if (assetSearchResponse.errorCode != 16402)
                 {
-                    throw new Exception(deviceId.ErrorMsg);
+                    throw new Exception(assetSearchResponse.ErrorMsg);
                 }
             }
             else
             {
-                var discoveryOnResult = deviceId.Result;
+                var discoveryOnResult = assetSearchResponse.Result;
                 // A Total of zero means the asset was found on no device, and null is returned.
                 if (discoveryOnResult.Value<int>("Total") != 0)
                 {

@@ -49,13 +49,13 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                         // skipped without an error.
                         if (index > 0)
                         {
-                            string[] passwords = new string[] { trimmedCredential.Substring(0, index), trimmedCredential.Substring(index + 1) };
-                            if (passwords.Length > 0)
+                            string[] loginAndPassword = new string[] { trimmedCredential.Substring(0, index), trimmedCredential.Substring(index + 1) };
+                            if (loginAndPassword.Length > 0)
                             {
                                 credentialAttrs.Add(new CredentialAttrs
                                 {
-                                    login = passwords[0],
-                                    password = passwords.Length > 1 ? passwords[1] : string.Empty,
+                                    login = loginAndPassword[0],
+                                    password = loginAndPassword.Length > 1 ? loginAndPassword[1] : string.Empty,
                                 });
                             }
                         }
