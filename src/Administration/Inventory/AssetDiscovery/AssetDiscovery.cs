@@ -310,7 +310,6 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
 
                             if (sessionModel != null && sessionModel.Result != null)
                             {
-                                var objDiscoveryBase = _discovery;
                                 // A GET carries no body: the device's address goes in the query.
                                 string detailResource = String.Format("device/{0}/discovery/details?ipaddress={1}", deviceAppliance.deviceId, Uri.EscapeDataString(deviceInfo.IpAddress ?? string.Empty));
                                 var listColSize = 6;
@@ -321,7 +320,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                                 // The session id from the call above must be sent as a header,
                                 // which is why the session is created first.
                                 additionalHeaders.Add("Session-Id", sessionModel.Result.session.id);
-                                var getResponse = objDiscoveryBase.SendWebRequest<Result<string>>(detailResource, WebRequestType.GET, body, null, isHeader, additionalHeaders);
+                                var getResponse = _discovery.SendWebRequest<Result<string>>(detailResource, WebRequestType.GET, body, null, isHeader, additionalHeaders);
                                 if (getResponse.Result != null && getResponse.Result.Values != null)
                                 {
                                     var logEntries = getResponse.Result.Values.Split('\n').Select(s =>
@@ -905,7 +904,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetDiscovery
                     var scanInfo = assignedScan.GetAssignedScans(scannerId).Result;
                     // When the assigned-scans call returns no result, this condition is false, so
                     // a new scan is created just as if the saved scan had been removed.
-                    if (scanInfo != null ? scanInfo.Values.Any(s => s.id == scanId) : (bool?)null == true)
+                    if (scanInfo != null && scanInfo.Values.Any(s => s.id == scanId))
                     {
                         if (!scanConfig.GetAssignedScanConfigurationId(scanId, out configId))
                         {
