@@ -65,7 +65,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
         internal bool TestConnection(out string errorCode)
         {
             string result = "0";
-            bool Iconnectable = false;
+            bool isConnectable = false;
             try
             {
                 if (_webHttpClient != null)
@@ -75,7 +75,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
                     var httpResponse = _webHttpClient.GetAsync("objects?class=_DB_OBJECTTYPCLASS_BASIC_").Result;
                     if (httpResponse.IsSuccessStatusCode)
                     {
-                        Iconnectable = true;
+                        isConnectable = true;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.Bcm
                 throw ex;
             }
             errorCode = result;
-            return Iconnectable;
+            return isConnectable;
         }
 
         /// <summary>
