@@ -395,7 +395,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
 
             var AUDIT_FAILED = ApplicationContext.ResourceManager.GetLocalizedString(6719);
 
-            var _field = GetModuleField<Asset>(57);
+            var _field = GetModuleField<Asset>((int)AssetModuleField.asset_audit_status);
             var filterValue1 = string.Format("\"{0}\" = {1}", _field.name, AUDIT_INPROGRESS.GetSafeString());
             var filterValue2 = string.Format("\"{0}\" = {1}", _field.name, AUDIT_FAILED.GetSafeString());
             string orFilterPred = string.Format(ORFilterFormat, filterValue1, filterValue2);
@@ -617,7 +617,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
                 // user is matched as DOMAIN\login, and inactive users are skipped. Otherwise the
                 // existing Requestor is kept.
                 if (!string.IsNullOrEmpty(assetSyncConfiguration.SetAssetOwner) && int.TryParse(assetSyncConfiguration.SetAssetOwner, out var setAssetOwn)
-                    && setAssetOwn == 1 && !string.IsNullOrEmpty(deviceInfo.PrimaryUserLogin))
+                    && setAssetOwn == (int)SetAssetOwnerOnSyncOptions.SetAssetOwner && !string.IsNullOrEmpty(deviceInfo.PrimaryUserLogin))
                 {
                     using (var administration = new Administration(ApplicationContext))
                     {
@@ -833,7 +833,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
         /// </summary>
         private Asset GetAsset(string bcmAssetId)
         {
-            var field = GetModuleField<Asset>(6);
+            var field = GetModuleField<Asset>((int)AssetModuleField.asset_bcm_id);
             var filterValue = $"\"{field.name}\" = {bcmAssetId.GetSafeString()}";
             return DataAccess.RetrieveObject<Asset>(filterValue);
         }
