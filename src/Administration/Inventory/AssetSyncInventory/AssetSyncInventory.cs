@@ -393,11 +393,11 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetSyncInventory
         {
             var AUDIT_INPROGRESS = ApplicationContext.ResourceManager.GetLocalizedString(6716);
 
-            var AUDIT_FAILED = ApplicationContext.ResourceManager.GetLocalizedString(6719);
+            var AUDIT_SUBMITTED = ApplicationContext.ResourceManager.GetLocalizedString(6719);
 
             var _field = GetModuleField<Asset>((int)AssetModuleField.asset_audit_status);
             var filterValue1 = string.Format("\"{0}\" = {1}", _field.name, AUDIT_INPROGRESS.GetSafeString());
-            var filterValue2 = string.Format("\"{0}\" = {1}", _field.name, AUDIT_FAILED.GetSafeString());
+            var filterValue2 = string.Format("\"{0}\" = {1}", _field.name, AUDIT_SUBMITTED.GetSafeString());
             string orFilterPred = string.Format(ORFilterFormat, filterValue1, filterValue2);
             return DataAccess.RetrieveObjects<Asset>(orFilterPred);
         }
