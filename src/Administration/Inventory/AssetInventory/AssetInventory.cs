@@ -162,12 +162,12 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                     // The masked value is what the client sends back when the password field was
                     // left untouched, so the stored value is kept; only a real new entry goes
                     // through SetWorker2 before being saved.
-                    if (configuration.bcmDBPassword != null && configuration.bcmDBPassword != "*************")
+                    if (configuration.bcmDBPassword != null && configuration.bcmDBPassword != WebAPIConfiguration.PasswordMask)
                     {
                         sysProperti.SysProp[BCMMASTERPASSWORD] = namWorker.SetWorker2(configuration.bcmDBPassword);
                     }
 
-                    if (configuration.bcmDbSettingsPassword != null && configuration.bcmDbSettingsPassword != "*************")
+                    if (configuration.bcmDbSettingsPassword != null && configuration.bcmDbSettingsPassword != WebAPIConfiguration.PasswordMask)
                     {
                         sysProperti.SysProp["bcmDbSettings|Password"] = namWorker.SetWorker2(configuration.bcmDbSettingsPassword);
                     }
@@ -246,7 +246,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 dynamic sqlPassword = configuration.bcmDbSettingsPassword;
                 // A masked password means the user did not retype it, so the stored value is read
                 // back through GetWorker2 and used for the test instead.
-                if (sqlPassword == "*************")
+                if (sqlPassword == WebAPIConfiguration.PasswordMask)
                 {
                     NamWorker namWorker = new NamWorkerClass();
                     try
@@ -476,7 +476,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
             WebResponse<DeviceData> webResponse = UpdateAssetFinancialAttributes(new DeviceFinancialAttributes
             {
                 AssetID = assetId,
-                LifeCycleStatus = "Retired"
+                LifeCycleStatus = LifeCycleStatus.Retired
             });
 
             if (webResponse.Result == null)
