@@ -101,11 +101,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 // A missing port is stored as an empty string rather than null.
                 configuration.Port = string.IsNullOrEmpty(port) ? string.Empty : port;
                 string sslRequired = GetSysProp(BCMMASTERSSLENABLE);
-                bool sslEnabled = false;
                 // The SSL flag is stored as an integer string: "1" gives true, "0" gives false. A
                 // non-numeric value throws, and the catch below returns the configuration filled
                 // in only up to that point.
-                configuration.SSLRequired = !string.IsNullOrEmpty(sslRequired) ? Convert.ToBoolean(Convert.ToInt32(sslRequired)) : sslEnabled;
+                configuration.SSLRequired = !string.IsNullOrEmpty(sslRequired) ? Convert.ToBoolean(Convert.ToInt32(sslRequired)) : false;
                 configuration.UserName = GetSysProp(BCMMASTERUSERNAME);
                 // Created just before its own try, so the finally below always releases it.
                 NamWorker namWorker = new NamWorkerClass();
