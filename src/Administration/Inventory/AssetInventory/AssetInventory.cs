@@ -101,11 +101,10 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 // A missing port is stored as an empty string rather than null.
                 configuration.Port = string.IsNullOrEmpty(port) ? string.Empty : port;
                 string sslRequired = GetSysProp(BCMMASTERSSLENABLE);
-                bool sslEnabled = false;
                 // The SSL flag is stored as an integer string: "1" gives true, "0" gives false. A
                 // non-numeric value throws, and the catch below returns the configuration filled
                 // in only up to that point.
-                configuration.SSLRequired = !string.IsNullOrEmpty(sslRequired) ? Convert.ToBoolean(Convert.ToInt32(sslRequired)) : sslEnabled;
+                configuration.SSLRequired = !string.IsNullOrEmpty(sslRequired) ? Convert.ToBoolean(Convert.ToInt32(sslRequired)) : false;
                 configuration.UserName = GetSysProp(BCMMASTERUSERNAME);
                 // Created just before its own try, so the finally below always releases it.
                 NamWorker namWorker = new NamWorkerClass();
@@ -162,12 +161,12 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                     // The masked value is what the client sends back when the password field was
                     // left untouched, so the stored value is kept; only a real new entry goes
                     // through SetWorker2 before being saved.
-                    if (configuration.bcmDBPassword != null && configuration.bcmDBPassword != "*************")
+                    if (configuration.bcmDBPassword != null && configuration.bcmDBPassword != WebAPIConfiguration.PasswordMask)
                     {
                         sysProperti.SysProp[BCMMASTERPASSWORD] = namWorker.SetWorker2(configuration.bcmDBPassword);
                     }
 
-                    if (configuration.bcmDbSettingsPassword != null && configuration.bcmDbSettingsPassword != "*************")
+                    if (configuration.bcmDbSettingsPassword != null && configuration.bcmDbSettingsPassword != WebAPIConfiguration.PasswordMask)
                     {
                         sysProperti.SysProp["bcmDbSettings|Password"] = namWorker.SetWorker2(configuration.bcmDbSettingsPassword);
                     }
@@ -246,7 +245,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
                 dynamic sqlPassword = configuration.bcmDbSettingsPassword;
                 // A masked password means the user did not retype it, so the stored value is read
                 // back through GetWorker2 and used for the test instead.
-                if (sqlPassword == "*************")
+                if (sqlPassword == WebAPIConfiguration.PasswordMask)
                 {
                     NamWorker namWorker = new NamWorkerClass();
                     try
@@ -476,7 +475,7 @@ namespace TrackIt.Core.BLL.Administration.Inventory.AssetInventory
             WebResponse<DeviceData> webResponse = UpdateAssetFinancialAttributes(new DeviceFinancialAttributes
             {
                 AssetID = assetId,
-                LifeCycleStatus = "Retired"
+                LifeCycleStatus = LifeCycleStatus.Retired
             });
 
             if (webResponse.Result == null)
