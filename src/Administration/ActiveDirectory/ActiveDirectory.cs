@@ -81,8 +81,7 @@ namespace TrackIt.Core.BLL.Administration.ActiveDirectory
             using (LdapConnection ldpConnection = CreateLdapConnection(domainName, userName, password))
             {
                 string distinguishedName = RetrieveDistinguishedName(directoryEntry);
-                var response = FetchDeletedUsers(ldpConnection, distinguishedName);
-                return response;
+                return FetchDeletedUsers(ldpConnection, distinguishedName);
             }
         }
         /// <summary>
