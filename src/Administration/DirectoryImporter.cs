@@ -1220,8 +1220,8 @@ namespace TrackIt.Core.BLL.Administration
         {
             IMData records = new MData();
             IMData record = new MData();
-            List<KeyValuePair<int, string>> sids = new List<KeyValuePair<int, string>>();
-            int sidColumn = 4;
+            List<KeyValuePair<int, string>> users = new List<KeyValuePair<int, string>>();
+            int userIdColumn = 4;
             try
             {
                 string filter = string.Format("{0} in ('{1}')", DIRECTORY_SID_FIELD, fieldValue);
@@ -1235,20 +1235,20 @@ namespace TrackIt.Core.BLL.Administration
 
                 if (moduleSeq == 10)
                 {
-                    sidColumn = 8;
+                    userIdColumn = 8;
                 }
 
                 for (int index = 0; index < records.Count; index++)
                 {
                     record = records[index] as IMData;
-                    sids.Add(new KeyValuePair<int, string>(record[1], record[sidColumn]));
+                    users.Add(new KeyValuePair<int, string>(record[1], record[userIdColumn]));
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return sids;
+            return users;
         }
 
         private IMData GetRecordBySequence(int moduleSeq, int recordSeq)
