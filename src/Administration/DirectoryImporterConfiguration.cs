@@ -27,11 +27,11 @@ namespace TrackIt.Core.BLL.Administration
         private const string LicenseAllocationTypeAttributeName = "licenseAllocationType";
         private const string FullPathAttributeName = "fullPath";
         private const string FieldSeqAttributeName = "fieldSeq";
-        private const string fieldAttributeName = "field";
+        private const string fieldElementName = "field";
         /// <summary>
         /// Format string for numbered element names, where {0} is the zero-based item index.
         /// </summary>
-        private const string itemAttributeName = "item{0}";
+        private const string itemElementNameFormat = "item{0}";
 
         private static void CheckInitialization()
         {
@@ -506,7 +506,7 @@ namespace TrackIt.Core.BLL.Administration
                     {
                        
                         XmlElement fieldNode = null;
-                        fieldNode = _xmlDoc.CreateElement(fieldAttributeName);
+                        fieldNode = _xmlDoc.CreateElement(fieldElementName);
                         
                         // Only fieldSeq and externalName are written. Fields keep the order of
                         // values.
@@ -552,7 +552,7 @@ namespace TrackIt.Core.BLL.Administration
                     {
                         // Elements are named item0, item1, … in the order of values. Numbering
                         // restarts at 0 on every call because the old children were removed above.
-                        itemNode = _xmlDoc.CreateElement(string.Format(itemAttributeName, itemIndex));
+                        itemNode = _xmlDoc.CreateElement(string.Format(itemElementNameFormat, itemIndex));
                         itemNode.SetAttribute(ObjectClassAttributeName, dataValue.ObjectClass);
                         itemNode.SetAttribute(ItemPathAttributeName, dataValue.ItemPath);
                         itemNode.SetAttribute(ItemNameAttributeName, dataValue.ItemName);
