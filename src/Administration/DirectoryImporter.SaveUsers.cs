@@ -5,6 +5,7 @@ using NAMDATALib;
 using NAMLOGICLib;
 using NAMMETADATALib;
 using TrackIt.Core.DAL.BOM.Administration;
+using TrackIt.Core.DAL.BOM.Application;
 using TrackIt.Core.Utilities.Common.Logging;
 
 namespace TrackIt.Core.BLL.Administration
@@ -36,7 +37,7 @@ namespace TrackIt.Core.BLL.Administration
         private void SaveUser(DataRow row, ImportType importType)
         {
             bool isTechnician = importType == ImportType.Technician;
-            int moduleSeq = isTechnician ? 18 : 10;
+            int moduleSeq = isTechnician ? 18 : User.ModuleSequence;
             string licenseColumn = isTechnician ? TECHNICIANLICENSEFIELD : REQUESTORLICENSEFIELD;
             string userId = Convert.ToString(row[isTechnician ? "4" : "8"]);
             try
@@ -61,7 +62,7 @@ namespace TrackIt.Core.BLL.Administration
                     {
                         value = GetLicenseType(Convert.ToString(value));
                     }
-                    else if ((linkModuleSeq == 11 || linkModuleSeq == 5) && !string.IsNullOrEmpty(Convert.ToString(value))
+                    else if ((linkModuleSeq == Department.ModuleSequence || linkModuleSeq == Location.ModuleSequence) && !string.IsNullOrEmpty(Convert.ToString(value))
                         && GetRecordSequenceByName(linkModuleSeq, value.ToString()) == 0)
                     {
                         IMData lookup = new MData();
@@ -112,7 +113,7 @@ namespace TrackIt.Core.BLL.Administration
             MLogicDriverClass logicDriver = new MLogicDriverClass();
             foreach (ImportType importType in new[] { ImportType.Technician, ImportType.Requestor })
             {
-                int moduleSeq = importType == ImportType.Technician ? 18 : 10;
+                int moduleSeq = importType == ImportType.Technician ? 18 : User.ModuleSequence;
                 IMModule module = Modules.GetModuleBySequence(moduleSeq);
                 foreach (KeyValuePair<int, string> user in GetRecordsBySid(moduleSeq, string.Join("','", sids)))
                 {

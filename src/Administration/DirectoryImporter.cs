@@ -17,6 +17,8 @@ using NAMMETADATALib;
 using NAMWORKLib;
 using TrackIt.Core.BLL.Common;
 using TrackIt.Core.BLL.Administration.ActiveDirectory;
+using TrackIt.Core.DAL.BOM.Administration;
+using TrackIt.Core.DAL.BOM.Application;
 using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Core.Utilities.Common.Logging;
 using System.DirectoryServices.Protocols;
@@ -1180,15 +1182,15 @@ namespace TrackIt.Core.BLL.Administration
                 fieldName = "[Login ID]";
                 name = name.Replace("'", "");
             }
-            else if (moduleSeq == 10)
+            else if (moduleSeq == User.ModuleSequence)
             {
                 fieldName = "[Requestor ID]";
             }
-            else if (moduleSeq == 11)
+            else if (moduleSeq == Department.ModuleSequence)
             {
                 fieldName = "[Department Name]";
             }
-            else if (moduleSeq == 5)
+            else if (moduleSeq == Location.ModuleSequence)
             {
                 fieldName = "[Location Name]";
             }
@@ -1233,7 +1235,7 @@ namespace TrackIt.Core.BLL.Administration
                 }
                 logicDriver.Fetch(ApplicationContext.MerlinConnection, records, module, null, filter, null, null);
 
-                if (moduleSeq == 10)
+                if (moduleSeq == User.ModuleSequence)
                 {
                     userIdColumn = 8;
                 }
