@@ -19,11 +19,11 @@ namespace TrackIt.Core.BLL.Administration.Mappings
             // ServiceState is ignored because it is filled from the live controller. ServerName is
             // lowercased, and GetString throws on a NULL column.
             CreateMap<IDataRecord, ServiceInfo>()
-                .ForMember(dist => dist.ServiceType,
+                .ForMember(dest => dest.ServiceType,
                     options => options.MapFrom(src => ToServiceType(src.GetValue(src.GetOrdinal("ServiceType")))))
                 .ForMember(dest => dest.ServerName,
                     options => options.MapFrom(src => src.GetString(src.GetOrdinal("ServerName")).ToLower()))
-                .ForMember(dist => dist.ServiceState,
+                .ForMember(dest => dest.ServiceState,
                     options => options.Ignore())
                 .ForAllOtherMembers(options =>
                     options.MapFrom(src => src.GetValue(src.GetOrdinal(options.DestinationMember.Name))));
