@@ -17,6 +17,8 @@ using NAMMETADATALib;
 using NAMWORKLib;
 using TrackIt.Core.BLL.Common;
 using TrackIt.Core.BLL.Administration.ActiveDirectory;
+using TrackIt.Core.DAL.BOM.Administration;
+using TrackIt.Core.DAL.BOM.Application;
 using TrackIt.Core.DAL.DataAccess;
 using TrackIt.Core.Utilities.Common.Logging;
 using System.DirectoryServices.Protocols;
@@ -1180,15 +1182,15 @@ namespace TrackIt.Core.BLL.Administration
                 fieldName = "[Login ID]";
                 name = name.Replace("'", "");
             }
-            else if (moduleSeq == 10)
+            else if (moduleSeq == User.ModuleSequence)
             {
                 fieldName = "[Requestor ID]";
             }
-            else if (moduleSeq == 11)
+            else if (moduleSeq == Department.ModuleSequence)
             {
                 fieldName = "[Department Name]";
             }
-            else if (moduleSeq == 5)
+            else if (moduleSeq == Location.ModuleSequence)
             {
                 fieldName = "[Location Name]";
             }
@@ -1220,8 +1222,8 @@ namespace TrackIt.Core.BLL.Administration
         {
             IMData records = new MData();
             IMData record = new MData();
-            List<KeyValuePair<int, string>> sids = new List<KeyValuePair<int, string>>();
-            int sidColumn = 4;
+            List<KeyValuePair<int, string>> users = new List<KeyValuePair<int, string>>();
+            int userIdColumn = 4;
             try
             {
                 string filter = string.Format("{0} in ('{1}')", DIRECTORY_SID_FIELD, fieldValue);
@@ -1233,22 +1235,22 @@ namespace TrackIt.Core.BLL.Administration
                 }
                 logicDriver.Fetch(ApplicationContext.MerlinConnection, records, module, null, filter, null, null);
 
-                if (moduleSeq == 10)
+                if (moduleSeq == User.ModuleSequence)
                 {
-                    sidColumn = 8;
+                    userIdColumn = 8;
                 }
 
                 for (int index = 0; index < records.Count; index++)
                 {
                     record = records[index] as IMData;
-                    sids.Add(new KeyValuePair<int, string>(record[1], record[sidColumn]));
+                    users.Add(new KeyValuePair<int, string>(record[1], record[userIdColumn]));
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return sids;
+            return users;
         }
 
         private IMData GetRecordBySequence(int moduleSeq, int recordSeq)
