@@ -348,7 +348,7 @@ namespace TrackIt.Core.BLL.Configuration
         /// </summary>
         /// <param name="prefix"></param>
         /// <returns></returns>
-        private int GetmaxMaxPOSeq(string prefix)
+        private int GetMaxPOSeq(string prefix)
         {
             // Quotes are doubled so the prefix stays inside each of its SQL literals. A null
             // prefix formats as an empty literal.

@@ -22,29 +22,29 @@ namespace TrackIt.Core.BLL.Configuration
         {
             long oldVal;
             long newVal = -1;
-            string enablePOprefix = jsonPurPropertyConfigInfo["POautoInc"].ToString();
+            string autoIncrement = jsonPurPropertyConfigInfo["POautoInc"].ToString();
             IMSysProps sysProps = ApplicationContext.MetaData.SysProps;
-            string prefix = sysProps.get_SysProp("purchaseOrderSequence")?.ToString();
-            string POprefix = sysProps.get_SysProp("purchaseOrderPrefix")?.ToString();
+            string storedSequence = sysProps.get_SysProp("purchaseOrderSequence")?.ToString();
+            string storedPrefix = sysProps.get_SysProp("purchaseOrderPrefix")?.ToString();
             dynamic sequence = jsonPurPropertyConfigInfo["sequence"]?.ToString();
-            dynamic configPosequence = jsonPurPropertyConfigInfo["prefix"]?.ToString();
-            bool autoIncEnabled = enablePOprefix == "True";
-            // The names are crossed here: prefix holds the stored sequence and is compared,
-            // ignoring case, with the requested sequence. This check applies only when
-            // auto-increment is on, and the flag counts as on only for the exact text "True".
-            dynamic validatePOprefix = autoIncEnabled && string.Compare(prefix, sequence, true) != 0;
+            dynamic prefix = jsonPurPropertyConfigInfo["prefix"]?.ToString();
+            bool autoIncEnabled = autoIncrement == "True";
+            // The stored sequence is compared, ignoring case, with the requested sequence. This
+            // check applies only when auto-increment is on, and the flag counts as on only for
+            // the exact text "True".
+            dynamic sequenceChanged = autoIncEnabled && string.Compare(storedSequence, sequence, true) != 0;
             // A changed prefix triggers the check even with auto-increment off.
-            if (validatePOprefix || string.Compare(POprefix, configPosequence, true) != 0)
+            if (sequenceChanged || string.Compare(storedPrefix, prefix, true) != 0)
             {
                 // If sequence is not a number, oldVal stays 0, so saving then needs a negative
                 // newVal.
                 long.TryParse(jsonPurPropertyConfigInfo["sequence"].ToString(), out oldVal);
-                newVal = GetmaxMaxPOSeq(jsonPurPropertyConfigInfo["prefix"].ToString());
+                newVal = GetMaxPOSeq(jsonPurPropertyConfigInfo["prefix"].ToString());
                 // The requested number must be strictly above the highest used one. With a highest
                 // of 1050, a request for 1051 saves, and a request for 1050 returns "1050".
                 if (newVal < oldVal)
                 {
-                    SavePuchaseSettings(jsonPurPropertyConfigInfo, true);
+                    SavePurchaseSettings(jsonPurPropertyConfigInfo, true);
                     return "True";
                 }
 
@@ -52,7 +52,7 @@ namespace TrackIt.Core.BLL.Configuration
                 return Convert.ToString(newVal);
             }
 
-            SavePuchaseSettings(jsonPurPropertyConfigInfo, false);
+            SavePurchaseSettings(jsonPurPropertyConfigInfo, false);
             return "True";
         }
     }

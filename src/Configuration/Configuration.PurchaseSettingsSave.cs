@@ -10,7 +10,7 @@ namespace TrackIt.Core.BLL.Configuration
 {
     public partial class Configuration : Component
     {
-        private void SavePuchaseSettings(dynamic jsonPurPropertyConfigInfo, bool doSavePrefixAndSequence)
+        private void SavePurchaseSettings(dynamic jsonPurPropertyConfigInfo, bool doSavePrefixAndSequence)
         {
             IMSysProps metadataSysProps = ApplicationContext.MetaData.SysProps as IMSysProps;
 
