@@ -42,22 +42,22 @@ namespace TrackIt.Core.BLL.Configuration
                 // value, including null, is read as a fixed date from field 4.
                 if (Indata[8] != null && Indata[8] == 1)
                 {
-                    int day = -1;
+                    int ordinal = -1;
+                    int weekDay = -1;
                     int month = -1;
-                    int date = -1;
 
                     StringBuilder htext = new StringBuilder();
 
                     if (!IsDbNullOrMissing(Indata[5]))
-                        day = Indata[5];
+                        ordinal = Indata[5];
 
                     if (!IsDbNullOrMissing(Indata[6]))
-                        month = Indata[6];
+                        weekDay = Indata[6];
 
                     if (!IsDbNullOrMissing(Indata[7]))
-                        date = Indata[7];
+                        month = Indata[7];
 
-                    Dictionary<int, string> dict = new Dictionary<int, string>
+                    Dictionary<int, string> ordinals = new Dictionary<int, string>
                     {
                         { 0, LocalizedText(1974) }, /*posn*/
                         { 1, LocalizedText(1970) }, /*first*/
@@ -70,12 +70,12 @@ namespace TrackIt.Core.BLL.Configuration
                     // Field 5 selects an ordinal word (keys 0–5), field 6 a weekday (keys 1–7) and
                     // field 7 a month (keys 0–12). A value outside those keys, such as the -1 left
                     // by a null field, adds no word.
-                    if (dict.ContainsKey(day) && !String.IsNullOrEmpty(dict[day]))
+                    if (ordinals.ContainsKey(ordinal) && !String.IsNullOrEmpty(ordinals[ordinal]))
                     {
-                        htext.Append(dict[day]).Append(" ");
+                        htext.Append(ordinals[ordinal]).Append(" ");
                     }
 
-                    Dictionary<int, string> dict1 = new Dictionary<int, string>
+                    Dictionary<int, string> weekDays = new Dictionary<int, string>
                     {
                         { 1, LocalizedText(1982) }, /*Sunday*/
                         { 2, LocalizedText(1976) }, /*Monday*/
@@ -86,13 +86,13 @@ namespace TrackIt.Core.BLL.Configuration
                         { 7, LocalizedText(1981) }, /*Saturday*/
                     };
 
-                    if (dict1.ContainsKey(month) && !String.IsNullOrEmpty(dict1[month]))
+                    if (weekDays.ContainsKey(weekDay) && !String.IsNullOrEmpty(weekDays[weekDay]))
                     {
-                        htext.Append(dict1[month]).Append(" ");
+                        htext.Append(weekDays[weekDay]).Append(" ");
                     }
 
 
-                    Dictionary<int, string> dict2 = new Dictionary<int, string>
+                    Dictionary<int, string> months = new Dictionary<int, string>
                     {
                         { 0, LocalizedText(3923) }, /*evrydat*/
                         { 1, LocalizedText(1366) }, /*January*/
@@ -112,17 +112,17 @@ namespace TrackIt.Core.BLL.Configuration
                     // The month clause is joined by text 1987. For example, fields 1, 2 and 1 give
                     // text 1970, then text 1976, then text 1987 followed by text 1366. The words
                     // before it already end with a space.
-                    if (dict2.ContainsKey(date) && !String.IsNullOrEmpty(dict2[date]))
+                    if (months.ContainsKey(month) && !String.IsNullOrEmpty(months[month]))
                     {
-                        htext.Append(LocalizedText(1987)).Append(" ").Append(dict2[date]);
+                        htext.Append(LocalizedText(1987)).Append(" ").Append(months[month]);
                     }
                     aHoliday.Date = htext.ToString();
 
                     // The raw codes are stored as they were read, so Param1–Param3 hold -1
                     // wherever the field was null.
-                    aHoliday.Param1 = day;
-                    aHoliday.Param2 = month;
-                    aHoliday.Param3 = date;
+                    aHoliday.Param1 = ordinal;
+                    aHoliday.Param2 = weekDay;
+                    aHoliday.Param3 = month;
                 }
                 else
                 {
