@@ -47,20 +47,20 @@ namespace TrackIt.Core.BLL.Common.ScheduledTasks
                             // Week numbers follow the current thread culture's week rule and first
                             // day of week, so the same dates can give other results under another
                             // culture.
-                            int dayDiff =
+                            int weekDiff =
                                 GetWeekNumber(startDateTime.Date) - GetWeekNumber(_schedule.LastTaskExecutionDate.Value);
                             // Week numbers restart at a year end, so across one the weeks between
                             // the first days of the two weeks are counted instead. For example, a
                             // last run on Friday 18 December and today Friday 1 January give 2.
                             if (startDateTime.Year > _schedule.LastTaskExecutionDate.Value.Date.Year)
-                                dayDiff = (GetWeekStart(startDateTime) - GetWeekStart(_schedule.LastTaskExecutionDate.Value)).Days / 7;
+                                weekDiff = (GetWeekStart(startDateTime) - GetWeekStart(_schedule.LastTaskExecutionDate.Value)).Days / 7;
 
                             // && binds before ||. A run is ready on another selected weekday in
                             // the same week, or once at least Periodicity weeks have passed.
                             isReady = _schedule.LastTaskExecutionDate.Value.DayOfWeek != startDateTime.Date.DayOfWeek &&
-                                      dayDiff == 0 ||
-                                      dayDiff >= _schedule.Recurrence.Periodicity;
-                            Log.Debug("diff: {0}", dayDiff);
+                                      weekDiff == 0 ||
+                                      weekDiff >= _schedule.Recurrence.Periodicity;
+                            Log.Debug("diff: {0}", weekDiff);
                         }
                     }
 
