@@ -272,10 +272,10 @@ namespace TrackIt.Core.BLL.Configuration
         {
             if (!showInActive)
             {
-                var countFieldName = GetModuleField<Category>((int)CategoryField.IsDisabled).name;
+                var isDisabledFieldName = GetModuleField<Category>((int)CategoryField.IsDisabled).name;
                 // This appends with AndFilter, so when inactive categories are excluded the filter
                 // passed in must already hold a condition.
-                filter += AndFilter + string.Format(@"""{0}"" = {1}", countFieldName, 0);
+                filter += AndFilter + string.Format(@"""{0}"" = {1}", isDisabledFieldName, 0);
             }
             return DataAccess.RetrieveObjects<Category>(filter);
         }
@@ -485,17 +485,17 @@ namespace TrackIt.Core.BLL.Configuration
 
             using (Administration.Services services = new Administration.Services(ApplicationContext))
             {
-                ServiceInfo jobService = services.GetService(isJobMonitor ? ServiceType.Job : ServiceType.Mail);
+                ServiceInfo monitorService = services.GetService(isJobMonitor ? ServiceType.Job : ServiceType.Mail);
 
-                if (jobService != null)
+                if (monitorService != null)
                 {
                     // This key always uses the "|job" suffix, for both the job monitor and the
                     // mail monitor.
-                    namSysPropertiesHashTable["ParamJob"] = GetSysProp($"namMBLQParams|{jobService.ServerName}|job");
+                    namSysPropertiesHashTable["ParamJob"] = GetSysProp($"namMBLQParams|{monitorService.ServerName}|job");
                     // The state string has the form "<type>,<state>;". For example, type 2 with
                     // state 4 gives "2,4;". It stays empty when the service is not found, and the
                     // key is always present in the result.
-                    serviceStateObject = ((int)jobService.ServiceType) + "," + ((int)jobService.ServiceState) + ";";
+                    serviceStateObject = ((int)monitorService.ServiceType) + "," + ((int)monitorService.ServiceState) + ";";
                 }
 
                 namSysPropertiesHashTable[BusinessRuleSettingsConstants.ServiceState] = serviceStateObject;
