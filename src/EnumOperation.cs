@@ -14,7 +14,7 @@ namespace TrackIt.Core.BLL
         {
             // If no member name matches, the result is the enum's zero value, whether or not a
             // member is defined for it.
-            T enumName = (T)Activator.CreateInstance(typeof(T));
+            T enumItem = (T)Activator.CreateInstance(typeof(T));
 
             foreach (T item in Enum.GetValues(typeof(T)))
             {
@@ -22,11 +22,11 @@ namespace TrackIt.Core.BLL
                 // wins.
                 if (item.ToString() == enumValue)
                 {
-                    enumName = item;
+                    enumItem = item;
                     break;
                 }
             }
-            return enumName;
+            return enumItem;
         }
         public static string GetDescription<T>(T source)
         {

@@ -24,7 +24,7 @@ namespace TrackIt.Core.BLL
                     var xmlserializer = new XmlSerializer(typeof(T));
                     // An empty namespace set stops the xsi/xsd namespace declarations from being
                     // written on the root element.
-                    var emptyNamepsaces = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
+                    var emptyNamespaces = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
                     var settings = new XmlWriterSettings();
                     settings.OmitXmlDeclaration = true;
 
@@ -32,7 +32,7 @@ namespace TrackIt.Core.BLL
                     {
                         using (var writer = XmlWriter.Create(stringWriter, settings))
                         {
-                            xmlserializer.Serialize(writer, objToSerialize, emptyNamepsaces);
+                            xmlserializer.Serialize(writer, objToSerialize, emptyNamespaces);
                             xmlObj = stringWriter.ToString();
                         }
                     }

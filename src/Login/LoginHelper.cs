@@ -190,9 +190,9 @@ namespace TrackIt.Core.BLL.Login
             // server's UTC clock.
             try
             {
-                var srmsJumpPersonSequence = ApplicationContext.CurrentUser.Sequence;
+                var userSequence = ApplicationContext.CurrentUser.Sequence;
 
-                var qstr = $@" UPDATE SMSYSUSERDATA SET LASTLOGINDATETIME = GETUTCDATE() WHERE ""SEQUENCE"" = {srmsJumpPersonSequence}";
+                var qstr = $@" UPDATE SMSYSUSERDATA SET LASTLOGINDATETIME = GETUTCDATE() WHERE ""SEQUENCE"" = {userSequence}";
 
                 var dbManager = DataAccess.GetDbManager(ApplicationContext,true);
                 try
