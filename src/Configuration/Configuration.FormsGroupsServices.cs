@@ -54,7 +54,7 @@ namespace TrackIt.Core.BLL.Configuration
 
         public System.Collections.IList GetGroups()
         {
-            var iplist = new List<Groups>();
+            var groups = new List<Groups>();
 
             NAMDATALib.IMData mdsGroups = new NAMDATALib.MData();
             IMLogicDriver _servLogic = new NAMLOGICLib.MLogicDriverClass();
@@ -67,12 +67,12 @@ namespace TrackIt.Core.BLL.Configuration
 
                 if (mds[9] == 0)
                 {
-                    iplist.Add(new Groups() { Seq = mds[1], Group = mds[4] });
+                    groups.Add(new Groups() { Seq = mds[1], Group = mds[4] });
                 }
             }
             // Only the filtered rows are sorted, and ToList returns a new list ordered by Group
             // ascending.
-            return iplist.OrderBy(x => x.Group).ToList();
+            return groups.OrderBy(x => x.Group).ToList();
         }
 
         /// <summary>
