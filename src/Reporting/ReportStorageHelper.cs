@@ -40,7 +40,7 @@ namespace TrackIt.Core.BLL.Reporting
                     /* Only fetch the fields needed for the list, not the report's Layout,
                      * because it takes too long to fetch and will make the thread hang. */
                     RetrieveContext rc = new RetrieveContext { Fields = new int[]
-                        { 1, 5 }};
+                        { Report.Fields.RowNumber, Report.Fields.Title }};
                     return reportBO.GetReports(storageContext.Category.Id, rc)
                         // Exclude the current report from the list. It will
                         // be saved anyway. No need to ask for confirmation.
@@ -190,7 +190,7 @@ namespace TrackIt.Core.BLL.Reporting
             // Load report
             using (Reporting reportBO = new Reporting(ApplicationContext))
             {
-                RetrieveContext rc = new RetrieveContext { ExcludeFields = new[] { 8 } };
+                RetrieveContext rc = new RetrieveContext { ExcludeFields = new[] { Report.Fields.DataView } };
                 if (int.TryParse(url, out int id))
                 {
                     report = reportBO.GetReport(id, rc);

@@ -31,7 +31,7 @@ namespace TrackIt.Core.BLL.Reporting
         /// </summary>
         private readonly int[] _excludedCategoriesList = new[]
         {
-            5 //exclude Purchase Item category
+            Report.ReportCategories.PurchaseItemReport //exclude Purchase Item category
         };
 
         public Reporting(ApplicationContext applicationContext) : base(applicationContext)
