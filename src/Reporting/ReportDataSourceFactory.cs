@@ -177,13 +177,13 @@ namespace TrackIt.Core.BLL.Reporting
                 var module = applicationContext.MetaData.Modules.GetModuleBySequence(table.ModuleSequence);
                 if (module != null)
                 {
-                    IMFields fields = (IMFields) module.Fields;
+                    IMFields fields = module.Fields;
                     var columns = new List<Column>();
                     // Every rebuilt column is bound to the query's first table.
                     Table queryTable = query.Tables[0];
                     for (int i = 0; i < fields.Count; i++)
                     {
-                        var field = (IMField)fields.GetFieldByIndex(i);
+                        var field = fields.GetFieldByIndex(i);
                         var column = new Column
                         {
                             Expression = new ColumnExpression

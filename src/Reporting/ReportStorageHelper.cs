@@ -133,8 +133,7 @@ namespace TrackIt.Core.BLL.Reporting
         {
             using (MemoryStream stream = new MemoryStream(LoadXtraReportLayout(url)))
             {
-                XtraReportTemplate xtraReporttemplate = new XtraReportTemplate(stream, true, true);
-                return xtraReporttemplate;
+                return new XtraReportTemplate(stream, true, true);
             }
         }
 
