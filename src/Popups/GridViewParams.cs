@@ -24,7 +24,7 @@ namespace TrackIt.Core.BLL.Popups
 
         /// <summary>
         /// Resolved from ModuleSequence on first read and cached; later changes to ModuleSequence
-        /// do not reset it. Throws when the lookup or the IMModule cast yields null.
+        /// do not reset it. Throws when the lookup yields null.
         /// </summary>
         public IMModule Module
         {
@@ -32,7 +32,7 @@ namespace TrackIt.Core.BLL.Popups
             {
                 if (_module == null)
                 {
-                    _module = _applicationContext.MetaData.Modules.GetModuleBySequence(ModuleSequence) as IMModule;
+                    _module = _applicationContext.MetaData.Modules.GetModuleBySequence(ModuleSequence);
                     if (_module == null)
                     {
                         throw new Exception(string.Format("No Module found. (id: {0}", ModuleSequence));

@@ -374,7 +374,7 @@ namespace TrackIt.Core.BLL.Popups
 
                 if (gridView.columnMappings.Contains("%lf%"))
                 {
-                    var field = (IMField)module.Fields.GetFieldBySequence(gridViewParams.FieldSequence);
+                    var field = module.Fields.GetFieldBySequence(gridViewParams.FieldSequence);
                     if (field.IsVirtual)
                     {
                         gridView.columnMappings = gridView.columnMappings.Replace("%lf%", field.LinkField.Sequence.ToString());
@@ -394,7 +394,7 @@ namespace TrackIt.Core.BLL.Popups
 
             if (!gridViewParams.ShowInActive)
             {
-                var inActiveField = viewModule.Fields.GetFieldByBaseName(inActiveFieldName) as IMField;
+                var inActiveField = viewModule.Fields.GetFieldByBaseName(inActiveFieldName);
                 if (inActiveField != null)
                 {
                     gridView.layout.inActiveFieldSequence = inActiveField.Sequence;
@@ -478,7 +478,7 @@ namespace TrackIt.Core.BLL.Popups
                     int fieldSequence;
                     if (int.TryParse(groupFieldReference, out fieldSequence))
                     {
-                        var field = module.Fields.GetFieldBySequence(fieldSequence) as IMField;
+                        var field = module.Fields.GetFieldBySequence(fieldSequence);
                         if (field == null)
                         {
                             throw new Exception($"Field '{groupFieldReference}' coudn't be find in module '{module.name}' for WhereClause '{whereClause}'");

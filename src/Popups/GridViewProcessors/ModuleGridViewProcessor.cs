@@ -95,7 +95,7 @@ namespace TrackIt.Core.BLL.Popups.GridViewProcessors
                     {
                         sequence = field.Sequence,
                         dbType = field.DBType,
-                        deType = (int)field.DEType
+                        deType = field.DEType
                     };
 
                     // Only the field entry's sequence is replaced here; the column and sorter keep

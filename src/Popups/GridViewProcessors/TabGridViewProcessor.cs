@@ -56,7 +56,7 @@ namespace TrackIt.Core.BLL.Popups.GridViewProcessors
                         {
                             sequence = field.Sequence,
                             dbType = field.DBType,
-                            deType = (int)field.DEType
+                            deType = field.DEType
                         };
 
                         gridView.layout.fields.Add(gridViewField);
@@ -90,7 +90,7 @@ namespace TrackIt.Core.BLL.Popups.GridViewProcessors
         /// <returns>An instance of IMTab type</returns>
         protected virtual IMTab GetModuleTab(GridViewParams gridViewParams, GridView gridView)
         {
-            return (IMTab)ApplicationContext.MetaData.GetPopupTabFor(gridView.viewSequence, ApplicationContext.CurrentGroup.Sequence);
+            return ApplicationContext.MetaData.GetPopupTabFor(gridView.viewSequence, ApplicationContext.CurrentGroup.Sequence);
         }
 
         /// <summary>
