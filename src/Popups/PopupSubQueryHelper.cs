@@ -169,10 +169,10 @@ namespace TrackIt.Core.BLL.Popups
             try
             {
                 //Get the WO module
-                NAMMETADATALib.IMModule objModWO = (NAMMETADATALib.IMModule)((NAMMETADATALib.IMModules)ApplicationContext.MetaData.Modules).GetModuleBySequence(27);
-                NAMMETADATALib.IMField objFieldWORK = (objModWO.Fields as NAMMETADATALib.IMFields).GetFieldBySequence((int)WorkModuleFields.Work) as NAMMETADATALib.IMField;
-                int fieldNo = 23;
-                int fieldNoForCINames = 17;
+                NAMMETADATALib.IMModule objModWO = ApplicationContext.MetaData.Modules.GetModuleBySequence((int)PopupViewTables.CHG_WORK);
+                NAMMETADATALib.IMField objFieldWORK = objModWO.Fields.GetFieldBySequence((int)WorkModuleFields.Work);
+                int fieldNo = (int)PopupViewColumnsForCHG_WORK.CI;
+                int fieldNoForCINames = (int)PopupViewColumnsForCHG_WORK.CI_Name;
                 var criteria = $"\"{objFieldWORK.name}\" = {woSeq}";
                 monitoredFetch.Fetch(ApplicationContext.MerlinConnection, modData, objModWO, null, criteria, null, null);
                 modData = modData[0] as NAMDATALib.IMData;
@@ -189,8 +189,8 @@ namespace TrackIt.Core.BLL.Popups
                     else
                     {
                         ciSequence = new NAMDATALib.MData();
-                        var objModCI = (NAMMETADATALib.IMModule)((NAMMETADATALib.IMModules)ApplicationContext.MetaData.Modules).GetModuleBySequence((int)ModuleTables.CI);
-                        var objFieldCI = (objModCI.Fields as NAMMETADATALib.IMFields).GetFieldBySequence((int)CIModuleFields.Name) as NAMMETADATALib.IMField;
+                        var objModCI = ApplicationContext.MetaData.Modules.GetModuleBySequence((int)ModuleTables.CI);
+                        var objFieldCI = objModCI.Fields.GetFieldBySequence((int)CIModuleFields.Name);
                         criteria = $"\"{objFieldCI.name}\" = {TrackIt.Core.Utilities.Common.StringHelper.GetSafeString(ciValue)}";
                         monitoredFetch.Fetch(ApplicationContext.MerlinConnection, ciSequence, objModCI, null, criteria, null, null);
                         if (ciSequence != null && Convert.ToInt32(ciSequence.Count) > 0)
