@@ -177,18 +177,18 @@ namespace TrackIt.Core.BLL.Rules
                 actions.Init(objParams);
                 conds.Init(objParams);
 
-                // blNew holds the source rule, and bl is filled from it and written as the copy.
-                IMBLBusinessLogic blNew = new MBLBusinessLogicClass();
-                blNew.Init(objParams);//this object should be initialized before Read() method can be called
-                blNew.Read(copyFomRuleSeq);
+                // blSource holds the source rule, and bl is filled from it and written as the copy.
+                IMBLBusinessLogic blSource = new MBLBusinessLogicClass();
+                blSource.Init(objParams);//this object should be initialized before Read() method can be called
+                blSource.Read(copyFomRuleSeq);
 
-                bl.Description = blNew.Description;
-                bl.Module = blNew.Module;
-                bl.Method = blNew.Method;
+                bl.Description = blSource.Description;
+                bl.Module = blSource.Module;
+                bl.Method = blSource.Method;
 
                 #region Set conditions collection
 
-                IMBLConditions imbConds = (IMBLConditions)blNew.Conditions;
+                IMBLConditions imbConds = (IMBLConditions)blSource.Conditions;
 
                 for (int i = 0; i < (int)imbConds.Count; i++)
                 {
@@ -223,7 +223,7 @@ namespace TrackIt.Core.BLL.Rules
 
                 #region Set action collection
 
-                IMBLActions imbActs = (IMBLActions)blNew.Actions;
+                IMBLActions imbActs = (IMBLActions)blSource.Actions;
 
                 for (int i = 0; i < (int)imbActs.Count; i++)
                 {
@@ -258,20 +258,20 @@ namespace TrackIt.Core.BLL.Rules
 
                 #endregion
 
-                bl.IsSubjectToClock = blNew.IsSubjectToClock;
-                bl.RunDeferred = blNew.RunDeferred;
-                bl.RunImmediately = blNew.RunImmediately;
+                bl.IsSubjectToClock = blSource.IsSubjectToClock;
+                bl.RunDeferred = blSource.RunDeferred;
+                bl.RunImmediately = blSource.RunImmediately;
 
-                bl.WorkSchedule = blNew.WorkSchedule;
-                bl.TimeZone = blNew.TimeZone;
-                bl.RepeatTimes = blNew.RepeatTimes;
-                bl.Interval = blNew.Interval;
+                bl.WorkSchedule = blSource.WorkSchedule;
+                bl.TimeZone = blSource.TimeZone;
+                bl.RepeatTimes = blSource.RepeatTimes;
+                bl.Interval = blSource.Interval;
 
-                bl.DateTimeOffset = blNew.DateTimeOffset;
+                bl.DateTimeOffset = blSource.DateTimeOffset;
 
-                bl.DateTime = blNew.DateTime;
+                bl.DateTime = blSource.DateTime;
 
-                bl.EditType = blNew.EditType;
+                bl.EditType = blSource.EditType;
 
                 bl.Name = newRuleName;
                 // Sequence is set to 0 before Write. The sync below uses whatever Sequence holds
