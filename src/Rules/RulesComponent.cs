@@ -350,8 +350,8 @@ namespace TrackIt.Core.BLL.Rules
         public void ToggleJobState(IList<int> ids, int mode)
         {
             var connection = ApplicationContext.MerlinConnection;
-            string columnname = string.Join(",", ids);
-            var retriveDataJobs = DataAccess.RetrieveObjects<BusinessRuleJobQueue>(string.Format(InFilterFormat, "SEQUENCE", columnname));
+            string jobIds = string.Join(",", ids);
+            var retriveDataJobs = DataAccess.RetrieveObjects<BusinessRuleJobQueue>(string.Format(InFilterFormat, "SEQUENCE", jobIds));
             foreach (var job in retriveDataJobs)
             {
                 if (job.Suspended == (int)BusinessRuleJobQueue.SuspensionState.Executing)
@@ -360,25 +360,25 @@ namespace TrackIt.Core.BLL.Rules
                 }
             }
 
-            columnname = string.Join(",", ids);
+            jobIds = string.Join(",", ids);
             // Nothing is sent to the queue manager when every requested job was executing.
-            if (columnname != string.Empty)
+            if (jobIds != string.Empty)
             {
 
                 IMQueueMgr queueMgr = new NAMQUEUEMGRLib.MQueueMgrClass();
                 switch (mode)
                 {
                     case 1:
-                        queueMgr.Suspend(connection, columnname);
+                        queueMgr.Suspend(connection, jobIds);
                         break;
                     case 2:
-                        queueMgr.Resume(connection, columnname);
+                        queueMgr.Resume(connection, jobIds);
                         break;
                     case 3:
-                        queueMgr.Delete(connection, columnname);
+                        queueMgr.Delete(connection, jobIds);
                         break;
                     case 4:
-                        queueMgr.Execute(connection, columnname);
+                        queueMgr.Execute(connection, jobIds);
                         break;
                 }
             }
