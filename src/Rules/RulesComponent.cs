@@ -115,14 +115,14 @@ namespace TrackIt.Core.BLL.Rules
                     objConditions = (MBLConditions)objRules.Conditions;
                     objActions = (MBLActions)objRules.Actions;
 
-                    for (int i = 0; i < (int)objConditions.Count; i++)
+                    for (int i = 0; i < objConditions.Count; i++)
                     {
                         // Conditions are added as the COM objects themselves, while actions go
                         // through ConvertAction.
                         rule.Conditions.Add((IMBLCondition)objConditions[i]);
                     }
 
-                    for (int i = 0; i < (int)objActions.Count; i++)
+                    for (int i = 0; i < objActions.Count; i++)
                     {
                         IMBLAction action = (IMBLAction)objActions[i];
                         rule.Actions.Add(ConvertAction(action));
@@ -190,7 +190,7 @@ namespace TrackIt.Core.BLL.Rules
 
                 IMBLConditions imbConds = (IMBLConditions)blSource.Conditions;
 
-                for (int i = 0; i < (int)imbConds.Count; i++)
+                for (int i = 0; i < imbConds.Count; i++)
                 {
                     IMBLCondition imbCond = (IMBLCondition)imbConds[i];
 
@@ -225,7 +225,7 @@ namespace TrackIt.Core.BLL.Rules
 
                 IMBLActions imbActs = (IMBLActions)blSource.Actions;
 
-                for (int i = 0; i < (int)imbActs.Count; i++)
+                for (int i = 0; i < imbActs.Count; i++)
                 {
                     IMBLAction actNew = new MBLActionClass();
                     actNew.Init(objParams);
@@ -245,7 +245,7 @@ namespace TrackIt.Core.BLL.Rules
                     IMData imD = new NAMDATALib.MData();
 
                     IMData imData = (IMData)act.Params;
-                    for (int j = 0; j < (int)imData.Count; j++)
+                    for (int j = 0; j < imData.Count; j++)
                     {
                         imD[imData.get_Name(j)] = imData[imData.get_Name(j)];
                     }
@@ -411,7 +411,7 @@ namespace TrackIt.Core.BLL.Rules
         private IMModule GetActionModule(IMBLAction existingAction, IMBLAction newAction)
         {
             newAction.NotificationFor = existingAction.NotificationFor;
-            return (IMModule)ApplicationContext.MetaData.Modules.GetModuleBySequence(50);
+            return ApplicationContext.MetaData.Modules.GetModuleBySequence(50);
         }
     }
 }
