@@ -283,14 +283,14 @@ namespace TrackIt.Core.BLL.HelpDesk
         public IList<IncidentDetail> GetIncidentDetails(int incidentId, bool displayInSelfService = false)
         {
             var incidentTransDescriptionParentField = this.GetModuleField<IncidentDetail>(IncidentDetail.ParentIdField).name;
-            var customerSequenceField = this.GetModuleField<IncidentDetail>(IncidentDetail.CreationDateField).name;
+            var creationDateField = this.GetModuleField<IncidentDetail>(IncidentDetail.CreationDateField).name;
             var filteredMemoField = this.GetModuleField<IncidentDetail>(IncidentDetail.FilteredField).name;
 
             var filter = string.Format(AndFilterFormat,
                 string.Format(@"""{0}"" = {1}", incidentTransDescriptionParentField, incidentId),
                 string.Format(@"""{0}"" = {1}", filteredMemoField, 0));
 
-            filter += string.Format(OrderByFormatDescending, customerSequenceField);
+            filter += string.Format(OrderByFormatDescending, creationDateField);
 
             var details = DataAccess.RetrieveObjects<IncidentDetail>(filter);
             if (displayInSelfService)
@@ -308,10 +308,10 @@ namespace TrackIt.Core.BLL.HelpDesk
 
         public IncidentDetail GetIncidentDetail(int id, bool displayInSelfService = false)
         {
-            var incidentTransDescriptionParentField = this.GetModuleField<IncidentDetail>(IncidentDetail.IdField);
+            var incidentDetailIdField = this.GetModuleField<IncidentDetail>(IncidentDetail.IdField);
 
             var detail = DataAccess.RetrieveObject<IncidentDetail>(
-                string.Format(@"""{0}"" = {1}", incidentTransDescriptionParentField.name, id));
+                string.Format(@"""{0}"" = {1}", incidentDetailIdField.name, id));
 
             if (detail != null && displayInSelfService)
             {
@@ -338,11 +338,11 @@ namespace TrackIt.Core.BLL.HelpDesk
         /// <returns>A Collection of incident templates, an empty list of incident templates if no record could be found.</returns>
         public IList<IncidentTemplate> GetIncidentTemplates(bool displayInSelfService = false, DataAccess.RetrieveContext context = null)
         {
-            var module = this.GetModuleField<IncidentTemplate>(IncidentTemplate.ModuleField);
+            var moduleField = this.GetModuleField<IncidentTemplate>(IncidentTemplate.ModuleField);
             var markForDeletionIgnoredField = this.GetModuleField<IncidentTemplate>(IncidentTemplate.MarkForDeletionField);
 
             var filterString = string.Format(AndFilterFormat,
-                string.Format(@"""{0}"" = {1}", module.name, Incident.ModuleSequence),
+                string.Format(@"""{0}"" = {1}", moduleField.name, Incident.ModuleSequence),
                 string.Format(@"""{0}"" = {1}", markForDeletionIgnoredField.name, 0));
 
             if (displayInSelfService)
