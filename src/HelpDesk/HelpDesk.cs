@@ -414,7 +414,7 @@ namespace TrackIt.Core.BLL.HelpDesk
 
 
 
-            if (moduleSeq == 27) //27 module number for Work orders
+            if (moduleSeq == Assignment.ModuleSequence) //module number for Work orders
             {
                 filter = string.Format(AndFilterFormat,
                     string.Format(@"""{0}"" = {1}", hiddenSelfService.name, 0),
