@@ -41,7 +41,7 @@ namespace TrackIt.Core.BLL.PurchaseItem
         /// <returns>The corresponding purchase item.</returns>
         public DAL.BOM.PurchaseItem.PurchaseItem GetPurchaseItemById(int id)
         {
-            var moduleField = GetModuleField<DAL.BOM.PurchaseItem.PurchaseItem>(1);
+            var moduleField = GetModuleField<DAL.BOM.PurchaseItem.PurchaseItem>(DAL.BOM.PurchaseItem.PurchaseItem.Fields.Sequence);
             var conditions = string.Format("\"{0}\" = {1}", moduleField.name, id);            
             return DataAccess.RetrieveObject<DAL.BOM.PurchaseItem.PurchaseItem>(conditions);
         }
