@@ -75,7 +75,7 @@ namespace TrackIt.Core.BLL.PurchaseOrder
         {
             var purchaseOrder = GetPO(poSeq);
 
-            var status = new
+            return new
                                 {
                                     PoSequence = purchaseOrder.Sequence,
                                     StatusSeq = purchaseOrder.Seq_Status,
@@ -84,8 +84,6 @@ namespace TrackIt.Core.BLL.PurchaseOrder
                                         purchaseOrder.Date_Closed.Value.Subtract(new DateTime(1970,1,1,0,0,0,0)).TotalMilliseconds.ToString()
                                         :""
                                 };
-            
-            return status;            
         }
 
 
