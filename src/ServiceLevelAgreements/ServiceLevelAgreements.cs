@@ -75,8 +75,8 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
 
         public IList<ServiceLevelAgreementMilestone> GetServiceLevelAgreementMilestones(int serviceLevelAgreementSequence)
         {
-            var nameField = this.GetModuleField<ServiceLevelAgreementMilestone>();
-            return DataAccess.RetrieveObjects<ServiceLevelAgreementMilestone>($"\"{nameField.name}\" = {serviceLevelAgreementSequence}");
+            var serviceLevelAgreementField = this.GetModuleField<ServiceLevelAgreementMilestone>();
+            return DataAccess.RetrieveObjects<ServiceLevelAgreementMilestone>($"\"{serviceLevelAgreementField.name}\" = {serviceLevelAgreementSequence}");
         }
 
         public ServiceLevelAgreementMilestone GetServiceLevelAgreementMilestone(int sequence, DataAccess.RetrieveContext context = null)
