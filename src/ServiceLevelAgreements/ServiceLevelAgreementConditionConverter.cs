@@ -48,7 +48,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
         public static string ToCriteriaFormat(ApplicationContext applicationContext, int moduleSequence,
             IEnumerable<string> conditions)
         {
-            var module = (NAMMETADATALib.IMModule) applicationContext.MetaData.Modules.GetModuleBySequence(moduleSequence);
+            var module = applicationContext.MetaData.Modules.GetModuleBySequence(moduleSequence);
             var criteriaItems = conditions.Select(s =>
             {
                 string[] parts = s.Split(new string[] { strSeparator }, System.StringSplitOptions.None);
@@ -59,7 +59,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
                 // Takes the display name out of a field expression; for example, "{TR,Priority}"
                 // gives "Priority".
                 var tmp = new Regex(",(.*?)}").Match(parts[1]).Groups[1].ToString();
-                var field = (NAMMETADATALib.IMField) module.Fields.GetFieldByDisplayName(tmp);
+                var field = module.Fields.GetFieldByDisplayName(tmp);
                 if (field == null) throw new System.Exception($"No field found with the name: {tmp}");
 
                 // Reverse lookup by enum value, after codes 8 to 11 are folded. A non-numeric part
@@ -99,7 +99,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
             // Null or empty criteria give an empty list.
             if (!string.IsNullOrEmpty(criteria))
             {
-                var module = (NAMMETADATALib.IMModule) applicationContext.MetaData.Modules.GetModuleBySequence(moduleSequence);
+                var module = applicationContext.MetaData.Modules.GetModuleBySequence(moduleSequence);
                 // Strips the outer brackets and splits on the bracketed items. Because of the
                 // capture group, the items come back alongside the "" and "," pieces, which are
                 // then dropped.
@@ -121,7 +121,7 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
                         if (compOperator.Key == null) throw new System.Exception($"No comparison operator found with the key: {parts[1]}");
 
                         // Field
-                        var field = (NAMMETADATALib.IMField) module.Fields.GetFieldBySequence(int.Parse(parts[0]));
+                        var field = module.Fields.GetFieldBySequence(int.Parse(parts[0]));
                         if (field == null) throw new System.Exception($"No field found with the seq: {parts[0]}");
 
                         // Value
