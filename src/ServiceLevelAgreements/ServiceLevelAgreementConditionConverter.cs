@@ -58,9 +58,9 @@ namespace TrackIt.Core.BLL.ServiceLevelAgreements
 
                 // Takes the display name out of a field expression; for example, "{TR,Priority}"
                 // gives "Priority".
-                var tmp = new Regex(",(.*?)}").Match(parts[1]).Groups[1].ToString();
-                var field = module.Fields.GetFieldByDisplayName(tmp);
-                if (field == null) throw new System.Exception($"No field found with the name: {tmp}");
+                var displayName = new Regex(",(.*?)}").Match(parts[1]).Groups[1].ToString();
+                var field = module.Fields.GetFieldByDisplayName(displayName);
+                if (field == null) throw new System.Exception($"No field found with the name: {displayName}");
 
                 // Reverse lookup by enum value, after codes 8 to 11 are folded. A non-numeric part
                 // makes int.Parse throw.
