@@ -115,14 +115,14 @@ namespace TrackIt.Core.BLL.Rules
                     objConditions = (MBLConditions)objRules.Conditions;
                     objActions = (MBLActions)objRules.Actions;
 
-                    for (int i = 0; i < (int)objConditions.Count; i++)
+                    for (int i = 0; i < objConditions.Count; i++)
                     {
                         // Conditions are added as the COM objects themselves, while actions go
                         // through ConvertAction.
                         rule.Conditions.Add((IMBLCondition)objConditions[i]);
                     }
 
-                    for (int i = 0; i < (int)objActions.Count; i++)
+                    for (int i = 0; i < objActions.Count; i++)
                     {
                         IMBLAction action = (IMBLAction)objActions[i];
                         rule.Actions.Add(ConvertAction(action));
@@ -177,20 +177,20 @@ namespace TrackIt.Core.BLL.Rules
                 actions.Init(objParams);
                 conds.Init(objParams);
 
-                // blNew holds the source rule, and bl is filled from it and written as the copy.
-                IMBLBusinessLogic blNew = new MBLBusinessLogicClass();
-                blNew.Init(objParams);//this object should be initialized before Read() method can be called
-                blNew.Read(copyFomRuleSeq);
+                // blSource holds the source rule, and bl is filled from it and written as the copy.
+                IMBLBusinessLogic blSource = new MBLBusinessLogicClass();
+                blSource.Init(objParams);//this object should be initialized before Read() method can be called
+                blSource.Read(copyFomRuleSeq);
 
-                bl.Description = blNew.Description;
-                bl.Module = blNew.Module;
-                bl.Method = blNew.Method;
+                bl.Description = blSource.Description;
+                bl.Module = blSource.Module;
+                bl.Method = blSource.Method;
 
                 #region Set conditions collection
 
-                IMBLConditions imbConds = (IMBLConditions)blNew.Conditions;
+                IMBLConditions imbConds = (IMBLConditions)blSource.Conditions;
 
-                for (int i = 0; i < (int)imbConds.Count; i++)
+                for (int i = 0; i < imbConds.Count; i++)
                 {
                     IMBLCondition imbCond = (IMBLCondition)imbConds[i];
 
@@ -223,9 +223,9 @@ namespace TrackIt.Core.BLL.Rules
 
                 #region Set action collection
 
-                IMBLActions imbActs = (IMBLActions)blNew.Actions;
+                IMBLActions imbActs = (IMBLActions)blSource.Actions;
 
-                for (int i = 0; i < (int)imbActs.Count; i++)
+                for (int i = 0; i < imbActs.Count; i++)
                 {
                     IMBLAction actNew = new MBLActionClass();
                     actNew.Init(objParams);
@@ -245,7 +245,7 @@ namespace TrackIt.Core.BLL.Rules
                     IMData imD = new NAMDATALib.MData();
 
                     IMData imData = (IMData)act.Params;
-                    for (int j = 0; j < (int)imData.Count; j++)
+                    for (int j = 0; j < imData.Count; j++)
                     {
                         imD[imData.get_Name(j)] = imData[imData.get_Name(j)];
                     }
@@ -258,20 +258,20 @@ namespace TrackIt.Core.BLL.Rules
 
                 #endregion
 
-                bl.IsSubjectToClock = blNew.IsSubjectToClock;
-                bl.RunDeferred = blNew.RunDeferred;
-                bl.RunImmediately = blNew.RunImmediately;
+                bl.IsSubjectToClock = blSource.IsSubjectToClock;
+                bl.RunDeferred = blSource.RunDeferred;
+                bl.RunImmediately = blSource.RunImmediately;
 
-                bl.WorkSchedule = blNew.WorkSchedule;
-                bl.TimeZone = blNew.TimeZone;
-                bl.RepeatTimes = blNew.RepeatTimes;
-                bl.Interval = blNew.Interval;
+                bl.WorkSchedule = blSource.WorkSchedule;
+                bl.TimeZone = blSource.TimeZone;
+                bl.RepeatTimes = blSource.RepeatTimes;
+                bl.Interval = blSource.Interval;
 
-                bl.DateTimeOffset = blNew.DateTimeOffset;
+                bl.DateTimeOffset = blSource.DateTimeOffset;
 
-                bl.DateTime = blNew.DateTime;
+                bl.DateTime = blSource.DateTime;
 
-                bl.EditType = blNew.EditType;
+                bl.EditType = blSource.EditType;
 
                 bl.Name = newRuleName;
                 // Sequence is set to 0 before Write. The sync below uses whatever Sequence holds
@@ -350,8 +350,8 @@ namespace TrackIt.Core.BLL.Rules
         public void ToggleJobState(IList<int> ids, int mode)
         {
             var connection = ApplicationContext.MerlinConnection;
-            string columnname = string.Join(",", ids);
-            var retriveDataJobs = DataAccess.RetrieveObjects<BusinessRuleJobQueue>(string.Format(InFilterFormat, "SEQUENCE", columnname));
+            string jobIds = string.Join(",", ids);
+            var retriveDataJobs = DataAccess.RetrieveObjects<BusinessRuleJobQueue>(string.Format(InFilterFormat, "SEQUENCE", jobIds));
             foreach (var job in retriveDataJobs)
             {
                 if (job.Suspended == (int)BusinessRuleJobQueue.SuspensionState.Executing)
@@ -360,25 +360,25 @@ namespace TrackIt.Core.BLL.Rules
                 }
             }
 
-            columnname = string.Join(",", ids);
+            jobIds = string.Join(",", ids);
             // Nothing is sent to the queue manager when every requested job was executing.
-            if (columnname != string.Empty)
+            if (jobIds != string.Empty)
             {
 
                 IMQueueMgr queueMgr = new NAMQUEUEMGRLib.MQueueMgrClass();
                 switch (mode)
                 {
                     case 1:
-                        queueMgr.Suspend(connection, columnname);
+                        queueMgr.Suspend(connection, jobIds);
                         break;
                     case 2:
-                        queueMgr.Resume(connection, columnname);
+                        queueMgr.Resume(connection, jobIds);
                         break;
                     case 3:
-                        queueMgr.Delete(connection, columnname);
+                        queueMgr.Delete(connection, jobIds);
                         break;
                     case 4:
-                        queueMgr.Execute(connection, columnname);
+                        queueMgr.Execute(connection, jobIds);
                         break;
                 }
             }
@@ -411,7 +411,7 @@ namespace TrackIt.Core.BLL.Rules
         private IMModule GetActionModule(IMBLAction existingAction, IMBLAction newAction)
         {
             newAction.NotificationFor = existingAction.NotificationFor;
-            return (IMModule)ApplicationContext.MetaData.Modules.GetModuleBySequence(50);
+            return ApplicationContext.MetaData.Modules.GetModuleBySequence(50);
         }
     }
 }
